@@ -13,6 +13,22 @@ namespace Grammarian.Document
     /// </summary>
     public static class DocumentReader
     {
+        /// <summary>
+        /// Header line indices. The line after INSTRUCTION is the content tag, so content starts at
+        /// line 8; a consequential document puts its passing grade there and starts one line later.
+        /// </summary>
+        public enum LineContent
+        {
+            DOC_TYPE = 0,
+            BRIEFING_ID = 1,
+            TO = 2,
+            FROM = 3,
+            GENDER = 4,
+            SUBJECT = 5,
+            INSTRUCTION = 6,
+            PASSING_GRADE = 7
+        }
+
         public static GDocument ReadDocument(string source, string filePath)
         {
             try
@@ -635,6 +651,15 @@ namespace Grammarian.Document
         public List<GDocument> ctDocuments;
         public List<GDocument> storyDocuments;
         public List<CGDocument> consequentialDocuments;
+    }
+
+    /// <summary>
+    /// The choices of one bracketed slot; texts[0] is the right text.
+    /// </summary>
+    [System.Serializable]
+    public class GOption
+    {
+        public List<string> texts;
     }
 
     [System.Serializable]

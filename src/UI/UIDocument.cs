@@ -4,7 +4,6 @@ using Grammarian.Document;
 using Grammarian.Gameplay;
 
 using DG.Tweening;
-using Plawius.ControllerIcons;
 using Rewired;
 using Sirenix.OdinInspector;
 

@@ -65,7 +65,7 @@ namespace Grammarian.UI {
 
                 var canvasGameplay = FindObjectOfType<Grammarian.Gameplay.CanvasGameplay>();
                 if (canvasGameplay != null) {
-                    AnalyticsManager.LevelQuit(canvasGameplay.stageID);
+                    AnalyticsManager.LevelQuit(canvasGameplay.stageID, 0);
                 }
 
                 CanvasFader.FaderEvent returnEvent = new CanvasFader.FaderEvent();

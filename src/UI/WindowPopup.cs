@@ -54,7 +54,7 @@ namespace Grammarian.UI
             noButton.onClick.AddListener(() => Close(DialogResult.No));
         }
 
-        public void Show(PopupMessageAssets.PopupMessage popupMessage, ButtonType buttonType, UnityAction<DialogResult> onFinish = null)
+        public void Show(PopupMessageAssets.PopupMessage popupMessage, ButtonType buttonType = ButtonType.OK, UnityAction<DialogResult> onFinish = null)
         {
             Show(popupMessage.title, popupMessage.message, buttonType, popupMessage.iconType, null, onFinish);
         }

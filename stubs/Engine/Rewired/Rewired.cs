@@ -1,0 +1,349 @@
+// Stand-in for Rewired: players (ids and the system player) whose actions, by id or by name
+// (RewiredConsts), are pressed for one frame by the host; input-event delegates; controllers that a
+// test or the host plugs in; PlayerMouse and the Rewired input module's mouse sources.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Rewired
+{
+    public enum UpdateLoopType { Update, FixedUpdate, OnGUI, PreUpdate }
+    public enum InputActionEventType
+    {
+        Update, ButtonJustPressed, ButtonPressed, ButtonJustReleased, ButtonUnpressed, ButtonJustSinglePressed, ButtonSinglePressed,
+        ButtonJustDoublePressed, ButtonDoublePressed, AxisActive, AxisInactive, AxisActiveOrJustInactive, AxisRawActive, AxisRawInactive, ButtonRepeating
+    }
+    public enum ControllerType { Keyboard, Mouse, Joystick, Custom }
+
+    public class Controller
+    {
+        public int id { get; internal set; }
+        public string name { get; set; } = "";
+        public string hardwareName { get; set; } = "";
+        public ControllerType type { get; internal set; }
+        public bool isConnected { get; internal set; } = true;
+        public bool enabled { get; set; } = true;
+        public Guid hardwareTypeGuid { get; set; }
+    }
+
+    public sealed class Joystick : Controller
+    {
+        public Joystick() { type = ControllerType.Joystick; }
+    }
+
+    public sealed class Keyboard : Controller { public Keyboard() { type = ControllerType.Keyboard; } }
+    public sealed class Mouse : Controller { public Mouse() { type = ControllerType.Mouse; } }
+
+    public class ControllerAssignmentChangedEventArgs : EventArgs
+    {
+        public Player player { get; internal set; }
+        public Controller controller { get; internal set; }
+        public bool state { get; internal set; }
+    }
+
+    public class ControllerStatusChangedEventArgs : EventArgs
+    {
+        public string name { get; internal set; }
+        public int controllerId { get; internal set; }
+        public ControllerType controllerType { get; internal set; }
+        public Controller controller { get; internal set; }
+    }
+
+    public struct InputActionEventData
+    {
+        public Player player { get; internal set; }
+        public int playerId => player?.id ?? -1;
+        public int actionId { get; internal set; }
+        public string actionName => ReInput.ActionName(actionId);
+        public InputActionEventType eventType { get; internal set; }
+        public UpdateLoopType updateLoop { get; internal set; }
+        public bool GetButton() => player.GetButton(actionId);
+        public bool GetButtonDown() => player.GetButtonDown(actionId);
+        public float GetAxis() => player.GetAxis(actionId);
+    }
+
+    /// <summary>Rewired's input manager component (the scene object that makes ReInput ready).</summary>
+    public class InputManager : MonoBehaviour { }
+
+    public sealed class Player
+    {
+        internal readonly HashSet<int> m_down = new HashSet<int>(), m_held = new HashSet<int>(), m_up = new HashSet<int>();
+        internal readonly Dictionary<int, float> m_axes = new Dictionary<int, float>();
+        internal readonly List<(Action<InputActionEventData> cb, InputActionEventType type, int action)> m_delegates = new List<(Action<InputActionEventData>, InputActionEventType, int)>();
+
+        public int id { get; }
+        public string name { get; }
+        public string descriptiveName => name;
+        public bool isPlaying { get; set; } = true;
+        public ControllerHelper controllers { get; }
+
+        internal Player(int id, string name) { this.id = id; this.name = name; controllers = new ControllerHelper(this); }
+
+        public bool GetButton(int actionId) => m_held.Contains(actionId);
+        public bool GetButton(string action) => GetButton(ReInput.ActionId(action));
+        public bool GetButtonDown(int actionId) => m_down.Contains(actionId);
+        public bool GetButtonDown(string action) => GetButtonDown(ReInput.ActionId(action));
+        public bool GetButtonUp(int actionId) => m_up.Contains(actionId);
+        public bool GetButtonUp(string action) => GetButtonUp(ReInput.ActionId(action));
+        /// <summary>True when pressed (the host's presses are single presses, so no repeats follow).</summary>
+        public bool GetButtonRepeating(int actionId) => m_down.Contains(actionId);
+        public bool GetButtonRepeating(string action) => GetButtonRepeating(ReInput.ActionId(action));
+        public bool GetNegativeButtonDown(int actionId) => m_axes.TryGetValue(actionId, out float v) && v < 0 && m_down.Contains(actionId);
+        public bool GetAnyButton() => m_held.Count > 0;
+        public bool GetAnyButtonDown() => m_down.Count > 0;
+        public float GetAxis(int actionId) => m_axes.TryGetValue(actionId, out float v) ? v : (m_held.Contains(actionId) ? 1f : 0f);
+        public float GetAxis(string action) => GetAxis(ReInput.ActionId(action));
+        public float GetAxisRaw(int actionId) => GetAxis(actionId);
+        public Vector2 GetAxis2D(int x, int y) => new Vector2(GetAxis(x), GetAxis(y));
+
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType) => m_delegates.Add((callback, eventType, -1));
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId) => m_delegates.Add((callback, eventType, actionId));
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName) => m_delegates.Add((callback, eventType, ReInput.ActionId(actionName)));
+        public void RemoveInputEventDelegate(Action<InputActionEventData> callback) => m_delegates.RemoveAll(d => d.cb == callback);
+        public void ClearInputEventDelegates() => m_delegates.Clear();
+
+        internal void Fire(InputActionEventType type, int action)
+        {
+            foreach (var d in m_delegates.ToList())
+                if (d.type == type && (d.action < 0 || d.action == action))
+                {
+                    try { d.cb(new InputActionEventData { player = this, actionId = action, eventType = type, updateLoop = UpdateLoopType.Update }); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
+        }
+
+        public sealed class ControllerHelper
+        {
+            readonly Player m_player;
+            internal readonly List<Controller> m_controllers = new List<Controller>();
+            internal ControllerHelper(Player p) { m_player = p; maps = new MapHelper(); }
+            public MapHelper maps { get; }
+            public int joystickCount => m_controllers.Count(c => c.type == ControllerType.Joystick);
+            public IList<Joystick> Joysticks => m_controllers.OfType<Joystick>().ToList();
+            public bool hasKeyboard => m_player.id == ReInput.SystemPlayerId;
+            public bool hasMouse => m_player.id == ReInput.SystemPlayerId;
+            public Keyboard Keyboard { get; } = new Keyboard();
+            public Mouse Mouse { get; } = new Mouse();
+            public Controller GetLastActiveController() => m_controllers.LastOrDefault();
+            public Controller GetLastActiveController(ControllerType type) => m_controllers.LastOrDefault(c => c.type == type);
+            public IEnumerable<Controller> Controllers => m_controllers.ToList();
+            public int controllerCount => m_controllers.Count;
+            public void AddController(Controller c, bool removeFromOtherPlayers) { if (!m_controllers.Contains(c)) m_controllers.Add(c); }
+            public void RemoveController(Controller c) => m_controllers.Remove(c);
+            public bool ContainsController(Controller c) => m_controllers.Contains(c);
+            public void ClearAllControllers() => m_controllers.Clear();
+
+            public sealed class MapHelper
+            {
+                readonly Dictionary<int, bool> m_enabled = new Dictionary<int, bool>();
+                public void SetMapsEnabled(bool state, int categoryId) => m_enabled[categoryId] = state;
+                public void SetMapsEnabled(bool state, string categoryName) => m_enabled[ReInput.CategoryId(categoryName)] = state;
+                public void SetMapsEnabled(bool state, int categoryId, int layoutId) => m_enabled[categoryId] = state;
+                public bool IsEnabled(int categoryId) => !m_enabled.TryGetValue(categoryId, out bool e) || e;
+            }
+        }
+    }
+
+    public static class ReInput
+    {
+        public const int SystemPlayerId = 9999999;
+        static readonly Dictionary<int, Player> s_players = new Dictionary<int, Player>();
+        static readonly List<(int player, int action, float axis)> s_pending = new List<(int, int, float)>();
+        static readonly List<(Player p, int action)> s_release = new List<(Player, int)>();
+        static int s_nextJoystick;
+
+        public static bool isReady => true;
+        public static PlayerHelper players { get; } = new PlayerHelper();
+        public static ControllerHelper controllers { get; } = new ControllerHelper();
+        public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
+        public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
+        public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
+        public static event Action<ControllerAssignmentChangedEventArgs> ControllerAssignmentChangedEvent;
+
+        static ReInput()
+        {
+            Engine.OnBeforeUpdate += BeginFrame;
+            Engine.ResetHooks += () => { s_players.Clear(); s_pending.Clear(); s_release.Clear(); ControllerConnectedEvent = null; ControllerDisconnectedEvent = null; ControllerAssignmentChangedEvent = null; ControllerPreDisconnectEvent = null; };
+        }
+
+        internal static Player Get(int id)
+        {
+            if (!s_players.TryGetValue(id, out Player p))
+            {
+                p = new Player(id, id == SystemPlayerId ? "System" : "Player" + id);
+                s_players[id] = p;
+            }
+            return p;
+        }
+
+        static Type ConstType(string name) => AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("RewiredConsts." + name)).FirstOrDefault(t => t != null);
+        static int Const(string type, string name)
+        {
+            FieldInfo f = ConstType(type)?.GetField(name, BindingFlags.Public | BindingFlags.Static);
+            return f != null ? (int)f.GetRawConstantValue() : -1;
+        }
+        internal static int ActionId(string name) => int.TryParse(name, out int id) ? id : Const("Action", name);
+        internal static int CategoryId(string name) => Const("Category", name);
+        internal static string ActionName(int id) => ConstType("Action")?.GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == id)?.Name ?? id.ToString();
+
+        /// <summary>Host: the player's action (by id) is pressed next frame and released the frame after.</summary>
+        public static void Press(int playerId, int actionId, float axis = 1f) => s_pending.Add((playerId, actionId, axis));
+        /// <summary>Host: as Press, by the action's name in RewiredConsts.Action.</summary>
+        public static bool Press(int playerId, string actionName, float axis = 1f)
+        {
+            int id = ActionId(actionName);
+            if (id < 0) return false;
+            Press(playerId, id, axis);
+            return true;
+        }
+
+        /// <summary>Host or test: a joystick with this hardware name connects and is given to the player.</summary>
+        public static Joystick PlugJoystick(int playerId, string hardwareName)
+        {
+            var j = new Joystick { id = s_nextJoystick++, name = hardwareName, hardwareName = hardwareName };
+            Player p = Get(playerId);
+            p.controllers.AddController(j, true);
+            ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs { name = hardwareName, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
+            ControllerAssignmentChangedEvent?.Invoke(new ControllerAssignmentChangedEventArgs { player = p, controller = j, state = true });
+            return j;
+        }
+
+        public static void UnplugJoystick(Joystick j)
+        {
+            ControllerPreDisconnectEvent?.Invoke(new ControllerStatusChangedEventArgs { name = j.name, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
+            foreach (Player p in s_players.Values)
+                if (p.controllers.ContainsController(j))
+                {
+                    p.controllers.RemoveController(j);
+                    ControllerAssignmentChangedEvent?.Invoke(new ControllerAssignmentChangedEventArgs { player = p, controller = j, state = false });
+                }
+            j.isConnected = false;
+            ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs { name = j.name, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
+        }
+
+        static void BeginFrame()
+        {
+            foreach (Player p in s_players.Values) { p.m_down.Clear(); p.m_up.Clear(); }
+            foreach (var r in s_release) { r.p.m_held.Remove(r.action); r.p.m_up.Add(r.action); r.p.m_axes.Remove(r.action); r.p.Fire(InputActionEventType.ButtonJustReleased, r.action); }
+            s_release.Clear();
+            var pending = s_pending.ToList();
+            s_pending.Clear();
+            foreach (var (pid, action, axis) in pending)
+            {
+                Player p = Get(pid);
+                p.m_down.Add(action);
+                p.m_held.Add(action);
+                if (axis != 1f) p.m_axes[action] = axis;
+                s_release.Add((p, action));
+            }
+            foreach (var (pid, action, _) in pending)
+            {
+                Player p = Get(pid);
+                p.Fire(InputActionEventType.ButtonJustPressed, action);
+                p.Fire(InputActionEventType.AxisActiveOrJustInactive, action);
+                p.Fire(InputActionEventType.ButtonPressed, action);
+            }
+        }
+
+        public sealed class PlayerHelper
+        {
+            public Player GetPlayer(int playerId) => Get(playerId);
+            public Player GetPlayer(string name) => name == "System" ? Get(SystemPlayerId) : Get(int.TryParse(name.Replace("Player", ""), out int i) ? i : 0);
+            public Player GetSystemPlayer() => Get(SystemPlayerId);
+            public Player SystemPlayer => Get(SystemPlayerId);
+            public IList<Player> Players => new[] { Get(0) };
+            public IList<Player> AllPlayers => new[] { Get(SystemPlayerId), Get(0) };
+            public int playerCount => 1;
+            public int allPlayerCount => 2;
+        }
+
+        public sealed class ControllerHelper
+        {
+            public int joystickCount => s_players.Values.Sum(p => p.controllers.joystickCount);
+            public IList<Joystick> Joysticks => s_players.Values.SelectMany(p => p.controllers.Joysticks).ToList();
+            public Controller GetLastActiveController() => s_players.Values.SelectMany(p => p.controllers.Controllers).LastOrDefault();
+            public Controller GetLastActiveController(ControllerType type) => s_players.Values.SelectMany(p => p.controllers.Controllers).LastOrDefault(c => c.type == type);
+        }
+    }
+}
+
+namespace Rewired.Components
+{
+    /// <summary>A virtual mouse driven by a player's actions; it keeps its screen position.</summary>
+    public class PlayerMouse : MonoBehaviour
+    {
+        [Serializable] public class ScreenPositionChangedEvent : UnityEngine.Events.UnityEvent<Vector2> { }
+        [Serializable] public class ButtonStateChangedEvent : UnityEngine.Events.UnityEvent<int, bool> { }
+
+        Vector2 m_position = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        public int playerId { get; set; }
+        public float pointerSpeed { get; set; } = 1f;
+        public bool defaultToCenter { get; set; } = true;
+        public Rect movementArea { get; set; }
+        public ScreenPositionChangedEvent onScreenPositionChanged { get; set; } = new ScreenPositionChangedEvent();
+        public ButtonStateChangedEvent onButtonStateChanged { get; set; } = new ButtonStateChangedEvent();
+        public Vector2 screenPosition
+        {
+            get => m_position;
+            set
+            {
+                m_position = new Vector2(Mathf.Clamp(value.x, 0, Screen.width), Mathf.Clamp(value.y, 0, Screen.height));
+                onScreenPositionChanged.Invoke(m_position);
+            }
+        }
+        public Vector2 screenPositionPrev { get; private set; }
+        public Vector2 screenPositionDelta { get; private set; }
+
+        /// <summary>Host: a mouse button of this pointer goes down or up (left is 2, right is 3 as Rewired numbers them).</summary>
+        public void SetButton(int buttonId, bool state) => onButtonStateChanged.Invoke(buttonId, state);
+    }
+}
+
+namespace Rewired.Integration.UnityUI
+{
+    /// <summary>Rewired's input module: the mouse sources it reads pointers from.</summary>
+    public class RewiredStandaloneInputModule : BaseInputModule
+    {
+        readonly List<Rewired.Components.PlayerMouse> m_sources = new List<Rewired.Components.PlayerMouse>();
+        public IList<Rewired.Components.PlayerMouse> MouseInputSources => m_sources;
+        public int mouseInputSourceCount => m_sources.Count;
+        public bool useAllRewiredGamePlayers { get; set; }
+        public bool useRewiredSystemPlayer { get; set; } = true;
+        public string horizontalAxis { get; set; } = "UIHorizontal";
+        public string verticalAxis { get; set; } = "UIVertical";
+        public string submitButton { get; set; } = "UISubmit";
+        public string cancelButton { get; set; } = "UICancel";
+        public void AddMouseInputSource(Rewired.Components.PlayerMouse source) { if (source != null && !m_sources.Contains(source)) m_sources.Add(source); }
+        public void RemoveMouseInputSource(Rewired.Components.PlayerMouse source) => m_sources.Remove(source);
+        public void ClearMouseInputSources() => m_sources.Clear();
+    }
+}
+
+namespace Rewired.UI.ControlMapper
+{
+    /// <summary>Rewired's remapping UI (the game only imports its namespace).</summary>
+    public class ControlMapper : MonoBehaviour
+    {
+        public void Open() { }
+        public void Close(bool save) { }
+    }
+}
+
+namespace Rewired.Dev
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class ActionIdFieldInfoAttribute : Attribute { public string categoryName; public string friendlyName; }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class PlayerIdFieldInfoAttribute : Attribute { public string friendlyName; }
+}
+
+namespace Rewired
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class ActionIdPropertyAttribute : PropertyAttribute { public ActionIdPropertyAttribute(Type type) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class PlayerIdPropertyAttribute : PropertyAttribute { public PlayerIdPropertyAttribute(Type type) { } }
+}
