@@ -647,6 +647,7 @@ namespace TMPro
         public virtual void OnPointerClick(PointerEventData eventData) => Show();
         public virtual void OnSubmit(BaseEventData eventData) => Show();
         protected override void OnDisable() { m_shown = false; ImmediateDestroy(); }
+        protected override void Start() => RefreshShownValue();
     }
 
     public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler

@@ -136,20 +136,42 @@ namespace UnityEngine
 
     public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
+    /// <summary>The player's screen; like Unity's player it keeps the chosen resolution and mode in PlayerPrefs.</summary>
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        const string WidthKey = "Screenmanager Resolution Width", HeightKey = "Screenmanager Resolution Height", ModeKey = "Screenmanager Fullscreen mode";
+        static string s_loadedFor;
+        static int s_width, s_height;
+        static FullScreenMode s_mode;
+
+        static void Ensure()
+        {
+            if (s_loadedFor == Application.persistentDataPath) return;
+            s_loadedFor = Application.persistentDataPath;
+            s_width = PlayerPrefs.GetInt(WidthKey, 1920);
+            s_height = PlayerPrefs.GetInt(HeightKey, 1080);
+            s_mode = (FullScreenMode)PlayerPrefs.GetInt(ModeKey, (int)FullScreenMode.FullScreenWindow);
+        }
+
+        public static int width { get { Ensure(); return s_width; } }
+        public static int height { get { Ensure(); return s_height; } }
+        public static FullScreenMode fullScreenMode { get { Ensure(); return s_mode; } set => SetResolution(width, height, value); }
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static float dpi => 96f;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { (1280, 720), (1366, 768), (1600, 900), (1920, 1080) }
             .Select(r => new Resolution { width = r.Item1, height = r.Item2, refreshRate = 60 }).ToArray();
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+        public static void SetResolution(int w, int h, FullScreenMode mode)
+        {
+            Ensure();
+            s_width = w; s_height = h; s_mode = mode;
+            PlayerPrefs.SetInt(WidthKey, w);
+            PlayerPrefs.SetInt(HeightKey, h);
+            PlayerPrefs.SetInt(ModeKey, (int)mode);
+        }
         public static void SetResolution(int w, int h, bool full) => SetResolution(w, h, full ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        internal static void Reset() { width = 1920; height = 1080; fullScreenMode = FullScreenMode.FullScreenWindow; }
+        internal static void Reset() => s_loadedFor = null;
     }
 
     public static class Cursor
@@ -213,7 +235,7 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>(), s_held = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_nextDown = new HashSet<KeyCode>(), s_nextUp = new HashSet<KeyCode>();
-        public static Vector3 mousePosition { get; set; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        public static Vector3 mousePosition { get; set; } = new Vector3(960f, 540f, 0);
         public static Vector2 mouseScrollDelta { get; set; }
         public static bool mousePresent => true;
         public static bool touchSupported => false;
@@ -236,7 +258,7 @@ namespace UnityEngine
             s_nextDown.Clear(); s_nextUp.Clear(); s_nextTap.Clear();
         }
 
-        internal static void Reset() { s_down.Clear(); s_held.Clear(); s_up.Clear(); s_nextDown.Clear(); s_nextUp.Clear(); s_tapped.Clear(); s_nextTap.Clear(); inputString = ""; }
+        internal static void Reset() { mousePosition = new Vector3(960f, 540f, 0); s_down.Clear(); s_held.Clear(); s_up.Clear(); s_nextDown.Clear(); s_nextUp.Clear(); s_tapped.Clear(); s_nextTap.Clear(); inputString = ""; }
 
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
         public static bool GetKey(KeyCode key) => s_held.Contains(key);

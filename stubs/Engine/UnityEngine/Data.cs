@@ -198,6 +198,8 @@ namespace UnityEngine
             }
         }
 
+        internal static void Reset() => s_values = null;
+
         static void Set(string key, JToken value) { Values[key] = value; Save(); }
         public static void Save() => File.WriteAllText(Path.Combine(Application.persistentDataPath, "playerprefs.json"), JsonConvert.SerializeObject(Values, Formatting.Indented));
         public static void SetString(string key, string value) => Set(key, value);

@@ -263,17 +263,13 @@ namespace UnityEngine
             try
             {
                 build();
-                if (s_buildDepth == 1)
-                    for (int i = 0; i < s_buildPending.Count; i++)
-                    {
-                        Component c = s_buildPending[i];
-                        if (Object.Alive(c)) FillDefaults(c, c.gameObject);
-                    }
+                if (s_buildDepth == 1) FillPending();
             }
             finally { s_buildDepth--; }
             if (s_buildDepth > 0) return;
             var pending = s_buildPending.ToList();
             s_buildPending.Clear();
+            s_filled = 0;
             foreach (GameObject root in pending.Select(c => c.gameObject).Distinct().ToList())
             {
                 if (!Object.Alive(root) || !root.activeInHierarchy) continue;
@@ -283,6 +279,21 @@ namespace UnityEngine
                     Awake(c);
                     Enable(c);
                 }
+            }
+        }
+
+        static int s_filled;
+
+        /// <summary>
+        /// Inside a build: fills the serialized defaults of what was built so far, so the builder can
+        /// then set what the rules get wrong before anything wakes.
+        /// </summary>
+        public static void FillPending()
+        {
+            for (; s_filled < s_buildPending.Count; s_filled++)
+            {
+                Component c = s_buildPending[s_filled];
+                if (Object.Alive(c)) FillDefaults(c, c.gameObject);
             }
         }
 
@@ -547,10 +558,12 @@ namespace UnityEngine
             s_awoken.Clear(); s_enabledCalled.Clear(); s_started.Clear();
             s_coroutines.Clear(); s_invokes.Clear(); s_destroyQueue.Clear(); s_buildPending.Clear();
             s_buildDepth = 0;
+            s_filled = 0;
             QuitRequested = false;
             Time.Reset();
             Input.Reset();
             Screen.Reset();
+            PlayerPrefs.Reset();
             Application.OpenedUrls.Clear();
             SceneManager.Reset();
             Resources.Reset();

@@ -11,7 +11,17 @@ namespace UnityEngine
     public static partial class Engine
     {
         /// <summary>Abstract field types and the concrete component the loader puts there.</summary>
-        public static readonly Dictionary<Type, Type> AbstractMap = new Dictionary<Type, Type>();
+        public static readonly Dictionary<Type, Type> AbstractMap = new Dictionary<Type, Type>
+        {
+            [typeof(TMPro.TMP_Text)] = typeof(TMPro.TextMeshProUGUI),
+            [typeof(UI.Graphic)] = typeof(UI.Image),
+            [typeof(UI.MaskableGraphic)] = typeof(UI.Image),
+            [typeof(UI.Selectable)] = typeof(UI.Button),
+            [typeof(Collider2D)] = typeof(BoxCollider2D),
+            [typeof(Renderer)] = typeof(SpriteRenderer),
+            [typeof(EventSystems.BaseRaycaster)] = typeof(UI.GraphicRaycaster),
+            [typeof(EventSystems.UIBehaviour)] = typeof(UI.Image),
+        };
 
         static readonly Dictionary<Type, FieldInfo[]> s_serializedFields = new Dictionary<Type, FieldInfo[]>();
         const int MaxDepth = 7;
@@ -135,6 +145,9 @@ namespace UnityEngine
                 try { return new GameObject(name).transform; }
                 finally { s_buildingPrefab = was; }
             }
+            // A child the scene already holds under the field's name is that child.
+            Transform existing = owner.transform.m_children.FirstOrDefault(c => c.name == name);
+            if (existing != null) return existing;
             var go = new GameObject(name);
             go.m_prefab = false;
             go.transform.SetParent(owner.transform, false);

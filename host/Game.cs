@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Grammarian;
+using Grammarian.InputSystem;
+using Rewired;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// The engine's part: boots the persistent objects, loads the main menu, runs frames and carries
+    /// out the commands of a player (DESIGN.md "The start"). Tests drive the game through this too.
+    /// </summary>
+    public sealed class Game
+    {
+        readonly string m_dataDir;
+        readonly bool m_editor;
+        TMP_Dropdown m_openDropdown;
+
+        /// <summary>Where log lines and command output go.</summary>
+        public Action<string> Output { get; set; } = Console.WriteLine;
+        public bool Ended => Engine.QuitRequested;
+
+        public Game(string dataDir, bool editor = false)
+        {
+            m_dataDir = Path.GetFullPath(dataDir);
+            m_editor = editor;
+        }
+
+        public void Boot()
+        {
+            Engine.Reset();
+            Directory.CreateDirectory(m_dataDir);
+            Application.persistentDataPath = m_dataDir;
+            Application.isEditor = m_editor;
+            Debug.Sink = (type, text) => Output((type == LogType.Log ? "[log] " : type == LogType.Warning ? "[warn] " : "[error] ") + text);
+            TMP_Dropdown.OnShown += d => m_openDropdown = d;
+            Scenes.Register();
+            Scenes.BuildBoot();
+            SceneManager.LoadScene(GameplaySettings.Instance.mainMenuScene);
+            Engine.Run(0.5f);
+        }
+
+        /// <summary>Runs each line as a command; returns what the commands printed.</summary>
+        public string Run(string commands)
+        {
+            var sb = new StringBuilder();
+            foreach (string line in commands.Split('\n'))
+            {
+                if (Ended) break;
+                string r = Execute(line);
+                if (!string.IsNullOrEmpty(r)) sb.AppendLine(r);
+            }
+            return sb.ToString();
+        }
+
+        public string Execute(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return "";
+            int sp = line.IndexOf(' ');
+            string cmd = sp < 0 ? line : line.Substring(0, sp);
+            string rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+            try
+            {
+                switch (cmd)
+                {
+                    case "wait": Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return "";
+                    case "screen": return Screen();
+                    case "click": return Click(rest);
+                    case "call": return Call(rest);
+                    case "type": return Type(rest);
+                    case "word": return Word(rest);
+                    case "pick": return Pick(rest);
+                    case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Engine.Step(); return "";
+                    case "action":
+                        if (!ReInput.Press(0, rest)) return "no action named " + rest;
+                        Engine.Step();
+                        return "";
+                    case "quit": Application.Quit(); return "";
+                    default: return "unknown command: " + cmd;
+                }
+            }
+            catch (Exception e)
+            {
+                return "error: " + (e is TargetInvocationException t ? t.InnerException : e).Message;
+            }
+        }
+
+        // ------------------------------------------------------------------ looking
+
+        static IEnumerable<GameObject> Hierarchy()
+        {
+            foreach (GameObject root in Engine.AllGameObjects().Where(g => g.transform.parent == null).ToList())
+                foreach (GameObject g in Walk(root)) yield return g;
+        }
+
+        static IEnumerable<GameObject> Walk(GameObject go)
+        {
+            yield return go;
+            foreach (Transform c in go.transform) foreach (GameObject g in Walk(c.gameObject)) yield return g;
+        }
+
+        public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+        string Screen()
+        {
+            var sb = new StringBuilder();
+            string extra = string.Join(", ", Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
+                .Where(s => s != SceneManager.GetActiveScene()).Select(s => s.name));
+            sb.Append("scene " + SceneManager.GetActiveScene().name + (extra.Length > 0 ? " (+ " + extra + ")" : ""));
+            var active = Hierarchy().Where(g => g.activeInHierarchy).ToList();
+            foreach (GameObject g in active)
+            {
+                string text = g.GetComponent<TMP_Text>()?.text ?? g.GetComponent<Text>()?.text;
+                if (!string.IsNullOrEmpty(text)) sb.Append("\ntext " + PathOf(g.transform) + ": " + text.Replace("\n", " | "));
+            }
+            foreach (GameObject g in active)
+            {
+                Button b = g.GetComponent<Button>();
+                if (b != null && b.isActiveAndEnabled) sb.Append("\nbutton " + PathOf(g.transform) + (b.IsInteractable() ? "" : " (not interactable)"));
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>The active object with that name that is drawn last (on top), or a path ending in it.</summary>
+        public static GameObject Find(string name, Func<GameObject, bool> accept = null) =>
+            Hierarchy().Where(g => g.activeInHierarchy && (g.name == name || PathOf(g.transform).EndsWith("/" + name)) && (accept == null || accept(g))).LastOrDefault();
+
+        // ------------------------------------------------------------------ acting
+
+        string Click(string name)
+        {
+            GameObject go = Find(name, g => ExecuteEvents.GetEventHandler<IPointerClickHandler>(g) != null) ?? Find(name);
+            if (go == null) return "no active object named " + name;
+            Input.Press(KeyCode.Mouse0);
+            EventSystem.PointerMove(go);
+            EventSystem.PointerClick(go);
+            Engine.Step();
+            return "";
+        }
+
+        string Type(string rest)
+        {
+            int sp = rest.IndexOf(' ');
+            string name = sp < 0 ? rest : rest.Substring(0, sp);
+            string text = sp < 0 ? "" : rest.Substring(sp + 1);
+            TMP_InputField field = Find(name, g => g.GetComponent<TMP_InputField>() != null)?.GetComponent<TMP_InputField>();
+            if (field == null) return "no active input field named " + name;
+            field.Type(text);
+            Engine.Step();
+            return "";
+        }
+
+        string Pick(string rest)
+        {
+            if (m_openDropdown == null || !m_openDropdown.IsExpanded) return "no open dropdown";
+            m_openDropdown.Pick(int.Parse(rest, CultureInfo.InvariantCulture));
+            Engine.Step();
+            return "";
+        }
+
+        string Word(string text) => "no open document";
+
+        string Call(string rest)
+        {
+            string[] parts = rest.Split(' ', 2);
+            int dot = parts[0].LastIndexOf('.');
+            string typeName = parts[0].Substring(0, dot), method = parts[0].Substring(dot + 1);
+            string argText = parts.Length > 1 ? parts[1] : "";
+            object target = Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Component>())
+                .FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
+            Type type = target?.GetType() ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName) ?? a.GetTypes().FirstOrDefault(t => t.Name == typeName)).FirstOrDefault(t => t != null);
+            if (type == null) return "no type named " + typeName;
+            if (target == null && typeof(ScriptableObject).IsAssignableFrom(type)) target = Resources.Load(type.Name, type);
+            string[] args = argText.Length == 0 ? new string[0] : argText.Split(' ');
+            MethodInfo m = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+                .Where(x => x.Name == method).OrderBy(x => x.GetParameters().Length == args.Length ? 0 : 1).FirstOrDefault();
+            if (m == null) return "no method " + typeName + "." + method;
+            if (target == null && !m.IsStatic) return "no active " + typeName;
+            ParameterInfo[] ps = m.GetParameters();
+            if (ps.Length == 1 && ps[0].ParameterType == typeof(string)) args = new[] { argText };
+            object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+            object result = m.Invoke(m.IsStatic ? null : target, values);
+            Engine.Step();
+            return m.ReturnType == typeof(void) ? "" : "= " + Describe(result);
+        }
+
+        static object Convert(string s, Type t)
+        {
+            if (t == typeof(string)) return s;
+            if (t == typeof(bool)) return bool.Parse(s);
+            if (t.IsEnum) return Enum.Parse(t, s, true);
+            if (typeof(UnityEngine.Object).IsAssignableFrom(t)) return Find(s)?.GetComponent(t);
+            return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+        }
+
+        static string Describe(object o) => o == null ? "null" : o is System.Collections.IEnumerator ? "(coroutine)" : o is string s ? s : o is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : JsonUtility.ToJson(o);
+    }
+}
