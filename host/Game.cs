@@ -132,9 +132,13 @@ namespace Host
             return sb.ToString();
         }
 
-        /// <summary>The active object with that name that is drawn last (on top), or a path ending in it.</summary>
-        public static GameObject Find(string name, Func<GameObject, bool> accept = null) =>
-            Hierarchy().Where(g => g.activeInHierarchy && (g.name == name || PathOf(g.transform).EndsWith("/" + name)) && (accept == null || accept(g))).LastOrDefault();
+        /// <summary>The active object with that name, a path ending in it, or showing that text, drawn last (on top).</summary>
+        public static GameObject Find(string name, Func<GameObject, bool> accept = null)
+        {
+            var active = Hierarchy().Where(g => g.activeInHierarchy && (accept == null || accept(g))).ToList();
+            return active.LastOrDefault(g => g.name == name || PathOf(g.transform).EndsWith("/" + name))
+                ?? active.LastOrDefault(g => (g.GetComponent<TMP_Text>()?.text ?? g.GetComponent<Text>()?.text) == name);
+        }
 
         // ------------------------------------------------------------------ acting
 

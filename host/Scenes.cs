@@ -31,8 +31,14 @@ namespace Host
             SceneManager.Register(settings.mainMenuScene, MainMenu);
             SceneManager.Register(settings.introScene, Intro);
             SceneManager.Register(settings.creditsScene, Credits);
-            foreach (ApartmentSettings.Data apartment in ApartmentSettings.Instance.data)
-                SceneManager.Register(apartment.sceneName, Apartment);
+            for (int i = 0; i < ApartmentSettings.Instance.data.Count; i++)
+            {
+                int index = i;
+                SceneManager.Register(ApartmentSettings.Instance.data[i].sceneName, () => Apartment(index));
+            }
+            foreach (OfficeSettings.OfficeData office in OfficeSettings.Instance.officeData)
+                SceneManager.Register(office.sceneName, Office);
+            RegisterPrefabs();
             Resources.RegisterPrefab("CanvasFader", () => Engine.BuildPrefab("CanvasFader", go =>
             {
                 go.AddComponent<Canvas>();
@@ -130,6 +136,18 @@ namespace Host
                 Engine.FillPending();
 
                 var cp = canvas.GetComponent<CanvasPlayer>();
+                cp.smartWatchUI.gameObject.AddComponent<Animator>();
+                Unset(cp.smartWatchUI.timebar, nameof(UITimeProgress.m_gameplayManager));
+                cp.smartWatchUI.timebar.minTime = "9:0";
+                cp.smartWatchUI.timebar.maxTime = "17:0";
+                cp.smartWatchUI.timebar.interpolation = new List<UITimeProgress.InterpolateData>
+                {
+                    new UITimeProgress.InterpolateData { valuePoint = 0f, color = Color.red },
+                    new UITimeProgress.InterpolateData { valuePoint = 1f, color = Color.green },
+                };
+                cp.bagButton.onClick.AddPersistentListener(cp.inventoryUI, nameof(UIInventory.Show));
+                cp.musicButton.onClick.AddPersistentListener(cp.musicPlayer, nameof(UIMusicPlayer.Show));
+                cp.pauseButton.onClick.AddPersistentListener(cp.pauseUI, nameof(UIPause.Open));
                 foreach (Transform fx in new[] { cp.correctEffect, cp.moodEffect, cp.staminaEffect, cp.tooltipGameplay, cp.tooltipReview, cp.slowmoFX, cp.cardTransform })
                     fx.gameObject.SetActive(false);
                 Button(cp.popupWindow.transform, "okButton", "OK");
@@ -237,11 +255,135 @@ namespace Host
             Button(canvas.transform, "backButton", "Back", On(credits, nameof(UICredit.Back)));
         }
 
+        // ------------------------------------------------------------------ prefabs
+
+        /// <summary>Which component each prefab that the assets name carries (its fields come from its JSON).</summary>
+        static readonly (string path, Type component)[] s_prefabs =
+        {
+            ("Furniture/Bed1", typeof(StaminaFurniture)), ("Furniture/Bed2", typeof(StaminaFurniture)), ("Furniture/Fridge1", typeof(StaminaFurniture)),
+            ("Furniture/Cooker1", typeof(ItemFurniture)), ("Furniture/CoffeMaker1", typeof(ItemFurniture)), ("Furniture/TableSet1", typeof(MoodFurniture)),
+            ("Furniture/TV1", typeof(MoodFurniture)), ("Furniture/Plants1", typeof(MoodFurniture)), ("Furniture/Paintings1", typeof(MoodFurniture)),
+            ("Inventory/Empty", typeof(Inventory)), ("Inventory/Coffee", typeof(InvStamina)), ("Inventory/Noodles", typeof(InvStamina)),
+            ("Inventory/Chocolate", typeof(InvMood)), ("Inventory/Magnifier", typeof(InvMagnifier)), ("Inventory/Hourglass", typeof(InvSlowdown)),
+        };
+
+        static void RegisterPrefabs()
+        {
+            foreach (var (path, component) in s_prefabs)
+                Resources.RegisterPrefab(path, () => Engine.BuildPrefab(path.Substring(path.IndexOf('/') + 1), go =>
+                {
+                    if (typeof(Inventory).IsAssignableFrom(component)) go.AddComponent<Image>();
+                    else { go.AddComponent<SpriteRenderer>(); go.AddComponent<BoxCollider2D>(); }
+                    go.AddComponent(component);
+                }));
+        }
+
+        /// <summary>A reference the scene leaves empty (the code finds it at run time): the loader's filled child goes.</summary>
+        static void Unset(Component owner, string field)
+        {
+            if (Get<Object>(owner, field) is Component c && c.transform.parent == owner.transform) Object.DestroyImmediate(c.gameObject);
+            Set(owner, field, null);
+        }
+
+        static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+
+        static T Get<T>(object target, string field) =>
+            (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
+        /// <summary>The tutorial overlay: one page a step under each type's container, each with a button to go on.</summary>
+        static void TutorialPages(CanvasTutorial tutorial)
+        {
+            tutorial.gameObject.AddComponent<Canvas>();
+            var pages = new (Transform container, string[] texts)[]
+            {
+                (tutorial.office, new[] { "This is your desk. Open a document from the pile.", "Finish the documents before the office closes." }),
+                (tutorial.document, new[] { "Click each wrong word, or pick the right option in each gap." }),
+                (tutorial.lvComplete, new[] { "Your pay depends on how many answers were right." }),
+                (tutorial.bag, new[] { "Items in your bag restore stamina or mood." }),
+                (tutorial.apartment, new[] { "This is home. The evening is yours until you sleep.", "Furniture helps you every night." }),
+                (tutorial.shop, new[] { "Buy items, furniture and music here." }),
+                (tutorial.transport, new[] { "Choose how to get to work. Faster ways cost money." }),
+                (tutorial.battle, new[] { "Answer faster and better than your rival." }),
+            };
+            foreach (var (container, texts) in pages)
+                for (int i = 0; i < texts.Length; i++)
+                {
+                    Transform page = Obj("page" + (i + 1), container).transform;
+                    Label(page, "text", texts[i]);
+                    Button(page, "nextButton", "Next");
+                }
+        }
+
+        /// <summary>The dialog box: portraits, names, text, next button and three option buttons.</summary>
+        static void DialogPanel(UIDialog dialog)
+        {
+            Label(dialog.leftNameObject, "name", "");
+            Label(dialog.rightNameObject, "name", "");
+            Button(dialog.nextButton.transform.parent, dialog.nextButton.name, "Next");
+            dialog.optionButtons = Enumerable.Range(1, 3).Select(i => Button(dialog.transform, "option" + i, null)).ToList();
+            foreach (Button b in dialog.optionButtons) { Label(b.transform, "label", ""); b.gameObject.SetActive(false); }
+            Set(dialog, "m_nextAction", Action(RewiredConsts.Action.Submit));
+            dialog.textSpeed = 60f;
+            dialog.portraitTransitionDuration = 0.2f;
+            dialog.activeColor = Color.white;
+            dialog.inactiveColor = Color.gray;
+            dialog.portraitEase = DG.Tweening.Ease.OutQuad;
+        }
+
         // ------------------------------------------------------------------ apartment
 
-        static void Apartment()
+        static void Apartment(int index)
         {
-            Obj("Apartment", null);
+            Canvas canvas = Canvas("CanvasApartment", typeof(CanvasApartment));
+            Transform c = canvas.transform;
+            var apartment = canvas.GetComponent<CanvasApartment>();
+            apartment.apartmentID = index;
+            apartment.startingNightTime = "19:0";
+            apartment.maxNightTime = "23:30";
+            apartment.morningTime = "7:0";
+            apartment.pauseAction = Action(RewiredConsts.Action.Start);
+            var transport = Add<UITransport>("transportUI", c, false);
+            Add<UIShop>("shopUI", c, false);
+            var dialog = Add<UIDialog>("dialogUI", c, false);
+            Obj("sleepDim", c, typeof(Image), typeof(SleepDim)).SetActive(false);
+            var news = Add<UINews>("newsUI", c, false);
+            var unlock = Add<UIUnlockInventory>("unlockInvUI", c, false);
+            var trivia = Add<UITriviaWindow>("triviaWindow", c, false);
+            Obj("TransportFader", null, typeof(Canvas), typeof(Animator), typeof(TransportFader)).SetActive(false);
+            var furniture = Add<FurnitureManager>("FurnitureManager", null);
+            foreach (Furniture f in Resources.Load<FurnitureAssets>("FurnitureAssets").furnitures)
+                Object.Instantiate(f, furniture.transform).name = f.name;
+            Obj("TriviaFurniture", null, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(TriviaFurniture));
+            Add<Grammarian.Gameplay.Misc.AlarmClock>("AlarmClock", null);
+            Label(c, "apartmentName", ApartmentSettings.Instance.data[index].displayName);
+            Engine.FillPending();
+
+            DialogPanel(dialog);
+            TutorialPages(apartment.tutorialPrefab);
+            Button(transport.workButton.transform.parent, transport.workButton.name, "Go to work");
+            foreach (Transform t in new[] { transport.itemPrefab.selectedTransform, transport.itemPrefab.lockedTransform }) t.gameObject.SetActive(false);
+            Button(transport.itemPrefab.transform, "selectButton", null);
+            Button(news.transform, "closeButton", "OK", On(news, nameof(UINews.Close)));
+            Button(Get<Button>(unlock, "m_okButton").transform.parent, "m_okButton", "OK", On(unlock, nameof(UIUnlockInventory.Next)));
+            Set(unlock, "m_buttonDelay", 0.5f);
+            Set(unlock, "m_inventoryDescription", "You can now buy [item_name] in the shop.");
+            Set(unlock, "m_musicDescription", "You got a [item_name]! Play your music any time.");
+            Button(Get<Button>(trivia, "okButton").transform.parent, "okButton", "OK");
+            var sleepDim = apartment.sleepDim;
+            sleepDim.fadeDuration = 0.5f;
+            sleepDim.stayDuration = 1.5f;
+            var fader = apartment.transportFader;
+            fader.inDuration = 0.5f;
+            fader.loopDuration = 1.5f;
+            fader.outDuration = 0.5f;
+        }
+
+        // ------------------------------------------------------------------ office
+
+        static void Office()
+        {
+            Obj("Office", null);
         }
     }
 }

@@ -71,9 +71,9 @@ public class TimeManager : PersistentObject<TimeManager> {
             m_t = 0f;
             Time = Time.AddMinutes(MinutePerTick);
             if (Time.Day > 1) {
-                // Subtract returns a new value that is not stored, so Time is left unchanged by
-                // this line.
-                Time.Subtract(new TimeSpan(Time.Day-1, 0, 0, 0));
+                // Wraps past midnight back onto the first day, so the clock compares as a time of
+                // day.
+                Time = Time.Subtract(new TimeSpan(Time.Day-1, 0, 0, 0));
             }
 
             

@@ -79,8 +79,8 @@ namespace Grammarian.UI
 
         private void Awake()
         {
-            // Keeps the ID from going negative or past the size of the settings list.
-            apartmentID = Mathf.Clamp(apartmentID, 0, ApartmentSettings.Instance.data.Count);
+            // Keeps the ID from going negative or past the last entry of the settings list.
+            apartmentID = Mathf.Clamp(apartmentID, 0, ApartmentSettings.Instance.data.Count - 1);
             
             m_playerManager = PersistentObject<PlayerManager>.GetActiveObject();
 

@@ -365,7 +365,8 @@ namespace UnityEngine
         {
             GameObject go = (target as GameObject) ?? (target as Component)?.gameObject;
             if (go == null) return;
-            go.transform.root.gameObject.m_scene = SceneManager.DontDestroyOnLoadScene;
+            if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
+            go.m_scene = SceneManager.DontDestroyOnLoadScene;
         }
 
         // ------------------------------------------------------------------ coroutines and invoke

@@ -206,7 +206,9 @@ namespace UnityEngine
                 parent.m_children.Add(root.transform);
                 if (worldPositionStays) root.transform.position = srcRoot.transform.position;
             }
-            if (root.activeInHierarchy) ActivateTree(root);
+            // Inside a scene build the copy is part of the scene: it wakes with the rest of it.
+            if (s_buildDepth > 0) s_buildPending.AddRange(map.Values.OfType<Component>().Where(c => !(c is Transform)));
+            else if (root.activeInHierarchy) ActivateTree(root);
             return (Object)map[original];
         }
 

@@ -224,15 +224,26 @@ namespace UnityEngine.EventSystems
             if (target == s_hovered) return;
             GameObject old = s_hovered;
             s_hovered = target;
+            MouseMessages(old, "OnMouseExit");
             for (Transform t = old != null ? old.transform : null; t != null; t = t.parent)
                 if (target == null || !target.transform.IsChildOf(t)) ExecuteEvents.Execute(t.gameObject, Data(target), ExecuteEvents.pointerExitHandler);
             for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
                 if (old == null || !old.transform.IsChildOf(t)) ExecuteEvents.Execute(t.gameObject, Data(target), ExecuteEvents.pointerEnterHandler);
         });
 
+        /// <summary>Unity's mouse messages to a world object with a collider (OnMouseEnter ... OnMouseUpAsButton).</summary>
+        static void MouseMessages(GameObject target, params string[] messages)
+        {
+            if (target == null || target.GetComponent<Collider2D>() == null) return;
+            foreach (string m in messages)
+                foreach (MonoBehaviour b in target.GetComponents<MonoBehaviour>())
+                    if (b.isActiveAndEnabled || m == "OnMouseExit") Engine.CallMessage(b, m);
+        }
+
         /// <summary>Host: a left click on the object next frame (down, up, click to the handlers in its parents).</summary>
         public static void PointerClick(GameObject target) => s_queue.Add(() =>
         {
+            MouseMessages(target, "OnMouseEnter", "OnMouseOver", "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton");
             PointerEventData d = Data(target);
             GameObject down = ExecuteEvents.ExecuteHierarchy(target, d, ExecuteEvents.pointerDownHandler);
             d.pointerPress = down ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);

@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using Grammarian.Gameplay;
+using Grammarian.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Grammarian.Tests
+{
+    public class ApartmentTests : HostTest
+    {
+        /// <summary>A save at the stage, with every dialog and tutorial already seen unless kept, then Continue.</summary>
+        void ContinueAt(string stage, Action<SavegameData> edit = null, bool keepDialogs = false)
+        {
+            SavegameManager save = SavegameManager.Instance;
+            save.CreateNewDataFromDefault();
+            save.data.currentStage = stage;
+            save.data.unlockedBrief = stage;
+            for (int i = 0; i < save.data.tutorialData.Count; i++) save.data.tutorialData[i] = new SavegameData.TutorialData { tutorialType = save.data.tutorialData[i].tutorialType, isTriggered = true };
+            if (!keepDialogs)
+                for (int i = 0; i < save.data.dialogData.Count; i++) save.data.dialogData[i] = new SavegameData.DialogData { boardName = save.data.dialogData[i].boardName, isTriggered = true };
+            edit?.Invoke(save.data);
+            save.Save();
+            Start();
+            Run("click continueButton", "wait 2");
+        }
+
+        static void Slot(SavegameData d, Furniture.Category category, int level) =>
+            d.furnitureData.slotData[d.furnitureData.slotData.FindIndex(s => s.category == category)] = new SavegameData.FurnitureSlotData { category = category, level = level };
+
+        static string ActiveFurniture() => string.Join(",", Active<FurnitureManager>().GetComponentsInChildren<Furniture>().Select(f => f.name));
+
+        [Fact]
+        public void EveningOpensWithTheStageDialogAndShowsTheSavedFurniture()
+        {
+            ContinueAt("1.2", d => Slot(d, Furniture.Category.TV, 1), keepDialogs: true);
+            Run("wait 2");
+            string screen = Screen();
+            Assert.Contains("dialogUI/leftNameObject/name: Friend", screen);
+            Assert.Contains("dialogUI/dialogText: So, how is the new job?", screen);
+            Assert.Contains("option2/label: I'm tired.", screen);
+            Assert.Equal("CoffeMaker1,TV1", ActiveFurniture());
+
+            Run("click I'm tired.", "wait 1", "click nextButton", "wait 2");
+            Assert.Contains("You got a Music player!", Screen());
+            Assert.True(SavegameManager.Instance.data.dialogData.Single(b => b.boardName == "Evening 1.2").isTriggered);
+            string clock = Active<TimeManager>().time;
+            Run("click m_okButton", "wait 2", "click m_okButton", "wait 2");
+            Assert.Contains("Chocolate", SavegameManager.Instance.data.inventories);
+            Assert.NotEqual(clock, Active<TimeManager>().time);
+        }
+
+        [Fact]
+        public void SleepAppliesFurnitureEffectsAndTheGiveawayOnceItsDaysAreReached()
+        {
+            ContinueAt("1.1", d =>
+            {
+                Slot(d, Furniture.Category.Bed, 1);
+                Slot(d, Furniture.Category.TV, 1);
+                d.stamina = 50;
+                d.mood = 2;
+                d.furnitureData.giveaways[0] = new SavegameData.FurnitureGiveaway { furnitureCategory = Furniture.Category.CoffeMaker, days = 1 };
+            });
+            Run("click sleepButton", "click yesButton");
+            Assert.Equal((70f, 2.5f), (Active<PlayerManager>().stamina, Active<PlayerManager>().mood));
+            Assert.Equal(new[] { "Coffee" }, SavegameManager.Instance.data.inventories);
+            Assert.Equal(0, SavegameManager.Instance.data.furnitureData.giveaways[0].days);
+            Assert.Contains("You received Coffee.", Screen());
+
+            Run("click okButton", "wait 5");
+            Assert.Equal(7, Active<TimeManager>().Time.Hour);
+            Assert.Contains("Rental Bike", Screen());
+        }
+
+        [Fact]
+        public void CommuteChargesItsCostsSetsTheArrivalAndOpensTheOffice()
+        {
+            ContinueAt("1.1", d => { d.stamina = 50; d.mood = 2; });
+            Run("click sleepButton", "click yesButton", "wait 5", "click Rental Bike", "click workButton", "wait 2.5");
+            Assert.Equal((45f, 2.2f, 95), (Active<PlayerManager>().stamina, (float)Math.Round(Active<PlayerManager>().mood, 2), SavegameManager.Instance.data.money));
+            Assert.Equal(TimeManager.ParseTime("9:00"), CanvasGameplay.TransportArrival);
+            Run("wait 3");
+            Assert.StartsWith("scene Office1", Screen());
+        }
+
+        [Fact]
+        public void CommuteWithoutTheFareIsRefused()
+        {
+            ContinueAt("1.1", d => d.money = 2);
+            Run("click sleepButton", "click yesButton", "wait 5", "click Rental Bike", "click workButton");
+            Assert.Contains("You don't have enough money for this.", Screen());
+            Run("wait 3");
+            Assert.StartsWith("scene Apartment1", Screen());
+        }
+    }
+}
