@@ -132,10 +132,13 @@ namespace Host
             return sb.ToString();
         }
 
-        /// <summary>The active object with that name, a path ending in it, or showing that text, drawn last (on top).</summary>
+        /// <summary>The active object with that name, a path ending in it, or showing that text, drawn last (on top); NAME#N is the Nth of that name.</summary>
         public static GameObject Find(string name, Func<GameObject, bool> accept = null)
         {
             var active = Hierarchy().Where(g => g.activeInHierarchy && (accept == null || accept(g))).ToList();
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth))
+                return active.Where(g => g.name == name.Substring(0, hash)).Skip(nth - 1).FirstOrDefault();
             return active.LastOrDefault(g => g.name == name || PathOf(g.transform).EndsWith("/" + name))
                 ?? active.LastOrDefault(g => (g.GetComponent<TMP_Text>()?.text ?? g.GetComponent<Text>()?.text) == name);
         }

@@ -145,6 +145,9 @@ namespace Host
                     new UITimeProgress.InterpolateData { valuePoint = 0f, color = Color.red },
                     new UITimeProgress.InterpolateData { valuePoint = 1f, color = Color.green },
                 };
+                BagPanel(cp.inventoryUI);
+                MusicPanel(cp.musicPlayer);
+                cp.bagButton.onClick.AddPersistentListener(cp.inventoryUI, nameof(UIInventory.Initialize));
                 cp.bagButton.onClick.AddPersistentListener(cp.inventoryUI, nameof(UIInventory.Show));
                 cp.musicButton.onClick.AddPersistentListener(cp.musicPlayer, nameof(UIMusicPlayer.Show));
                 cp.pauseButton.onClick.AddPersistentListener(cp.pauseUI, nameof(UIPause.Open));
@@ -331,6 +334,61 @@ namespace Host
             dialog.portraitEase = DG.Tweening.Ease.OutQuad;
         }
 
+        // ------------------------------------------------------------------ shop, bag and music player
+
+        static void BagPanel(UIInventory bag)
+        {
+            bag.capacity = 4;
+            Label(bag.transform, "title", "Bag");
+            Button(bag.useButton.transform.parent, bag.useButton.name, "Use", On(bag, nameof(UIInventory.UseSelectedInventory)));
+            Button(bag.transform, "closeButton", "Close", On(bag, nameof(UIInventory.Close)));
+            TutorialPages(bag.tutorialPrefab);
+        }
+
+        static void MusicPanel(UIMusicPlayer player)
+        {
+            Label(player.transform, "title", "Music player");
+            Button(player.transform, "musicPlayButton", "Play", On(player, nameof(UIMusicPlayer.Play)));
+            Button(player.transform, "musicPauseButton", "Pause", On(player, nameof(UIMusicPlayer.Pause)));
+            Button(player.transform, "musicNextButton", "Next", On(player, nameof(UIMusicPlayer.Next)));
+            Button(player.transform, "musicPreviousButton", "Previous", On(player, nameof(UIMusicPlayer.Previous)));
+            Button(player.transform, "musicCloseButton", "Close", On(player, nameof(UIMusicPlayer.Close)));
+        }
+
+        /// <summary>An item entry of the shop: cost, icon and the locked, sold and selected overlays.</summary>
+        static void ShopItem(InventoryItem item)
+        {
+            Label(item.lockedTransform, "text", "Locked");
+            Label(item.soldTransform, "text", "Sold out");
+            foreach (Transform t in new[] { item.lockedTransform, item.soldTransform, item.selectedTransform }) t.gameObject.SetActive(false);
+        }
+
+        static void ShopPanels(UIShop shop, Transform canvas)
+        {
+            UIShopInventory items = shop.inventoryShop;
+            items.maxItems = 6;
+            items.discountPattern = new List<int> { 10, 20, 30 };
+            Label(shop.mainShop, "title", "Shop");
+            Button(shop.mainShop, "itemsButton", "Items", On(shop, nameof(UIShop.OpenInventoryShop)));
+            Button(shop.mainShop, "apartmentsButton", "Apartments", On(shop, nameof(UIShop.OpenApartmentShop)));
+            Button(shop.transform, "backButton", "Back", On(shop, nameof(UIShop.Back)));
+            foreach (InventoryItem item in new InventoryItem[] { items.consumablePrefab, items.furniturePrefab, items.musicPrefab, items.discountConsumable, items.discountFurniture, items.discountMusic })
+                ShopItem(item);
+            foreach (InventoryItem discount in new InventoryItem[] { items.discountConsumable, items.discountFurniture, items.discountMusic })
+            {
+                foreach (string child in new[] { "Sale", "Name", "Type" }) Label(discount.transform, child, "");
+                Label(Obj("Button Buy", discount.transform).transform, "Full Price", "");
+            }
+            Button(items.purchaseButton.transform.parent, items.purchaseButton.name, "Buy", On(items, nameof(UIShopInventory.RequestToBuy)));
+            foreach (Transform t in new[] { items.lockedTxt.transform, items.soldTxt.transform }) t.gameObject.SetActive(false);
+            for (int i = 0; i < ApartmentSettings.Instance.data.Count; i++)
+            {
+                var apartment = Add<ApartmentItem>("apartment" + (i + 1), shop.apartmentShop.transform);
+                apartment.apartmentID = i;
+            }
+            TutorialPages(canvas.GetComponent<CanvasApartment>().tutorialPrefab);
+        }
+
         // ------------------------------------------------------------------ apartment
 
         static void Apartment(int index)
@@ -360,7 +418,7 @@ namespace Host
             Engine.FillPending();
 
             DialogPanel(dialog);
-            TutorialPages(apartment.tutorialPrefab);
+            ShopPanels(apartment.shopUI, c);
             Button(transport.workButton.transform.parent, transport.workButton.name, "Go to work");
             foreach (Transform t in new[] { transport.itemPrefab.selectedTransform, transport.itemPrefab.lockedTransform }) t.gameObject.SetActive(false);
             Button(transport.itemPrefab.transform, "selectButton", null);

@@ -71,6 +71,7 @@ namespace Grammarian.UI
                 SavegameManager.Instance.data.apartmentIndex = m_selectedItem.apartmentID;
                 SavegameManager.Instance.data.reminderTriggers.hasUpgradedApartment = true;
                 SavegameManager.Instance.Save();
+                Gameplay.FurnitureManager.JustMoveIn = true;
 
                 // The shop closes first so it resumes the clock before the fade begins.
                 FindObjectOfType<CanvasApartment>().shopUI.Close();

@@ -9,27 +9,6 @@ namespace Grammarian.Tests
 {
     public class ApartmentTests : HostTest
     {
-        /// <summary>A save at the stage, with every dialog and tutorial already seen unless kept, then Continue.</summary>
-        void ContinueAt(string stage, Action<SavegameData> edit = null, bool keepDialogs = false)
-        {
-            SavegameManager save = SavegameManager.Instance;
-            save.CreateNewDataFromDefault();
-            save.data.currentStage = stage;
-            save.data.unlockedBrief = stage;
-            for (int i = 0; i < save.data.tutorialData.Count; i++) save.data.tutorialData[i] = new SavegameData.TutorialData { tutorialType = save.data.tutorialData[i].tutorialType, isTriggered = true };
-            if (!keepDialogs)
-                for (int i = 0; i < save.data.dialogData.Count; i++) save.data.dialogData[i] = new SavegameData.DialogData { boardName = save.data.dialogData[i].boardName, isTriggered = true };
-            edit?.Invoke(save.data);
-            save.Save();
-            Start();
-            Run("click continueButton", "wait 2");
-        }
-
-        static void Slot(SavegameData d, Furniture.Category category, int level) =>
-            d.furnitureData.slotData[d.furnitureData.slotData.FindIndex(s => s.category == category)] = new SavegameData.FurnitureSlotData { category = category, level = level };
-
-        static string ActiveFurniture() => string.Join(",", Active<FurnitureManager>().GetComponentsInChildren<Furniture>().Select(f => f.name));
-
         [Fact]
         public void EveningOpensWithTheStageDialogAndShowsTheSavedFurniture()
         {
@@ -65,7 +44,7 @@ namespace Grammarian.Tests
             Assert.Equal((70f, 2.5f), (Active<PlayerManager>().stamina, Active<PlayerManager>().mood));
             Assert.Equal(new[] { "Coffee" }, SavegameManager.Instance.data.inventories);
             Assert.Equal(0, SavegameManager.Instance.data.furnitureData.giveaways[0].days);
-            Assert.Contains("You received Coffee.", Screen());
+            Assert.Contains("Your Drip coffee maker gave you Coffee.", Screen());
 
             Run("click okButton", "wait 5");
             Assert.Equal(7, Active<TimeManager>().Time.Hour);

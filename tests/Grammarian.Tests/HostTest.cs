@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Grammarian.Gameplay;
 using Host;
 using UnityEngine;
 
@@ -31,6 +32,27 @@ namespace Grammarian.Tests
         protected static T Active<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
         protected SavegameData SavedGame() => JsonUtility.FromJson<SavegameData>(File.ReadAllText(Path.Combine(DataDir, "savegame.json")));
+
+        /// <summary>A save at the stage, with every dialog and tutorial already seen unless kept, then Continue.</summary>
+        protected void ContinueAt(string stage, Action<SavegameData> edit = null, bool keepDialogs = false)
+        {
+            SavegameManager save = SavegameManager.Instance;
+            save.CreateNewDataFromDefault();
+            save.data.currentStage = stage;
+            save.data.unlockedBrief = stage;
+            for (int i = 0; i < save.data.tutorialData.Count; i++) save.data.tutorialData[i] = new SavegameData.TutorialData { tutorialType = save.data.tutorialData[i].tutorialType, isTriggered = true };
+            if (!keepDialogs)
+                for (int i = 0; i < save.data.dialogData.Count; i++) save.data.dialogData[i] = new SavegameData.DialogData { boardName = save.data.dialogData[i].boardName, isTriggered = true };
+            edit?.Invoke(save.data);
+            save.Save();
+            Start();
+            Run("click continueButton", "wait 2");
+        }
+
+        protected static void Slot(SavegameData d, Furniture.Category category, int level) =>
+            d.furnitureData.slotData[d.furnitureData.slotData.FindIndex(s => s.category == category)] = new SavegameData.FurnitureSlotData { category = category, level = level };
+
+        protected static string ActiveFurniture() => string.Join(",", Active<FurnitureManager>().GetComponentsInChildren<Furniture>().Select(f => f.name));
 
         public void Dispose()
         {

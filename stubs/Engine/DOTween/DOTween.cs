@@ -189,6 +189,7 @@ namespace DG.Tweening
                     continue;
                 }
                 Tween tw = item.tween;
+                if (tw == null) continue;
                 float local = t - item.at;
                 if (local < 0 && !tw.m_started) continue;
                 if (!tw.m_started) { tw.m_started = true; tw.Startup(); tw.Fire(tw.onStart); }
