@@ -36,8 +36,39 @@ namespace Host
             m_editor = editor;
         }
 
+        static List<(FieldInfo field, object value)> s_statics;
+
+        /// <summary>
+        /// A start is a new program: the game's static fields go back to what they held before any
+        /// game code ran (read once, the first time, and copied anew each start).
+        /// </summary>
+        static void FreshStatics()
+        {
+            if (s_statics == null)
+            {
+                s_statics = new List<(FieldInfo, object)>();
+                foreach (Type t in typeof(SavegameManager).Assembly.GetTypes())
+                {
+                    if (t.IsGenericTypeDefinition || t.Name.Contains("<")) continue;
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsLiteral && !f.IsInitOnly) s_statics.Add((f, Copy(f.GetValue(null))));
+                }
+            }
+            foreach (var (field, value) in s_statics) field.SetValue(null, Copy(value));
+        }
+
+        static object Copy(object value)
+        {
+            if (!(value is System.Collections.IDictionary d)) return Engine.CloneValue(value, new Dictionary<object, object>());
+            var copy = (System.Collections.IDictionary)Activator.CreateInstance(value.GetType());
+            foreach (System.Collections.DictionaryEntry e in d) copy[e.Key] = e.Value;
+            return copy;
+        }
+
         public void Boot()
         {
+            FreshStatics();
             Engine.Reset();
             Directory.CreateDirectory(m_dataDir);
             Application.persistentDataPath = m_dataDir;
@@ -81,6 +112,7 @@ namespace Host
                     case "type": return Type(rest);
                     case "word": return Word(rest);
                     case "pick": return Pick(rest);
+                    case "drag": return Drag(rest);
                     case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Engine.Step(); return "";
                     case "action":
                         if (!ReInput.Press(0, rest)) return "no action named " + rest;
@@ -176,7 +208,66 @@ namespace Host
             return "";
         }
 
-        string Word(string text) => "no open document";
+        /// <summary>Screen point of a world point as the canvas that shows it sees it (overlay canvases draw in screen space).</summary>
+        static Vector2 ToScreen(Transform t, Vector3 world)
+        {
+            Canvas canvas = t.GetComponentInParent<Canvas>();
+            Camera cam = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? (canvas.worldCamera ?? Camera.main) : null;
+            return cam != null ? (Vector2)cam.WorldToScreenPoint(world) : (Vector2)world;
+        }
+
+        /// <summary>Points at the first word of the open document that reads TEXT (its interactable text), then clicks it.</summary>
+        string Word(string text)
+        {
+            var texts = Hierarchy().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Grammarian.UI.InteractableText>())
+                .Where(i => i != null && i.isActiveAndEnabled).ToList();
+            foreach (Grammarian.UI.InteractableText target in texts)
+            {
+                TMP_Text tmp = target.GetComponent<TMP_Text>();
+                TMP_TextInfo info = tmp.textInfo;
+                int w = Enumerable.Range(0, info.wordCount).FirstOrDefault(i => info.wordInfo[i].characterCount > 0 && info.wordInfo[i].GetWord() == text, -1);
+                if (w < 0) continue;
+                TMP_WordInfo word = info.wordInfo[w];
+                TMP_CharacterInfo first = info.characterInfo[word.firstCharacterIndex], last = info.characterInfo[word.lastCharacterIndex];
+                Vector3 local = (first.bottomLeft + last.topRight) * 0.5f;
+                Input.mousePosition = ToScreen(tmp.transform, tmp.rectTransform.TransformPoint(local));
+                EventSystem.PointerMove(target.gameObject);
+                Engine.Step();
+                Input.Press(KeyCode.Mouse0);
+                EventSystem.PointerClick(target.gameObject);
+                Engine.Step();
+                return "";
+            }
+            return texts.Count == 0 ? "no open document" : "no word " + text + " in the open document";
+        }
+
+        /// <summary>Presses on the object, drags it by (DX, DY) screen pixels over a few frames and lets go.</summary>
+        string Drag(string rest)
+        {
+            string[] p = rest.Split(' ');
+            string name = string.Join(" ", p.Take(p.Length - 2));
+            GameObject go = Find(name, g => ExecuteEvents.GetEventHandler<IDragHandler>(g) != null);
+            if (go == null) return "no active draggable object named " + name;
+            Vector2 delta = new Vector2(float.Parse(p[p.Length - 2], CultureInfo.InvariantCulture), float.Parse(p[p.Length - 1], CultureInfo.InvariantCulture));
+            Vector2 start = ToScreen(go.transform, go.transform.position);
+            Input.mousePosition = start;
+            Input.Hold(KeyCode.Mouse0, true);
+            EventSystem.PointerMove(go);
+            EventSystem.PointerDown(go);
+            Engine.Step();
+            const int steps = 10;
+            for (int i = 1; i <= steps; i++)
+            {
+                Input.mousePosition = start + delta * i / steps;
+                Engine.Step();
+                EventSystem.PointerDrag(go, delta / steps);
+            }
+            Engine.Step();
+            Input.Hold(KeyCode.Mouse0, false);
+            EventSystem.PointerUp(go);
+            Engine.Run(0.1f);
+            return "";
+        }
 
         string Call(string rest)
         {

@@ -439,9 +439,161 @@ namespace Host
 
         // ------------------------------------------------------------------ office
 
+        /// <summary>A document prefab: a world-space canvas with a collider that drags on the desk, the text in a scroll view with its highlight layers.</summary>
+        static T DocumentPrefab<T>(string name, UIDocument.UIType uiType) where T : UIDocument
+        {
+            T doc = null;
+            Engine.BuildPrefab(name, go =>
+            {
+                go.layer = LayerMask.NameToLayer("UI");
+                go.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+                go.AddComponent<GraphicRaycaster>();
+                go.AddComponent<BoxCollider2D>().size = new Vector2(90, 120);
+                go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+                go.AddComponent<DraggableUI>();
+                doc = go.AddComponent<T>();
+                go.AddComponent<HintManager>();
+                var hover = go.AddComponent<HoverHighlight2>();
+                doc.uiType = uiType;
+                ((RectTransform)go.transform).sizeDelta = new Vector2(1000, 800);
+                doc.scrollRect = Add<ScrollRect>("scrollRect", go.transform);
+                GameObject text = Obj("tmpText", doc.scrollRect.transform, typeof(TextMeshProUGUI), typeof(InteractableText), typeof(HighlightManager));
+                ((RectTransform)text.transform).sizeDelta = new Vector2(900, 600);
+                doc.scrollRect.content = (RectTransform)text.transform;
+                doc.tmpText = text.GetComponent<TMP_Text>();
+                doc.tmpText.fontSize = 28;
+                doc.highlightManager = text.GetComponent<HighlightManager>();
+                go.GetComponent<HintManager>().hintHighlight = Add<HighlightManager>("hintHighlight", text.transform);
+                hover.highlight = Add<HighlightManager>("hoverHighlight", text.transform);
+                hover.targetText = text.GetComponent<InteractableText>();
+                Set(hover, "m_playerID", RewiredConsts.Player.Player0);
+                Set(hover, "m_leftAction", RewiredConsts.Action.Document_Left);
+                Set(hover, "m_rightAction", RewiredConsts.Action.Document_Right);
+                Set(hover, "m_upAction", RewiredConsts.Action.Document_Up);
+                Set(hover, "m_downAction", RewiredConsts.Action.Document_Down);
+                if (doc is UIDocumentCT ct) ct.dropdown = DropdownCT(go.transform);
+                Engine.FillPending();
+                if (!(doc is UIDocumentCT)) Unset(hover, nameof(HoverHighlight2.m_dropdown));
+                Label(doc.briefingButton.transform, "label", "Rules");
+            });
+            return doc;
+        }
+
+        /// <summary>The CT dropdown: a DropdownCT2 that follows the text, with its template list (a scroll view whose content lays out the items).</summary>
+        static DropdownCT2 DropdownCT(Transform parent)
+        {
+            GameObject go = Obj("dropdown", parent, typeof(DropdownCT2), typeof(FollowObject));
+            var dropdown = go.GetComponent<DropdownCT2>();
+            dropdown.captionText = Add<TextMeshProUGUI>("caption", go.transform);
+            var template = Add<ScrollRect>("Template", go.transform, false);
+            template.content = Add<RectTransform>("content", template.transform);
+            template.content.gameObject.AddComponent<VerticalLayoutGroup>().spacing = 4;
+            dropdown.template = (RectTransform)template.transform;
+            dropdown.itemTemplate = Add<RectTransform>("item", template.content);
+            dropdown.itemText = Add<TextMeshProUGUI>("itemLabel", dropdown.itemTemplate);
+            dropdown.targetSortingOrder = 100;
+            go.SetActive(false);
+            return dropdown;
+        }
+
+        /// <summary>A review document: the text with right and wrong highlights, the leaderboard rank and the page buttons.</summary>
+        static T ReviewPrefab<T>(string name) where T : UIReviewDocument
+        {
+            T review = null;
+            Engine.BuildPrefab(name, go =>
+            {
+                go.AddComponent<Canvas>();
+                review = go.AddComponent<T>();
+                review.scrollRect = Add<ScrollRect>("scrollRect", go.transform);
+                GameObject text = Obj("tmpText", review.scrollRect.transform, typeof(TextMeshProUGUI), typeof(InteractableText));
+                ((RectTransform)text.transform).sizeDelta = new Vector2(900, 600);
+                review.tmpText = text.GetComponent<TMP_Text>();
+                review.rightHighlight = Add<HighlightManager>("rightHighlight", text.transform);
+                review.wrongHighlight = Add<HighlightManager>("wrongHighlight", text.transform);
+                Add<UIReviewLeaderboard>("leaderboard", go.transform);
+                Engine.FillPending();
+                Button(review.prevButton.transform.parent, review.prevButton.name, "Previous");
+                Button(review.nextButton.transform.parent, review.nextButton.name, "Next");
+                Button(review.briefingButton.transform.parent, review.briefingButton.name, "Rules");
+                Button(review.reportButton.transform.parent, review.reportButton.name, "Report a mistake");
+            });
+            return review;
+        }
+
+        /// <summary>The rule book: topic and subtopic buttons in an index, a page view and the scroll bars it resets.</summary>
+        static void BriefingPanel(UIBriefing briefing)
+        {
+            Label(briefing.topicIndexPrefab.transform, "label", "");
+            Label(briefing.subtopicIndexPrefab.transform, "label", "");
+            briefing.pageviewScroll.verticalScrollbar = Add<Scrollbar>("scrollbar", briefing.pageviewScroll.transform);
+            briefing.indexScroll.verticalScrollbar = Add<Scrollbar>("scrollbar", briefing.indexScroll.transform);
+            Button(briefing.closeButton.transform.parent, briefing.closeButton.name, "Close");
+        }
+
         static void Office()
         {
-            Obj("Office", null);
+            // Prefabs first: they fill their own fields before the scene's objects exist.
+            var ftw = new[] { UIDocument.UIType.Normal, UIDocument.UIType.Story, UIDocument.UIType.Consequential }.Select(t => DocumentPrefab<UIDocumentFTW>("document FTW " + t, t)).ToArray();
+            var ct = new[] { UIDocument.UIType.Normal, UIDocument.UIType.Story, UIDocument.UIType.Consequential }.Select(t => DocumentPrefab<UIDocumentCT>("document CT " + t, t)).ToArray();
+            var reviewFtw = new[] { 0, 1, 2 }.Select(i => ReviewPrefab<UIReviewDocumentFTW>("review FTW")).ToArray();
+            var reviewCt = new[] { 0, 1, 2 }.Select(i => ReviewPrefab<UIReviewDocumentCT>("review CT")).ToArray();
+            var battleFader = Engine.BuildPrefab("battleFader", go => { go.AddComponent<Canvas>(); go.AddComponent<Animator>(); go.AddComponent<Grammarian.Battle.UI.FaderBeginBattle>(); });
+
+            Canvas canvas = Canvas("CanvasGameplay", typeof(CanvasGameplay), typeof(ComboManager));
+            Transform c = canvas.transform;
+            var gameplay = canvas.GetComponent<CanvasGameplay>();
+            (gameplay.normalFTWPrefab, gameplay.storyFTWPrefab, gameplay.consequentialFTWPrefab) = (ftw[0], ftw[1], ftw[2]);
+            (gameplay.normalCTPrefab, gameplay.storyCTPrefab, gameplay.consequentialCTPrefab) = (ct[0], ct[1], ct[2]);
+            gameplay.useStageSaveData = true;
+            gameplay.useArrivalTime = true;
+            gameplay.startingTime = "9:0";
+            gameplay.endingTime = "17:0";
+            gameplay.pauseAction = Action(RewiredConsts.Action.Start);
+            Add<UIBriefing>("briefingUI", c, false);
+            var dim = Add<UIDim>("dimUI", c, false);
+            var dialog = Add<UIDialog>("dialogUI", c, false);
+            var procrastination = Add<UIProcrastination>("procrastinationUI", c, false);
+            Obj("sleepDim", c, typeof(Image), typeof(SleepDim)).SetActive(false);
+            Obj("docDeskPos", c).transform.localPosition = new Vector3(-300, -300, 0);
+            Obj("docUIPos", c);
+            Add<UICombo>("comboUI", c);
+            Label(c, "officeName", OfficeSettings.Instance.GetDisplayName(SavegameManager.Instance.data.currentStage));
+            Obj("BriefingObject", null, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BriefingObject));
+            GameObject tray = Obj("DocumentTray", null, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(DocumentTray));
+            tray.transform.position = new Vector3(400, -300, 0);
+            tray.GetComponent<BoxCollider2D>().size = new Vector2(150, 150);
+            tray.GetComponent<BoxCollider2D>().isTrigger = true;
+
+            Canvas lvCanvas = Canvas("CanvasLvComplete", typeof(CanvasLvComplete), typeof(RuntimeLeaderboardAPI));
+            var lv = lvCanvas.GetComponent<CanvasLvComplete>();
+            lv.battleFader = battleFader.GetComponent<Grammarian.Battle.UI.FaderBeginBattle>();
+            var score = Add<UIScore>("scoreUI", lvCanvas.transform);
+            score.passGradeSuccessText = Add<TextMeshProUGUI>("passGradeSuccessText", Obj("passedRow", score.transform).transform);
+            score.passGradeFailedText = Add<TextMeshProUGUI>("passGradeFailedText", Obj("failedRow", score.transform).transform);
+            var review = Add<UIReview>("reviewUI", lvCanvas.transform);
+            (review.normalFTWPrefab, review.storyFTWPrefab, review.consequentialFTWPrefab) = (reviewFtw[0], reviewFtw[1], reviewFtw[2]);
+            (review.normalCTPrefab, review.storyCTPrefab, review.consequentialCTPrefab) = (reviewCt[0], reviewCt[1], reviewCt[2]);
+            review.briefingUI = Add<UIBriefing>("reviewBriefingUI", review.transform, false);
+            review.reviewDim = Add<UIDim>("reviewDim", review.transform);
+            review.briefingDim = Add<UIDim>("briefingDim", review.transform, false);
+            Engine.FillPending();
+
+            DialogPanel(dialog);
+            TutorialPages(gameplay.tutorialPrefab);
+            BriefingPanel(gameplay.briefingUI);
+            BriefingPanel(review.briefingUI);
+            gameplay.buttonGuide.gameObject.SetActive(false);
+            Button(procrastination.okButton.transform.parent, procrastination.okButton.name, "Back to work");
+            Label(Obj("title", score.transform).transform, "text", "Today's score");
+            Button(score.transform, "reviewButton", "Review", On(lv, nameof(CanvasLvComplete.SetModeToReview)));
+            Button(score.transform, "homeButton", "Go home", On(lv, nameof(CanvasLvComplete.GoHome)));
+            Button(review.transform, "scoreButton", "Score", On(lv, nameof(CanvasLvComplete.SetModeToScore)));
+            review.reviewDim.onBack.AddPersistentListener(lv, nameof(CanvasLvComplete.SetModeToScore));
+            review.briefingDim.onBack.AddPersistentListener(review, nameof(UIReview.CloseBriefing));
+            review.feedbackUI.gameObject.SetActive(false);
+            var sleepDim = gameplay.sleepDim;
+            sleepDim.fadeDuration = 0.5f;
+            sleepDim.stayDuration = 1.5f;
         }
     }
 }

@@ -74,7 +74,9 @@ public class ComboManager : MonoBehaviour {
 
 
     protected void Update() {
-        // Only the brute window is ticked here; the combo timer is not advanced by this loop.
+        // Ticks the combo timer, which ends a streak once its cooldown runs out, and the brute
+        // window.
+        ComboUpdate();
         BruteUpdate();
     }
 

@@ -603,6 +603,14 @@ namespace TMPro
                 m_list.name = "Dropdown List";
                 m_list.transform.SetParent(template.parent, false);
                 m_list.SetActive(true);
+                // One labelled item per option, as TextMeshPro lays them out in the list's content.
+                Transform content = m_list.GetComponent<ScrollRect>()?.content ?? m_list.transform;
+                for (int i = 0; i < m_options.Count; i++)
+                {
+                    var item = new GameObject("Item " + i + ": " + m_options[i].text);
+                    item.transform.SetParent(content, false);
+                    item.AddComponent<TextMeshProUGUI>().text = m_options[i].text;
+                }
             }
             m_shown = true;
             OnShown?.Invoke(this);

@@ -357,9 +357,15 @@ namespace UnityEngine
         public int value;
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-        public static int GetMask(params string[] names) => names.Length == 0 ? 0 : -1;
-        public static int NameToLayer(string name) => 0;
-        public static string LayerToName(int layer) => "Default";
+        static readonly List<string> s_layers = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
+        public static int NameToLayer(string name)
+        {
+            int i = s_layers.IndexOf(name);
+            if (i < 0 && !string.IsNullOrEmpty(name)) { s_layers.Add(name); i = s_layers.Count - 1; }
+            return i;
+        }
+        public static string LayerToName(int layer) => layer >= 0 && layer < s_layers.Count ? s_layers[layer] : "";
+        public static int GetMask(params string[] names) => names.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | (1 << l));
     }
 
     public class Collider2D : Behaviour
@@ -376,7 +382,8 @@ namespace UnityEngine
             Bounds b = bounds;
             const int steps = 32;
             float d = float.IsInfinity(distance) ? 0 : distance;
-            var others = Object.FindObjectsOfType<Collider2D>().Where(c => c != this && c.isActiveAndEnabled && (filter.useTriggers || !c.isTrigger)).ToList();
+            var others = Object.FindObjectsOfType<Collider2D>().Where(c => c != this && c.isActiveAndEnabled && (filter.useTriggers || !c.isTrigger)
+                && (!filter.useLayerMask || (filter.layerMask.value & (1 << c.gameObject.layer)) != 0)).ToList();
             Vector3 last = b.center;
             for (int i = 1; i <= steps; i++)
             {
@@ -444,9 +451,48 @@ namespace UnityEngine
         public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
     }
 
-    /// <summary>2D queries answered from the colliders' bounds (a ray at a point finds what covers that point).</summary>
+    /// <summary>2D queries answered from the colliders' bounds (a ray at a point finds what covers that point); trigger messages from overlaps.</summary>
     public static class Physics2D
     {
+        static HashSet<(Collider2D, Collider2D)> s_touching = new HashSet<(Collider2D, Collider2D)>();
+
+        static bool Overlap(Bounds a, Bounds b) => a.min.x < b.max.x && a.max.x > b.min.x && a.min.y < b.max.y && a.max.y > b.min.y;
+
+        static void Send(Collider2D to, string message, Collider2D other)
+        {
+            if (!Object.Alive(to)) return;
+            foreach (MonoBehaviour b in to.GetComponents<MonoBehaviour>())
+                if (b.isActiveAndEnabled) Engine.CallMessage(b, message, other);
+        }
+
+        /// <summary>After each fixed step: pairs where one is a trigger and one has a rigidbody get OnTriggerEnter2D/Stay2D/Exit2D.</summary>
+        internal static void Simulate()
+        {
+            var cols = Object.FindObjectsOfType<Collider2D>().Where(c => c.isActiveAndEnabled).ToList();
+            var now = new HashSet<(Collider2D, Collider2D)>();
+            for (int i = 0; i < cols.Count; i++)
+                for (int j = i + 1; j < cols.Count; j++)
+                {
+                    Collider2D a = cols[i], b = cols[j];
+                    if (!(a.isTrigger || b.isTrigger) || (a.attachedRigidbody == null && b.attachedRigidbody == null)) continue;
+                    if (Overlap(a.bounds, b.bounds)) now.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
+                }
+            foreach (var (a, b) in now)
+            {
+                string m = s_touching.Contains((a, b)) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
+                Send(a, m, b);
+                Send(b, m, a);
+            }
+            foreach (var (a, b) in s_touching.Where(p => !now.Contains(p)).ToList())
+            {
+                Send(a, "OnTriggerExit2D", b);
+                Send(b, "OnTriggerExit2D", a);
+            }
+            s_touching = now;
+        }
+
+        static Physics2D() { Engine.ResetHooks += () => s_touching.Clear(); }
+
         static IEnumerable<Collider2D> At(Vector2 p) => Object.FindObjectsOfType<Collider2D>().Where(c => c.isActiveAndEnabled && c.OverlapPoint(p))
             .OrderByDescending(c => c.GetComponentInParent<Canvas>(true)?.sortingOrder ?? 0);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => Raycast(origin, direction, Mathf.Infinity);

@@ -165,9 +165,18 @@ namespace UnityEngine
             public override object ReadJson(JsonReader reader, Type t, object existing, JsonSerializer serializer)
             {
                 JToken token = JToken.Load(reader);
-                if (token.Type == JTokenType.String) return Resources.Load((string)token, t);
-                return existing;
+                if (token.Type != JTokenType.String) return existing;
+                Object found = Resources.Load((string)token, t);
+                if (found != null || !IsArt(t)) return found;
+                // Missing art (a sprite, texture, material or font) is a blank placeholder named after its path.
+                var blank = (Object)Engine.New(t);
+                blank.name = (string)token;
+                Engine.Register(blank);
+                return blank;
             }
+
+            static bool IsArt(Type t) => typeof(Sprite).IsAssignableFrom(t) || typeof(Texture).IsAssignableFrom(t) || typeof(Material).IsAssignableFrom(t)
+                || typeof(Font).IsAssignableFrom(t) || typeof(TMPro.TMP_FontAsset).IsAssignableFrom(t);
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {

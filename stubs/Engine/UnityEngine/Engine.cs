@@ -521,7 +521,7 @@ namespace UnityEngine
             Time.BeginFrame();
             RunStarts();
             Time.s_inFixedStep = true;
-            while (Time.ConsumeFixedStep()) RunMessage("FixedUpdate");
+            while (Time.ConsumeFixedStep()) { RunMessage("FixedUpdate"); Physics2D.Simulate(); }
             Time.s_inFixedStep = false;
             Input.BeginFrame();
             OnBeforeUpdate?.Invoke();

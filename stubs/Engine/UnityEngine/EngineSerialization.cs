@@ -267,7 +267,7 @@ namespace UnityEngine
             }
         }
 
-        internal static object CloneValue(object v, Dictionary<object, object> map)
+        public static object CloneValue(object v, Dictionary<object, object> map)
         {
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out object m) ? m : o;

@@ -255,16 +255,30 @@ namespace UnityEngine.EventSystems
             if (click != null && (d.pointerPress == click || down == null)) ExecuteEvents.Execute(click, d, ExecuteEvents.pointerClickHandler);
         });
 
-        /// <summary>Host: a drag of the object by the given screen offset next frame.</summary>
+        /// <summary>Host: the left button goes down on the object next frame (a drag or a later up follows).</summary>
+        public static void PointerDown(GameObject target) => s_queue.Add(() =>
+        {
+            MouseMessages(target, "OnMouseDown");
+            ExecuteEvents.ExecuteHierarchy(target, Data(target), ExecuteEvents.pointerDownHandler);
+        });
+
+        /// <summary>Host: the left button comes up on the object next frame (no click: it ends a drag).</summary>
+        public static void PointerUp(GameObject target) => s_queue.Add(() =>
+        {
+            MouseMessages(target, "OnMouseUp");
+            PointerEventData d = Data(target);
+            ExecuteEvents.Execute(ExecuteEvents.GetEventHandler<IEndDragHandler>(target), d, ExecuteEvents.endDragHandler);
+            ExecuteEvents.ExecuteHierarchy(target, d, ExecuteEvents.pointerUpHandler);
+        });
+
+        /// <summary>Host: a drag step of the object (the pointer moved by delta) next frame.</summary>
         public static void PointerDrag(GameObject target, Vector2 delta) => s_queue.Add(() =>
         {
+            MouseMessages(target, "OnMouseDrag");
             PointerEventData d = Data(target);
             d.dragging = true;
             d.delta = delta;
-            GameObject drag = ExecuteEvents.ExecuteHierarchy(target, d, ExecuteEvents.beginDragHandler) ?? ExecuteEvents.GetEventHandler<IDragHandler>(target);
-            d.position += delta;
-            ExecuteEvents.Execute(drag, d, ExecuteEvents.dragHandler);
-            ExecuteEvents.Execute(drag, d, ExecuteEvents.endDragHandler);
+            ExecuteEvents.Execute(ExecuteEvents.GetEventHandler<IDragHandler>(target), d, ExecuteEvents.dragHandler);
         });
 
         /// <summary>Host: a submit on the object next frame.</summary>
