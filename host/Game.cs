@@ -171,7 +171,7 @@ namespace Host
             int hash = name.LastIndexOf('#');
             if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth))
                 return active.Where(g => g.name == name.Substring(0, hash)).Skip(nth - 1).FirstOrDefault();
-            return active.LastOrDefault(g => g.name == name || PathOf(g.transform).EndsWith("/" + name))
+            return active.LastOrDefault(g => g.name == name || ("/" + PathOf(g.transform)).EndsWith("/" + name))
                 ?? active.LastOrDefault(g => (g.GetComponent<TMP_Text>()?.text ?? g.GetComponent<Text>()?.text) == name);
         }
 
@@ -216,11 +216,13 @@ namespace Host
             return cam != null ? (Vector2)cam.WorldToScreenPoint(world) : (Vector2)world;
         }
 
-        /// <summary>Points at the first word of the open document that reads TEXT (its interactable text), then clicks it.</summary>
+        /// <summary>Points at the first word that reads TEXT in the open document (the interactable text nearest the screen's centre), then clicks it.</summary>
         string Word(string text)
         {
+            Vector2 centre = new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
             var texts = Hierarchy().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Grammarian.UI.InteractableText>())
-                .Where(i => i != null && i.isActiveAndEnabled).ToList();
+                .Where(i => i != null && i.isActiveAndEnabled)
+                .OrderBy(i => Vector2.Distance(ToScreen(i.transform, ((RectTransform)i.transform).TransformPoint(((RectTransform)i.transform).rect.center)), centre)).ToList();
             foreach (Grammarian.UI.InteractableText target in texts)
             {
                 TMP_Text tmp = target.GetComponent<TMP_Text>();

@@ -31,6 +31,7 @@ namespace Host
             SceneManager.Register(settings.mainMenuScene, MainMenu);
             SceneManager.Register(settings.introScene, Intro);
             SceneManager.Register(settings.creditsScene, Credits);
+            SceneManager.Register(settings.battleScene, Battle);
             for (int i = 0; i < ApartmentSettings.Instance.data.Count; i++)
             {
                 int index = i;
@@ -89,6 +90,14 @@ namespace Host
             return go.GetComponent<Canvas>();
         }
 
+        /// <summary>The scene's main camera (each scene has its own).</summary>
+        static Camera SceneCamera()
+        {
+            GameObject camera = Obj("Main Camera", null, typeof(Camera));
+            camera.tag = "MainCamera";
+            return camera.GetComponent<Camera>();
+        }
+
         static RewiredPlayerAction Action(int actionId) => new RewiredPlayerAction { playerID = RewiredConsts.Player.Player0, actionID = actionId };
 
         // ------------------------------------------------------------------ boot objects
@@ -98,10 +107,6 @@ namespace Host
         {
             Engine.Build(() =>
             {
-                GameObject camera = Obj("Main Camera", null, typeof(Camera));
-                camera.tag = "MainCamera";
-                Object.DontDestroyOnLoad(camera);
-
                 GameObject player = Obj("Player", null, typeof(PlayerManager), typeof(MusicManager), typeof(AudioManager));
                 player.GetComponent<PlayerManager>().useSaveData = true;
                 MusicManager music = player.GetComponent<MusicManager>();
@@ -165,6 +170,7 @@ namespace Host
 
         static void MainMenu()
         {
+            SceneCamera();
             Canvas canvas = Canvas("CanvasMainMenu", typeof(CanvasMainMenu));
             Transform c = canvas.transform;
             var mainMenu = Add<UIMainMenu>("uiMainMenu", c);
@@ -231,6 +237,7 @@ namespace Host
 
         static void Intro()
         {
+            SceneCamera();
             Canvas canvas = Canvas("CanvasIntro", typeof(CanvasCutscene));
             Label(canvas.transform, "page", "Your first day at the office starts tomorrow. Rest well.");
             Engine.FillPending();
@@ -248,6 +255,7 @@ namespace Host
 
         static void Credits()
         {
+            SceneCamera();
             Canvas canvas = Canvas("CanvasCredits", typeof(UICredit));
             Engine.FillPending();
             var credits = canvas.GetComponent<UICredit>();
@@ -393,6 +401,7 @@ namespace Host
 
         static void Apartment(int index)
         {
+            SceneCamera();
             Canvas canvas = Canvas("CanvasApartment", typeof(CanvasApartment));
             Transform c = canvas.transform;
             var apartment = canvas.GetComponent<CanvasApartment>();
@@ -464,13 +473,7 @@ namespace Host
                 doc.tmpText.fontSize = 28;
                 doc.highlightManager = text.GetComponent<HighlightManager>();
                 go.GetComponent<HintManager>().hintHighlight = Add<HighlightManager>("hintHighlight", text.transform);
-                hover.highlight = Add<HighlightManager>("hoverHighlight", text.transform);
-                hover.targetText = text.GetComponent<InteractableText>();
-                Set(hover, "m_playerID", RewiredConsts.Player.Player0);
-                Set(hover, "m_leftAction", RewiredConsts.Action.Document_Left);
-                Set(hover, "m_rightAction", RewiredConsts.Action.Document_Right);
-                Set(hover, "m_upAction", RewiredConsts.Action.Document_Up);
-                Set(hover, "m_downAction", RewiredConsts.Action.Document_Down);
+                WordNavigation(hover, text);
                 if (doc is UIDocumentCT ct) ct.dropdown = DropdownCT(go.transform);
                 Engine.FillPending();
                 if (!(doc is UIDocumentCT)) Unset(hover, nameof(HoverHighlight2.m_dropdown));
@@ -539,6 +542,7 @@ namespace Host
             var reviewCt = new[] { 0, 1, 2 }.Select(i => ReviewPrefab<UIReviewDocumentCT>("review CT")).ToArray();
             var battleFader = Engine.BuildPrefab("battleFader", go => { go.AddComponent<Canvas>(); go.AddComponent<Animator>(); go.AddComponent<Grammarian.Battle.UI.FaderBeginBattle>(); });
 
+            SceneCamera();
             Canvas canvas = Canvas("CanvasGameplay", typeof(CanvasGameplay), typeof(ComboManager));
             Transform c = canvas.transform;
             var gameplay = canvas.GetComponent<CanvasGameplay>();
@@ -594,6 +598,118 @@ namespace Host
             var sleepDim = gameplay.sleepDim;
             sleepDim.fadeDuration = 0.5f;
             sleepDim.stayDuration = 1.5f;
+        }
+    
+        // ------------------------------------------------------------------ battle
+
+        /// <summary>The pointer's word highlight and the controller's word moves over a document's text.</summary>
+        static void WordNavigation(HoverHighlight2 hover, GameObject text)
+        {
+            hover.highlight = Add<HighlightManager>("hoverHighlight", text.transform);
+            hover.targetText = text.GetComponent<InteractableText>();
+            Set(hover, "m_playerID", RewiredConsts.Player.Player0);
+            Set(hover, "m_leftAction", RewiredConsts.Action.Document_Left);
+            Set(hover, "m_rightAction", RewiredConsts.Action.Document_Right);
+            Set(hover, "m_upAction", RewiredConsts.Action.Document_Up);
+            Set(hover, "m_downAction", RewiredConsts.Action.Document_Down);
+        }
+
+        /// <summary>A battle document: the text with the player's and the enemy's highlights and the enemy's cursor over it.</summary>
+        static T BattleDocumentPrefab<T>(string name) where T : Grammarian.Battle.UI.UIBattleDocument
+        {
+            T doc = null;
+            Engine.BuildPrefab(name, go =>
+            {
+                go.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+                go.AddComponent<GraphicRaycaster>();
+                var hover = go.AddComponent<HoverHighlight2>();
+                doc = go.AddComponent<T>();
+                ((RectTransform)go.transform).sizeDelta = new Vector2(1000, 800);
+                doc.scrollRect = Add<ScrollRect>("scrollRect", go.transform);
+                GameObject text = Obj("tmpText", doc.scrollRect.transform, typeof(TextMeshProUGUI), typeof(InteractableText));
+                ((RectTransform)text.transform).sizeDelta = new Vector2(900, 600);
+                doc.scrollRect.content = (RectTransform)text.transform;
+                doc.tmpText = text.GetComponent<TMP_Text>();
+                doc.tmpText.fontSize = 28;
+                doc.playerHighlight = Add<HighlightManager>("playerHighlight", text.transform);
+                doc.enemyHighlight = Add<HighlightManager>("enemyHighlight", text.transform);
+                doc.enemyCursor = Add<Grammarian.Battle.UI.EnemyCursor>("enemyCursor", text.transform, false);
+                Set(doc.enemyCursor, "m_targetText", doc.tmpText);
+                Set(doc.enemyCursor, "m_speed", 5f);
+                WordNavigation(hover, text);
+                if (doc is Grammarian.Battle.UI.UIBattleDocCT ct)
+                {
+                    ct.dropdown = DropdownCT(go.transform);
+                    ct.wrongHighlight = Add<HighlightManager>("wrongHighlight", text.transform);
+                }
+                Engine.FillPending();
+                if (!(doc is Grammarian.Battle.UI.UIBattleDocCT)) Unset(hover, nameof(HoverHighlight2.m_dropdown));
+                Label(doc.briefingButton.transform, "label", "Rules");
+            });
+            return doc;
+        }
+
+        static void Battle()
+        {
+            var ftw = BattleDocumentPrefab<Grammarian.Battle.UI.UIBattleDocFTW>("battle FTW");
+            var ct = BattleDocumentPrefab<Grammarian.Battle.UI.UIBattleDocCT>("battle CT");
+            Camera camera = SceneCamera();
+
+            GameObject managerObject = Obj("BattleManager", null, typeof(Grammarian.Battle.Gameplay.BattleManager), typeof(Grammarian.Battle.Gameplay.AIRuntime), typeof(ComboManager));
+            var manager = managerObject.GetComponent<Grammarian.Battle.Gameplay.BattleManager>();
+            Set(manager, "m_ftwPrefab", ftw);
+            Set(manager, "m_ctPrefab", ct);
+            Set(manager, "m_usePlayerParameters", true);
+            Set(manager, "m_pauseAction", Action(RewiredConsts.Action.Start));
+            Set(manager, "m_camera", camera);
+            var bgm = Add<AudioSource>("m_bgmSource", managerObject.transform);
+            bgm.clip = Resources.Load<AudioClip>("Music/Battle");
+            bgm.loop = true;
+            bgm.playOnAwake = false;
+
+            Canvas canvas = Canvas("CanvasBattle");
+            canvas.worldCamera = camera;
+            Transform c = canvas.transform;
+            Add<UIBriefing>("briefingUI", c, false);
+            Add<UIDim>("topDim", c, false);
+            Add<UIDialog>("dialogUI", c, false);
+            var progress = Add<Grammarian.Battle.UI.UIBattleProgress>("progressUI", c);
+            foreach (string spawner in new[] { "m_playerParticleSpawner", "m_enemyParticleSpawner", "m_wrongParticleSpawner" })
+                Set(Add<Grammarian.Battle.UI.ParticleSpawner>(spawner, progress.transform), "m_tweenSpeed", 2000f);
+            Label(progress.transform, "m_uiPlayerScore", "0").gameObject.AddComponent<Grammarian.Battle.UI.UIScoreText>();
+            Label(progress.transform, "m_uiEnemyScore", "0").gameObject.AddComponent<Grammarian.Battle.UI.UIScoreText>();
+            Set(progress, "m_tweenDuration", 0.3f);
+            var battleDialog = Add<Grammarian.Battle.UI.UIBattleDialog>("battleDialog", c);
+            Add<Grammarian.Battle.UI.DialogBalloon>("m_leftBalloon", battleDialog.transform, false);
+            Add<Grammarian.Battle.UI.DialogBalloon>("m_rightBalloon", battleDialog.transform, false);
+            var lvComplete = Add<Grammarian.Battle.UI.UILvComplete>("lvComplete", c, false);
+            Set(lvComplete, "m_jobTitle", Label(Obj("m_winObject", lvComplete.transform).transform, "m_jobTitle", ""));
+            Set(lvComplete, "m_demoteMessage", Label(Obj("m_loseObject", lvComplete.transform).transform, "m_demoteMessage", "You drop back to level [level]."));
+            Transform enemyView = Obj("m_enemyView", c).transform, bottom = Obj("m_bottomUI", c).transform;
+            Set(manager, "m_enemyView", enemyView);
+            Set(manager, "m_bottomUI", bottom);
+            var enemyIndex = Add<Grammarian.Battle.UI.EnemyDocumentIndex>("enemyDocumentIndex", enemyView);
+            var showIn = enemyIndex.gameObject.AddComponent<DG.Tweening.DOTweenAnimation>();
+            showIn.id = "Show_In";
+            showIn.autoPlay = false;
+            var indexText = Add<Grammarian.Battle.UI.DocumentIndexText>("documentIndexText", bottom);
+            Add<Grammarian.Battle.UI.UIBattleTimer>("battleTimer", c);
+            Add<UICombo>("comboUI", c);
+            Add<Grammarian.Battle.UI.UIMirrorDocument>("mirrorDocument", c, false);
+            var background = Add<Grammarian.Battle.UI.BattleBackground>("background", c);
+            Set(background, "m_backgrounds", OfficeSettings.Instance.officeData.Select(o => Obj(o.displayName, background.transform).transform).ToList());
+            Engine.FillPending();
+
+            DialogPanel(Get<UIDialog>(manager, "m_UIDialog"));
+            BriefingPanel(Get<UIBriefing>(manager, "m_briefingUI"));
+            TutorialPages(Get<CanvasTutorial>(manager, "m_tutorialPrefab"));
+            Get<UIDim>(manager, "m_topDim").onBack.AddPersistentListener(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.CloseBriefing));
+            Button(bottom, "previousDocumentButton", "Previous document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.PreviousDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI)));
+            Button(bottom, "nextDocumentButton", "Next document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.NextDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI)));
+            Button(Get<Button>(lvComplete, "m_continueButton").transform.parent, "m_continueButton", "Continue", On(lvComplete, nameof(Grammarian.Battle.UI.UILvComplete.Continue)));
+            Set(lvComplete, "m_buttonDelay", 1f);
+            Label(Get<RectTransform>(lvComplete, "m_winTitle"), "text", "You win!");
+            Label(Get<RectTransform>(lvComplete, "m_loseTitle"), "text", "You lose...");
         }
     }
 }

@@ -374,6 +374,8 @@ namespace Grammarian.Battle.Gameplay
                 m_canvasPlayer.pauseUI.Open();
                 return;
             }
+            // Counts down only while playing, so the intro and pauses do not use it up.
+            m_timer = Mathf.Max(0f, m_timer - Time.deltaTime);
             // The win check uses the absolute gap, so either side reaching winningGap ends the
             // battle.
             if (m_timer <= 0f || Math.Abs(playerScore - enemyScore) >= BattleSettings.Instance.winningGap || AllDocumentsAreAnswered())

@@ -161,6 +161,10 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(t)) return NewChild(name, owner);
             if (!IsPrefabName(name))
             {
+                // A child the scene holds under the field's name is that field's object.
+                Transform named = owner.transform.m_children.FirstOrDefault(ch => ch.name == name);
+                Component own = named != null ? named.gameObject.GetComponent(t) : null;
+                if (own != null) return own;
                 for (Transform tr = owner.transform; tr != null; tr = tr.parent)
                     foreach (Component c in tr.gameObject.m_components)
                         if (c != self && Object.Alive(c) && t.IsInstanceOfType(c)) return c;
