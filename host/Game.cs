@@ -26,6 +26,9 @@ namespace Host
         readonly bool m_editor;
         TMP_Dropdown m_openDropdown;
 
+        /// <summary>The backend's address (the stand-in server, stubs/Server): the game's service addresses point there.</summary>
+        public string Server { get; set; } = "http://127.0.0.1:5080";
+
         /// <summary>Where log lines and command output go.</summary>
         public Action<string> Output { get; set; } = Console.WriteLine;
         public bool Ended => Engine.QuitRequested;
@@ -75,6 +78,10 @@ namespace Host
             Application.isEditor = m_editor;
             Debug.Sink = (type, text) => Output((type == LogType.Log ? "[log] " : type == LogType.Warning ? "[warn] " : "[error] ") + text);
             TMP_Dropdown.OnShown += d => m_openDropdown = d;
+            var api = Resources.Load<Grammarian.Brirelin.APIParameters>("APIParameters");
+            foreach (FieldInfo f in typeof(Grammarian.Brirelin.APIParameters).GetFields().Where(f => f.Name.EndsWith("URI")))
+                f.SetValue(api, Server + new Uri((string)f.GetValue(api)).AbsolutePath);
+            Scenes.Server = Server;
             Scenes.Register();
             Scenes.BuildBoot();
             SceneManager.LoadScene(GameplaySettings.Instance.mainMenuScene);

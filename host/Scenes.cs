@@ -25,6 +25,9 @@ namespace Host
     /// </summary>
     public static class Scenes
     {
+        /// <summary>The backend's address, which the scenes' service fields point at.</summary>
+        public static string Server;
+
         public static void Register()
         {
             GameplaySettings settings = GameplaySettings.Instance;
@@ -179,7 +182,9 @@ namespace Host
             Add<TestModeTag>("testModeTag", c);
             var newGame = Add<UINewGame>("uiNewGame", c, false);
             var settings = Add<UISettings>("uiSettings", c, false);
-            Add<UIRatingWindow>("uiRating", c, false);
+            var feedback = Add<UIUserFeedback>("uiFeedback", c, false);
+            var rating = Add<UIRatingWindow>("uiRating", c, false);
+            Set(rating, "m_images", Enumerable.Range(1, 5).Select(i => Add<Image>("star" + i, rating.transform)).ToList());
             var bgm = Add<AudioSource>("bgmSource", c);
             bgm.playOnAwake = false;
             bgm.loop = true;
@@ -194,6 +199,13 @@ namespace Host
             Button(mainMenu.transform, "settingsButton", "Settings", On(settings, nameof(UISettings.Show)));
             Button(mainMenu.transform, "creditsButton", "Credits", On(menu, nameof(CanvasMainMenu.ShowCredit)));
             Button(mainMenu.transform, "quitButton", "Quit", On(mainMenu, nameof(UIMainMenu.ExitGame)));
+            Button(mainMenu.transform, "feedbackButton", "Feedback", On(feedback, nameof(UIUserFeedback.OpenFeedback)));
+            Button(mainMenu.transform, "facebookButton", "Facebook", On(feedback, nameof(UIUserFeedback.OpenFacebook)));
+            Button(mainMenu.transform, "twitterButton", "Twitter", On(feedback, nameof(UIUserFeedback.OpenTwitter)));
+            Button(mainMenu.transform, "discordButton", "Discord", On(feedback, nameof(UIUserFeedback.OpenDiscord)));
+            FeedbackPanel(feedback);
+            Label(Get<Button>(rating, "m_askLaterButton").transform, "label", "Ask me later");
+            Label(Get<Button>(rating, "m_neverAskButton").transform, "label", "Never ask");
 
             newGame.backKey = KeyCode.Escape;
             Label(newGame.transform, "title", "Who are you?");
@@ -210,6 +222,25 @@ namespace Host
             Button(newGame.transform, "backButton", "Back", On(newGame, nameof(UINewGame.Back)));
 
             SettingsPanel(settings);
+        }
+
+        /// <summary>The feedback form: its topics (the grammar-error topic second, as the code picks it), the endpoint, the key and the social links.</summary>
+        static void FeedbackPanel(UIUserFeedback feedback)
+        {
+            Set(feedback, "m_feedbackBuckets", new[] { ("Feedback", UIUserFeedback.FeedbackType.Feedback), ("Grammar error", UIUserFeedback.FeedbackType.GrammaticalError), ("Bug report", UIUserFeedback.FeedbackType.BugReport), ("Improvement", UIUserFeedback.FeedbackType.Improvement), ("Others", UIUserFeedback.FeedbackType.Others) }
+                .Select(b => new UIUserFeedback.FeedbackBucket { name = b.Item1, type = b.Item2, bucketId = b.Item2.ToString().ToLowerInvariant() }).ToList());
+            Set(feedback, "m_feedbackPostLink", Server + "/feedback");
+            Set(feedback, "m_apiKey", "feedback-key-1");
+            Set(feedback, "m_facebookLink", "https://www.facebook.com/");
+            Set(feedback, "m_twitterLink", "https://twitter.com/");
+            Set(feedback, "m_discordLink", "https://discord.com/");
+            TMP_Dropdown topics = Get<TMP_Dropdown>(feedback, "m_feedbackTypeDropdown");
+            topics.captionText = Add<TextMeshProUGUI>("caption", topics.transform);
+            topics.template = Add<RectTransform>("Template", topics.transform, false);
+            Get<GameObject>(feedback, "m_dimBlocker").SetActive(false);
+            Set(feedback, "m_closeUIDim", Add<UIDim>("m_closeUIDim", feedback.transform));
+            Label(Get<Button>(feedback, "m_sendButton").transform, "label", "Send");
+            Label(Get<Button>(feedback, "m_closeButton").transform, "label", "Close");
         }
 
         /// <summary>The settings panel: dropdowns in their rows (the code hides a row through the dropdown's parent), sliders and buttons.</summary>
@@ -513,7 +544,9 @@ namespace Host
                 review.tmpText = text.GetComponent<TMP_Text>();
                 review.rightHighlight = Add<HighlightManager>("rightHighlight", text.transform);
                 review.wrongHighlight = Add<HighlightManager>("wrongHighlight", text.transform);
-                Add<UIReviewLeaderboard>("leaderboard", go.transform);
+                var leaderboard = Add<UIReviewLeaderboard>("leaderboard", go.transform);
+                Set(leaderboard, "m_defaultMessage", "You did better than [score]% of players.");
+                Set(leaderboard, "m_topScoreMessage", "Nobody did better!");
                 Engine.FillPending();
                 Button(review.prevButton.transform.parent, review.prevButton.name, "Previous");
                 Button(review.nextButton.transform.parent, review.nextButton.name, "Next");
@@ -571,6 +604,7 @@ namespace Host
             Canvas lvCanvas = Canvas("CanvasLvComplete", typeof(CanvasLvComplete), typeof(RuntimeLeaderboardAPI));
             var lv = lvCanvas.GetComponent<CanvasLvComplete>();
             lv.battleFader = battleFader.GetComponent<Grammarian.Battle.UI.FaderBeginBattle>();
+            Set(lvCanvas.GetComponent<RuntimeLeaderboardAPI>(), "m_leaderboardURI", Server + "/leaderboard");
             var score = Add<UIScore>("scoreUI", lvCanvas.transform);
             score.passGradeSuccessText = Add<TextMeshProUGUI>("passGradeSuccessText", Obj("passedRow", score.transform).transform);
             score.passGradeFailedText = Add<TextMeshProUGUI>("passGradeFailedText", Obj("failedRow", score.transform).transform);
@@ -594,6 +628,7 @@ namespace Host
             Button(review.transform, "scoreButton", "Score", On(lv, nameof(CanvasLvComplete.SetModeToScore)));
             review.reviewDim.onBack.AddPersistentListener(lv, nameof(CanvasLvComplete.SetModeToScore));
             review.briefingDim.onBack.AddPersistentListener(review, nameof(UIReview.CloseBriefing));
+            FeedbackPanel(review.feedbackUI);
             review.feedbackUI.gameObject.SetActive(false);
             var sleepDim = gameplay.sleepDim;
             sleepDim.fadeDuration = 0.5f;

@@ -17,10 +17,14 @@ namespace Grammarian.Tests
 
         protected HostTest() => Start();
 
+        /// <summary>The backend the game talks to (null: the default address, where no server runs).</summary>
+        protected virtual string Server => null;
+
         /// <summary>Starts (or restarts) the game on the same data folder.</summary>
-        protected void Start()
+        protected void Start(bool editor = false)
         {
-            Game = new Game(DataDir) { Output = Log.Add };
+            Game = new Game(DataDir, editor) { Output = Log.Add };
+            if (Server != null) Game.Server = Server;
             Game.Boot();
         }
 
@@ -54,7 +58,7 @@ namespace Grammarian.Tests
 
         protected static string ActiveFurniture() => string.Join(",", Active<FurnitureManager>().GetComponentsInChildren<Furniture>().Select(f => f.name));
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Engine.Reset();
             try { Directory.Delete(DataDir, true); } catch { }

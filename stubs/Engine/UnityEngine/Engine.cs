@@ -434,6 +434,7 @@ namespace UnityEngine
             {
                 case Coroutine other: return other.m_done;
                 case WaitForSeconds _: return Time.time >= co.m_waitUntil - 1e-5f;
+                case Networking.UnityWebRequestAsyncOperation web: web.m_task.Wait(); return true;
                 case AsyncOperation op: return op.isDone;
                 case YieldInstruction yi: return !yi.KeepWaiting;
                 default: return co.m_frame < Time.frameCount;

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Networking: UnityWebRequest sends real HTTP with HttpClient. The request
 // completes on a worker thread, so coroutine callers (yield on the operation) and busy-wait callers
-// (while result == InProgress) both work.
+// (while result == InProgress) both work; a coroutine that yields on a request holds its frame until
+// the reply is in, so the simulated clock does not run ahead of the network.
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -39,6 +40,7 @@ namespace UnityEngine.Networking
     public sealed class UnityWebRequestAsyncOperation : AsyncOperation
     {
         public UnityWebRequest webRequest { get; internal set; }
+        internal System.Threading.Tasks.Task m_task;
     }
 
     public class UnityWebRequest : IDisposable
@@ -86,7 +88,7 @@ namespace UnityEngine.Networking
         {
             var op = new UnityWebRequestAsyncOperation { webRequest = this };
             m_result = -1;
-            Task.Run(async () =>
+            op.m_task = Task.Run(async () =>
             {
                 try
                 {
