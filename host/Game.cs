@@ -120,6 +120,7 @@ namespace Host
                     case "word": return Word(rest);
                     case "pick": return Pick(rest);
                     case "drag": return Drag(rest);
+                    case "hold": return Hold(rest);
                     case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Engine.Step(); return "";
                     case "action":
                         if (!ReInput.Press(0, rest)) return "no action named " + rest;
@@ -248,6 +249,23 @@ namespace Host
                 return "";
             }
             return texts.Count == 0 ? "no open document" : "no word " + text + " in the open document";
+        }
+
+        /// <summary>Points at the object and holds the left mouse button down on it for S seconds, then lets go.</summary>
+        string Hold(string rest)
+        {
+            int sp = rest.LastIndexOf(' ');
+            GameObject go = Find(rest.Substring(0, sp));
+            if (go == null) return "no active object named " + rest.Substring(0, sp);
+            Input.mousePosition = ToScreen(go.transform, go.transform.position);
+            EventSystem.PointerMove(go);
+            Input.Hold(KeyCode.Mouse0, true);
+            EventSystem.PointerDown(go);
+            Engine.Run(float.Parse(rest.Substring(sp + 1), CultureInfo.InvariantCulture));
+            Input.Hold(KeyCode.Mouse0, false);
+            EventSystem.PointerUp(go);
+            Engine.Step();
+            return "";
         }
 
         /// <summary>Presses on the object, drags it by (DX, DY) screen pixels over a few frames and lets go.</summary>

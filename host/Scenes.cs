@@ -33,6 +33,8 @@ namespace Host
             GameplaySettings settings = GameplaySettings.Instance;
             SceneManager.Register(settings.mainMenuScene, MainMenu);
             SceneManager.Register(settings.introScene, Intro);
+            SceneManager.Register(settings.outroScene, Outro);
+            SceneManager.Register(settings.endDemoScene, EndDemo);
             SceneManager.Register(settings.creditsScene, Credits);
             SceneManager.Register(settings.battleScene, Battle);
             for (int i = 0; i < ApartmentSettings.Instance.data.Count; i++)
@@ -177,7 +179,9 @@ namespace Host
             Canvas canvas = Canvas("CanvasMainMenu", typeof(CanvasMainMenu));
             Transform c = canvas.transform;
             var mainMenu = Add<UIMainMenu>("uiMainMenu", c);
-            Label(mainMenu.transform, "title", "Grammarian");
+            Label(mainMenu.transform, "title", "Grammarian").gameObject.AddComponent<Grammarian.UI.Cheat.ButtonCheat>().duration = 3f;
+            var cheat = Add<Grammarian.UI.Cheat.UICheat>("uiCheat", mainMenu.transform, false);
+            Add<Button>("wishlistButton", mainMenu.transform).gameObject.AddComponent<ButtonWishlist>();
             Add<VersionText>("versionText", c);
             Add<TestModeTag>("testModeTag", c);
             var newGame = Add<UINewGame>("uiNewGame", c, false);
@@ -204,6 +208,8 @@ namespace Host
             Button(mainMenu.transform, "twitterButton", "Twitter", On(feedback, nameof(UIUserFeedback.OpenTwitter)));
             Button(mainMenu.transform, "discordButton", "Discord", On(feedback, nameof(UIUserFeedback.OpenDiscord)));
             FeedbackPanel(feedback);
+            CheatPanel(cheat, mainMenu);
+            Label(mainMenu.transform.Find("wishlistButton"), "label", "Wishlist");
             Label(Get<Button>(rating, "m_askLaterButton").transform, "label", "Ask me later");
             Label(Get<Button>(rating, "m_neverAskButton").transform, "label", "Never ask");
 
@@ -222,6 +228,23 @@ namespace Host
             Button(newGame.transform, "backButton", "Back", On(newGame, nameof(UINewGame.Back)));
 
             SettingsPanel(settings);
+        }
+
+        /// <summary>The cheat panel: opened by holding the title, its save fields and sliders, its buttons and its log.</summary>
+        static void CheatPanel(Grammarian.UI.Cheat.UICheat cheat, UIMainMenu mainMenu)
+        {
+            mainMenu.transform.Find("title").GetComponent<Grammarian.UI.Cheat.ButtonCheat>().onClick.AddPersistentListener(cheat.gameObject, nameof(GameObject.SetActive), true);
+            Get<Slider>(cheat, "m_moodSlider").maxValue = 5;
+            Get<Slider>(cheat, "m_staminaSlider").maxValue = 100;
+            var log = Get<Grammarian.UI.Cheat.UILog>(cheat, "m_log");
+            log.GetComponent<ScrollRect>().verticalScrollbar = Add<Scrollbar>("scrollbar", log.transform);
+            Transform c = cheat.transform;
+            Button(c, "cheatSaveButton", "Save", On(cheat, nameof(Grammarian.UI.Cheat.UICheat.Save)));
+            Button(c, "cheatNewButton", "New save", On(cheat, nameof(Grammarian.UI.Cheat.UICheat.CreateNewSavegame)));
+            Button(c, "cheatDeleteButton", "Delete save", On(cheat, nameof(Grammarian.UI.Cheat.UICheat.DeleteSavegame)));
+            Button(c, "cheatDialogsButton", "All dialogs seen", On(cheat, nameof(Grammarian.UI.Cheat.UICheat.TriggerAllDialogs)));
+            Button(c, "cheatTutorialsButton", "All tutorials seen", On(cheat, nameof(Grammarian.UI.Cheat.UICheat.TriggerAllTutorials)));
+            Button(c, "cheatCloseButton", "Close", On(cheat.gameObject, nameof(GameObject.SetActive), false));
         }
 
         /// <summary>The feedback form: its topics (the grammar-error topic second, as the code picks it), the endpoint, the key and the social links.</summary>
@@ -266,11 +289,12 @@ namespace Host
 
         // ------------------------------------------------------------------ cutscenes and credits
 
-        static void Intro()
+        /// <summary>A cutscene page with its music timing and its skip button.</summary>
+        static CanvasCutscene Cutscene(string name, string page)
         {
             SceneCamera();
-            Canvas canvas = Canvas("CanvasIntro", typeof(CanvasCutscene));
-            Label(canvas.transform, "page", "Your first day at the office starts tomorrow. Rest well.");
+            Canvas canvas = Canvas(name, typeof(CanvasCutscene));
+            Label(canvas.transform, "page", page);
             Engine.FillPending();
             var cutscene = canvas.GetComponent<CanvasCutscene>();
             cutscene.cutsceneDuration = 6f;
@@ -281,7 +305,30 @@ namespace Host
             cutscene.skipKey = KeyCode.Escape;
             cutscene.skipAction = Action(RewiredConsts.Action.Submit);
             Button(cutscene.skipButton, "skipButton", "Skip", On(cutscene, nameof(CanvasCutscene.Skip)));
+            return cutscene;
+        }
+
+        static void Intro()
+        {
+            CanvasCutscene cutscene = Cutscene("CanvasIntro", "Your first day at the office starts tomorrow. Rest well.");
             cutscene.onCompleted.AddPersistentListener(cutscene, nameof(CanvasCutscene.GoToScene), ApartmentSettings.Instance.GetCurrentApartmentData().sceneName);
+        }
+
+        static void Outro()
+        {
+            CanvasCutscene cutscene = Cutscene("CanvasOutro", "From intern to senior editor: the paper is in good hands.");
+            cutscene.onCompleted.AddPersistentListener(cutscene, nameof(CanvasCutscene.OpenCredits));
+        }
+
+        static void EndDemo()
+        {
+            SceneCamera();
+            Canvas canvas = Canvas("CanvasEndDemo", typeof(DemoCutscene));
+            Label(canvas.transform, "page", "Thanks for playing the demo!");
+            Engine.FillPending();
+            var demo = canvas.GetComponent<DemoCutscene>();
+            demo.stayDuration = 3f;
+            Button(demo.buttonTransform, "menuButton", "Main menu", On(demo, nameof(DemoCutscene.ToMainMenu)));
         }
 
         static void Credits()

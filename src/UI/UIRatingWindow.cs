@@ -53,8 +53,23 @@ namespace Grammarian.UI
 
     private bool m_isInit = false;
 
+    /// <summary>
+    /// Counts one session a call and shows the prompt once m_askAgainCount sessions have passed,
+    /// unless the player chose never to be asked or has already given a good rating.
+    /// </summary>
     public void Show()
     {
+      var ratingData = LoadRatingData();
+      if (ratingData.isDontAskAgain || ratingData.lastRating >= m_badRateTreshold)
+      {
+        return;
+      }
+      ratingData.ratingCounter++;
+      SaveRatingData(ratingData);
+      if (ratingData.ratingCounter >= m_askAgainCount)
+      {
+        ForceShow();
+      }
     }
 
     public void ForceShow()

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Grammarian.Battle;
 using Grammarian.Battle.Gameplay;
@@ -95,6 +96,34 @@ namespace Grammarian.Tests
             Run("click m_continueButton", "wait 3");
             Assert.Equal("1.1", SavedGame().currentStage);
             Assert.StartsWith("scene Apartment", Screen());
+        }
+
+        [Fact]
+        public void WinningTheLastStageBattlePlaysTheOutroThenTheCreditsOverTheMenu()
+        {
+            ToBattle("2.3", 1000f, 0);
+            AnswerEveryDocument();
+            Run("wait 4", "click m_continueButton", "wait 3");
+            Assert.StartsWith("scene " + GameplaySettings.Instance.outroScene, Screen());
+            Run("wait 8");
+            Assert.StartsWith($"scene {GameplaySettings.Instance.mainMenuScene} (+ {GameplaySettings.Instance.creditsScene})", Screen());
+        }
+
+        [Fact]
+        public void TheDemoStopsAtItsLastStageAndItsEndScreenDeletesTheSave()
+        {
+            ToBattle(GameplaySettings.Instance.demoSettings.maxStageID, 1000f, 0);
+            typeof(GameplaySettings).GetField("m_enableDemo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(GameplaySettings.Instance, true);
+            AnswerEveryDocument();
+            Run("wait 4", "click m_continueButton", "wait 3");
+            Assert.Equal(GameplaySettings.Instance.demoSettings.maxStageID, SavedGame().currentStage);
+            Assert.StartsWith("scene " + GameplaySettings.Instance.endDemoScene, Screen());
+
+            Run("wait 3", "click menuButton", "wait 2");
+            Assert.False(File.Exists(Path.Combine(DataDir, "savegame.json")));
+            Assert.Contains("button CanvasMainMenu/uiMainMenu/continueButton (not interactable)", Screen());
+            Run("click wishlistButton");
+            Assert.Equal(Object.FindObjectOfType<ButtonWishlist>(true).demoURL, Assert.Single(Application.OpenedUrls));
         }
 
         [Fact]
