@@ -61,8 +61,7 @@ namespace Grammarian.Tests
         /// <summary>A day at stage 1.1 with one slot answered, ended early.</summary>
         CanvasGameplay EndADay()
         {
-            ContinueAt("1.1", d => d.mood = 5);
-            Run("click sleepButton", "click yesButton", "wait 5", "click workButton", "wait 6");
+            ToOffice("1.1");
             var gameplay = Active<CanvasGameplay>();
             var doc = gameplay.documents.OfType<UIDocumentFTW>().First();
             Run("click " + doc.name, "wait 1", "word " + doc.tmpText.textInfo.wordInfo[doc.GetQuestionInfo()[0].minWordID].GetWord(), "click dimUI", "wait 1");

@@ -67,8 +67,7 @@ namespace Grammarian.Tests
         [Fact]
         public void APromotionDayLeadsToABattleThatAFastPlayerWinsAndMovesUp()
         {
-            ContinueAt("1.3", d => d.mood = 5);
-            Run("click sleepButton", "click yesButton", "wait 5", "click workButton", "wait 6");
+            ToOffice("1.3");
             PassTheDay();
             Run("wait 3");
             Assert.StartsWith("scene " + GameplaySettings.Instance.battleScene, Screen());

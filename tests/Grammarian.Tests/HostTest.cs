@@ -53,6 +53,20 @@ namespace Grammarian.Tests
             Run("click continueButton", "wait 2");
         }
 
+        /// <summary>
+        /// From an evening at the stage: sleep, walk to work, wait for the day. The mood (5 unless
+        /// edited) is set again after the walk, which costs some, so no break comes by chance.
+        /// </summary>
+        protected void ToOffice(string stage, Action<SavegameData> edit = null)
+        {
+            ContinueAt(stage, d => { d.mood = 5; edit?.Invoke(d); });
+            float mood = SavegameManager.Instance.data.mood;
+            Run("click sleepButton", "click yesButton", "wait 5", "click workButton");
+            for (int i = 0; i < 60 && Active<CanvasGameplay>() == null; i++) Run("wait 0.1");
+            Active<PlayerManager>().mood = mood;
+            Run("wait 5");
+        }
+
         protected static void Slot(SavegameData d, Furniture.Category category, int level) =>
             d.furnitureData.slotData[d.furnitureData.slotData.FindIndex(s => s.category == category)] = new SavegameData.FurnitureSlotData { category = category, level = level };
 

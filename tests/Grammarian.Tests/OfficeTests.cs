@@ -12,13 +12,6 @@ namespace Grammarian.Tests
 {
     public class OfficeTests : HostTest
     {
-        /// <summary>From an evening at the stage (in a good mood, so no break interrupts): sleep, walk to work, wait for the day.</summary>
-        void ToOffice(string stage, System.Action<SavegameData> edit = null)
-        {
-            ContinueAt(stage, d => { d.mood = 5; edit?.Invoke(d); });
-            Run("click sleepButton", "click yesButton", "wait 5", "click workButton", "wait 6");
-        }
-
         static CanvasGameplay Gameplay => Active<CanvasGameplay>();
 
         static string Word(TMP_Text text, int index) => text.textInfo.wordInfo[index].GetWord();
