@@ -121,6 +121,12 @@ namespace Host
                     case "pick": return Pick(rest);
                     case "drag": return Drag(rest);
                     case "hold": return Hold(rest);
+                    case "plug": ReInput.PlugJoystick(0, rest); Engine.Step(); return "";
+                    case "unplug":
+                        foreach (Joystick j in ReInput.players.GetPlayer(0).controllers.Joysticks) ReInput.UnplugJoystick(j);
+                        Engine.Step();
+                        return "";
+                    case "stick": return Stick(rest);
                     case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Engine.Step(); return "";
                     case "action":
                         if (!ReInput.Press(0, rest)) return "no action named " + rest;
@@ -249,6 +255,19 @@ namespace Host
                 return "";
             }
             return texts.Count == 0 ? "no open document" : "no word " + text + " in the open document";
+        }
+
+        /// <summary>Holds the controller's stick at (X, Y), each from -1 to 1, for S seconds, then lets it go.</summary>
+        string Stick(string rest)
+        {
+            float[] v = rest.Split(' ').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            ReInput.SetAxis(0, RewiredConsts.Action.Horizontal, v[0]);
+            ReInput.SetAxis(0, RewiredConsts.Action.Vertical, v[1]);
+            Engine.Run(v[2]);
+            ReInput.SetAxis(0, RewiredConsts.Action.Horizontal, 0);
+            ReInput.SetAxis(0, RewiredConsts.Action.Vertical, 0);
+            Engine.Step();
+            return "";
         }
 
         /// <summary>Points at the object and holds the left mouse button down on it for S seconds, then lets go.</summary>

@@ -121,7 +121,7 @@ namespace Host
 
                 Add<TimeManager>("TimeManager", null);
                 Add<GraphicManager>("GraphicManager", null);
-                Obj("InputSystem", null, typeof(InputManager), typeof(EventSystem), typeof(RewiredStandaloneInputModule), typeof(GrammarianInputManager));
+                var input = Obj("InputSystem", null, typeof(InputManager), typeof(EventSystem), typeof(RewiredStandaloneInputModule), typeof(GrammarianInputManager)).GetComponent<GrammarianInputManager>();
                 Add<RuntimeBrirelinAPI>("RuntimeBrirelinAPI", null);
 
                 Canvas canvas = Canvas("CanvasPlayer", typeof(CanvasPlayer));
@@ -142,8 +142,9 @@ namespace Host
                 }
                 Add<UIPause>("pauseUI", c, false);
                 Add<UISmartWatch>("smartWatchUI", c, false);
-                Add<UIMousePointer>("pointer", c, false);
+                var pointer = Add<UIMousePointer>("pointer", c, false);
                 Engine.FillPending();
+                VirtualPointer(input, pointer);
 
                 var cp = canvas.GetComponent<CanvasPlayer>();
                 cp.smartWatchUI.gameObject.AddComponent<Animator>();
@@ -161,6 +162,9 @@ namespace Host
                 cp.bagButton.onClick.AddPersistentListener(cp.inventoryUI, nameof(UIInventory.Show));
                 cp.musicButton.onClick.AddPersistentListener(cp.musicPlayer, nameof(UIMusicPlayer.Show));
                 cp.pauseButton.onClick.AddPersistentListener(cp.pauseUI, nameof(UIPause.Open));
+                foreach (var (button, action) in new[] { (cp.bagButton, RewiredConsts.Action.Shortcut_Left), (cp.musicButton, RewiredConsts.Action.Shortcut_Right), (cp.shopButton, RewiredConsts.Action.Shortcut_Up),
+                    (cp.sleepButton, RewiredConsts.Action.Shortcut_Down), (cp.exitButton, RewiredConsts.Action.Shortcut_Button_1), (cp.doneButton, RewiredConsts.Action.Shortcut_Button_2) })
+                    Shortcut(button, action);
                 foreach (Transform fx in new[] { cp.correctEffect, cp.moodEffect, cp.staminaEffect, cp.tooltipGameplay, cp.tooltipReview, cp.slowmoFX, cp.cardTransform })
                     fx.gameObject.SetActive(false);
                 Button(cp.popupWindow.transform, "okButton", "OK");
@@ -169,6 +173,47 @@ namespace Host
                 Button(cp.pauseUI.transform, "resumeButton", "Resume", On(cp.pauseUI, nameof(UIPause.Close)));
                 Button(cp.pauseUI.transform, "mainMenuButton", "Main menu", On(cp.pauseUI, nameof(UIPause.ToMainMenu)));
             });
+        }
+
+        /// <summary>
+        /// The controller's pointer: the stick moves it and Submit clicks with it; its moves reach the
+        /// input manager and the pointer graphic, its buttons the input manager. Also the glyph fonts.
+        /// </summary>
+        static void VirtualPointer(GrammarianInputManager input, UIMousePointer pointer)
+        {
+            Set(input, "m_pointerUI", pointer);
+            Set(pointer, "m_pointerObject", Add<Image>("arrow", pointer.transform).rectTransform);
+            var mouse = Get<Rewired.Components.PlayerMouse>(input, "m_mouse");
+            mouse.playerId = RewiredConsts.Player.Player0;
+            (mouse.xAxis.actionId, mouse.yAxis.actionId) = (RewiredConsts.Action.Horizontal, RewiredConsts.Action.Vertical);
+            (mouse.leftButton.actionId, mouse.rightButton.actionId) = (RewiredConsts.Action.Submit, RewiredConsts.Action.Cancel);
+            mouse.onScreenPositionChanged.AddPersistentListener(input, nameof(GrammarianInputManager.UpdatePointer));
+            mouse.onScreenPositionChanged.AddPersistentListener(pointer, nameof(UIMousePointer.OnScreenPositionChanged));
+            mouse.onButtonStateChanged.AddPersistentListener(input, nameof(GrammarianInputManager.UpdateMouseButtons));
+            foreach (string font in new[] { "Default", "Xbox", "PlayStation", "NintendoSwitch" })
+            {
+                var asset = ScriptableObject.CreateInstance<TMP_FontAsset>();
+                asset.name = font + " glyphs";
+                Set(input, "m_" + char.ToLower(font[0]) + font.Substring(1) + "Font", asset);
+            }
+        }
+
+        /// <summary>A controller shortcut on a button, with the hint that shows while the virtual pointer is in use.</summary>
+        static void Shortcut(Button button, int action)
+        {
+            var shortcut = button.gameObject.AddComponent<UIVMouseButton>();
+            Set(shortcut, "m_targetUI", Label(button.transform, "hint", "[" + action + "]").rectTransform);
+            Set(shortcut, "m_action", action);
+        }
+
+        /// <summary>Lets the virtual pointer reach a world object's mouse handlers, which the engine calls for the real mouse only.</summary>
+        static void PointerEvents(MonoBehaviour target)
+        {
+            var handler = target.GetComponent<NonUIEventHandler>();
+            handler.onPointerEnter.AddPersistentListener(target, "OnMouseEnter");
+            handler.onPointerExit.AddPersistentListener(target, "OnMouseExit");
+            handler.onPointerDown.AddPersistentListener(target, "OnMouseDown");
+            handler.onClick.AddPersistentListener(target, "OnMouseUpAsButton");
         }
 
         // ------------------------------------------------------------------ main menu
@@ -499,12 +544,13 @@ namespace Host
             var furniture = Add<FurnitureManager>("FurnitureManager", null);
             foreach (Furniture f in Resources.Load<FurnitureAssets>("FurnitureAssets").furnitures)
                 Object.Instantiate(f, furniture.transform).name = f.name;
-            Obj("TriviaFurniture", null, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(TriviaFurniture));
+            var triviaFurniture = Obj("TriviaFurniture", null, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(TriviaFurniture), typeof(NonUIEventHandler)).GetComponent<TriviaFurniture>();
             Add<Grammarian.Gameplay.Misc.AlarmClock>("AlarmClock", null);
             Label(c, "apartmentName", ApartmentSettings.Instance.data[index].displayName);
             Engine.FillPending();
 
             DialogPanel(dialog);
+            PointerEvents(triviaFurniture);
             ShopPanels(apartment.shopUI, c);
             Button(transport.workButton.transform.parent, transport.workButton.name, "Go to work");
             foreach (Transform t in new[] { transport.itemPrefab.selectedTransform, transport.itemPrefab.lockedTransform }) t.gameObject.SetActive(false);
@@ -556,6 +602,8 @@ namespace Host
                 Engine.FillPending();
                 if (!(doc is UIDocumentCT)) Unset(hover, nameof(HoverHighlight2.m_dropdown));
                 Label(doc.briefingButton.transform, "label", "Rules");
+                // Only the body text takes the pointer: the panel lies behind it and the header beside it.
+                foreach (Graphic g in go.GetComponentsInChildren<Graphic>(true)) g.raycastTarget = g.gameObject == text;
             });
             return doc;
         }
@@ -595,8 +643,13 @@ namespace Host
                 Set(leaderboard, "m_defaultMessage", "You did better than [score]% of players.");
                 Set(leaderboard, "m_topScoreMessage", "Nobody did better!");
                 Engine.FillPending();
-                Button(review.prevButton.transform.parent, review.prevButton.name, "Previous");
-                Button(review.nextButton.transform.parent, review.nextButton.name, "Next");
+                foreach (var (button, label, action) in new[] { (review.prevButton, "Previous", RewiredConsts.Action.Command_Left), (review.nextButton, "Next", RewiredConsts.Action.Command_Right) })
+                {
+                    var shortcut = Button(button.transform.parent, button.name, null).gameObject.AddComponent<UIVMouseButtonII>();
+                    Set(shortcut, "m_inactiveUI", Label(button.transform, "label", label).rectTransform);
+                    Set(shortcut, "m_activeUI", Label(button.transform, "hint", "[" + action + "]").rectTransform);
+                    Set(shortcut, "m_action", action);
+                }
                 Button(review.briefingButton.transform.parent, review.briefingButton.name, "Rules");
                 Button(review.reportButton.transform.parent, review.reportButton.name, "Report a mistake");
             });
@@ -642,7 +695,9 @@ namespace Host
             Obj("docUIPos", c);
             Add<UICombo>("comboUI", c);
             Label(c, "officeName", OfficeSettings.Instance.GetDisplayName(SavegameManager.Instance.data.currentStage));
-            Obj("BriefingObject", null, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BriefingObject));
+            GameObject briefingObject = Obj("BriefingObject", null, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BriefingObject), typeof(NonUIEventHandler), typeof(UIVMouseBrief));
+            briefingObject.transform.position = new Vector3(-500, 200, 0);
+            briefingObject.GetComponent<BoxCollider2D>().size = new Vector2(200, 150);
             GameObject tray = Obj("DocumentTray", null, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(DocumentTray));
             tray.transform.position = new Vector3(400, -300, 0);
             tray.GetComponent<BoxCollider2D>().size = new Vector2(150, 150);
@@ -665,6 +720,9 @@ namespace Host
 
             DialogPanel(dialog);
             TutorialPages(gameplay.tutorialPrefab);
+            PointerEvents(briefingObject.GetComponent<BriefingObject>());
+            Set(briefingObject.GetComponent<UIVMouseBrief>(), "m_spriteRenderer", briefingObject.GetComponent<SpriteRenderer>());
+            Set(briefingObject.GetComponent<UIVMouseBrief>(), "m_action", RewiredConsts.Action.Shortcut_Up);
             BriefingPanel(gameplay.briefingUI);
             BriefingPanel(review.briefingUI);
             gameplay.buttonGuide.gameObject.SetActive(false);
@@ -727,6 +785,7 @@ namespace Host
                 Engine.FillPending();
                 if (!(doc is Grammarian.Battle.UI.UIBattleDocCT)) Unset(hover, nameof(HoverHighlight2.m_dropdown));
                 Label(doc.briefingButton.transform, "label", "Rules");
+                foreach (Graphic g in go.GetComponentsInChildren<Graphic>(true)) g.raycastTarget = g.gameObject == text;
             });
             return doc;
         }
@@ -786,8 +845,8 @@ namespace Host
             BriefingPanel(Get<UIBriefing>(manager, "m_briefingUI"));
             TutorialPages(Get<CanvasTutorial>(manager, "m_tutorialPrefab"));
             Get<UIDim>(manager, "m_topDim").onBack.AddPersistentListener(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.CloseBriefing));
-            Button(bottom, "previousDocumentButton", "Previous document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.PreviousDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI)));
-            Button(bottom, "nextDocumentButton", "Next document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.NextDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI)));
+            Shortcut(Button(bottom, "previousDocumentButton", "Previous document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.PreviousDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI))), RewiredConsts.Action.Command_Left);
+            Shortcut(Button(bottom, "nextDocumentButton", "Next document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.NextDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI))), RewiredConsts.Action.Command_Right);
             Button(Get<Button>(lvComplete, "m_continueButton").transform.parent, "m_continueButton", "Continue", On(lvComplete, nameof(Grammarian.Battle.UI.UILvComplete.Continue)));
             Set(lvComplete, "m_buttonDelay", 1f);
             Label(Get<RectTransform>(lvComplete, "m_winTitle"), "text", "You win!");

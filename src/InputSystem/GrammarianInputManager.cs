@@ -210,6 +210,7 @@ namespace Grammarian.InputSystem
             ReInput.players.GetPlayer(0).AddInputEventDelegate(OnJoystickPlayerActive, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed);
             ReInput.players.GetSystemPlayer().AddInputEventDelegate(OnMousePlayerActive, UpdateLoopType.Update, InputActionEventType.AxisActiveOrJustInactive);
             ReInput.players.GetSystemPlayer().AddInputEventDelegate(OnMousePlayerActive, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed);
+            ReInput.players.GetPlayer(0).controllers.ControllerAddedEvent += OnControllerPlugged;
         }
 
         private void Update()

@@ -1,6 +1,8 @@
 // Stand-in for Rewired: players (ids and the system player) whose actions, by id or by name
-// (RewiredConsts), are pressed for one frame by the host; input-event delegates; controllers that a
-// test or the host plugs in; PlayerMouse and the Rewired input module's mouse sources.
+// (RewiredConsts), are pressed for one frame or held as axes by the host; the keyboard and mouse
+// belong to the system player; input-event delegates; joysticks that a test or the host plugs in;
+// PlayerMouse, a pointer moved and clicked by a player's actions, and the Rewired input module that
+// sends its clicks to the UI under it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -135,6 +137,9 @@ namespace Rewired
             public void RemoveController(Controller c) => m_controllers.Remove(c);
             public bool ContainsController(Controller c) => m_controllers.Contains(c);
             public void ClearAllControllers() => m_controllers.Clear();
+            public event Action<ControllerAssignmentChangedEventArgs> ControllerAddedEvent;
+            public event Action<ControllerAssignmentChangedEventArgs> ControllerRemovedEvent;
+            internal void Raise(ControllerAssignmentChangedEventArgs args) => (args.state ? ControllerAddedEvent : ControllerRemovedEvent)?.Invoke(args);
 
             public sealed class MapHelper
             {
@@ -153,6 +158,7 @@ namespace Rewired
         static readonly Dictionary<int, Player> s_players = new Dictionary<int, Player>();
         static readonly List<(int player, int action, float axis)> s_pending = new List<(int, int, float)>();
         static readonly List<(Player p, int action)> s_release = new List<(Player, int)>();
+        static readonly Dictionary<(int player, int action), float> s_axes = new Dictionary<(int, int), float>();
         static int s_nextJoystick;
 
         public static bool isReady => true;
@@ -166,7 +172,7 @@ namespace Rewired
         static ReInput()
         {
             Engine.OnBeforeUpdate += BeginFrame;
-            Engine.ResetHooks += () => { s_players.Clear(); s_pending.Clear(); s_release.Clear(); ControllerConnectedEvent = null; ControllerDisconnectedEvent = null; ControllerAssignmentChangedEvent = null; ControllerPreDisconnectEvent = null; };
+            Engine.ResetHooks += () => { s_players.Clear(); s_pending.Clear(); s_release.Clear(); s_axes.Clear(); ControllerConnectedEvent = null; ControllerDisconnectedEvent = null; ControllerAssignmentChangedEvent = null; ControllerPreDisconnectEvent = null; };
         }
 
         internal static Player Get(int id)
@@ -200,6 +206,9 @@ namespace Rewired
             return true;
         }
 
+        /// <summary>Host: the player's axis action (a stick) holds this value from next frame until set back to 0.</summary>
+        public static void SetAxis(int playerId, int actionId, float value) => s_axes[(playerId, actionId)] = value;
+
         /// <summary>Host or test: a joystick with this hardware name connects and is given to the player.</summary>
         public static Joystick PlugJoystick(int playerId, string hardwareName)
         {
@@ -207,7 +216,9 @@ namespace Rewired
             Player p = Get(playerId);
             p.controllers.AddController(j, true);
             ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs { name = hardwareName, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
-            ControllerAssignmentChangedEvent?.Invoke(new ControllerAssignmentChangedEventArgs { player = p, controller = j, state = true });
+            var assigned = new ControllerAssignmentChangedEventArgs { player = p, controller = j, state = true };
+            ControllerAssignmentChangedEvent?.Invoke(assigned);
+            p.controllers.Raise(assigned);
             return j;
         }
 
@@ -218,7 +229,9 @@ namespace Rewired
                 if (p.controllers.ContainsController(j))
                 {
                     p.controllers.RemoveController(j);
-                    ControllerAssignmentChangedEvent?.Invoke(new ControllerAssignmentChangedEventArgs { player = p, controller = j, state = false });
+                    var removed = new ControllerAssignmentChangedEventArgs { player = p, controller = j, state = false };
+                    ControllerAssignmentChangedEvent?.Invoke(removed);
+                    p.controllers.Raise(removed);
                 }
             j.isConnected = false;
             ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs { name = j.name, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
@@ -246,6 +259,16 @@ namespace Rewired
                 p.Fire(InputActionEventType.AxisActiveOrJustInactive, action);
                 p.Fire(InputActionEventType.ButtonPressed, action);
             }
+            foreach (var axis in s_axes.ToList())
+            {
+                Player p = Get(axis.Key.player);
+                if (axis.Value == 0f) { p.m_axes.Remove(axis.Key.action); p.m_held.Remove(axis.Key.action); s_axes.Remove(axis.Key); }
+                else { p.m_axes[axis.Key.action] = axis.Value; p.m_held.Add(axis.Key.action); }
+                p.Fire(InputActionEventType.AxisActiveOrJustInactive, axis.Key.action);
+            }
+            // The keyboard and mouse belong to the system player: a key or mouse button pressed this
+            // frame is its input.
+            if (Input.anyKeyDown) Get(SystemPlayerId).Fire(InputActionEventType.ButtonJustPressed, -1);
         }
 
         public sealed class PlayerHelper
@@ -272,19 +295,24 @@ namespace Rewired
 
 namespace Rewired.Components
 {
-    /// <summary>A virtual mouse driven by a player's actions; it keeps its screen position.</summary>
+    /// <summary>
+    /// A virtual mouse driven by a player's actions: its axis actions move it (pointerSpeed × 1000
+    /// pixels a second at full tilt) and its button actions press its left (2) and right (3)
+    /// buttons, which the input modules that hold it as a source send to the UI under it.
+    /// </summary>
     public class PlayerMouse : MonoBehaviour
     {
         [Serializable] public class ScreenPositionChangedEvent : UnityEngine.Events.UnityEvent<Vector2> { }
         [Serializable] public class ButtonStateChangedEvent : UnityEngine.Events.UnityEvent<int, bool> { }
+        /// <summary>Which of the player's actions drives one of the pointer's axes or buttons.</summary>
+        [Serializable] public class Element { public int actionId = -1; }
 
         Vector2 m_position = new Vector2(Screen.width / 2f, Screen.height / 2f);
         public int playerId { get; set; }
         public float pointerSpeed { get; set; } = 1f;
-        public bool defaultToCenter { get; set; } = true;
-        public Rect movementArea { get; set; }
-        public ScreenPositionChangedEvent onScreenPositionChanged { get; set; } = new ScreenPositionChangedEvent();
-        public ButtonStateChangedEvent onButtonStateChanged { get; set; } = new ButtonStateChangedEvent();
+        public Element xAxis = new Element(), yAxis = new Element(), leftButton = new Element(), rightButton = new Element();
+        public ScreenPositionChangedEvent onScreenPositionChanged = new ScreenPositionChangedEvent();
+        public ButtonStateChangedEvent onButtonStateChanged = new ButtonStateChangedEvent();
         public Vector2 screenPosition
         {
             get => m_position;
@@ -294,11 +322,22 @@ namespace Rewired.Components
                 onScreenPositionChanged.Invoke(m_position);
             }
         }
-        public Vector2 screenPositionPrev { get; private set; }
-        public Vector2 screenPositionDelta { get; private set; }
 
-        /// <summary>Host: a mouse button of this pointer goes down or up (left is 2, right is 3 as Rewired numbers them).</summary>
-        public void SetButton(int buttonId, bool state) => onButtonStateChanged.Invoke(buttonId, state);
+        void Update()
+        {
+            Player player = ReInput.players.GetPlayer(playerId);
+            var move = new Vector2(player.GetAxis(xAxis.actionId), player.GetAxis(yAxis.actionId));
+            if (move != Vector2.zero) screenPosition += move * pointerSpeed * 1000f * Time.unscaledDeltaTime;
+            foreach (var (element, id) in new[] { (leftButton, 2), (rightButton, 3) })
+            {
+                bool down = player.GetButtonDown(element.actionId);
+                if (!down && !player.GetButtonUp(element.actionId)) continue;
+                onButtonStateChanged.Invoke(id, down);
+                if (id == 2)
+                    foreach (var module in UnityEngine.Object.FindObjectsOfType<Rewired.Integration.UnityUI.RewiredStandaloneInputModule>())
+                        if (module.MouseInputSources.Contains(this)) module.Press(this, down);
+            }
+        }
     }
 }
 
@@ -319,6 +358,26 @@ namespace Rewired.Integration.UnityUI
         public void AddMouseInputSource(Rewired.Components.PlayerMouse source) { if (source != null && !m_sources.Contains(source)) m_sources.Add(source); }
         public void RemoveMouseInputSource(Rewired.Components.PlayerMouse source) => m_sources.Remove(source);
         public void ClearMouseInputSources() => m_sources.Clear();
+
+        GameObject m_pressed;
+
+        /// <summary>The source's left button goes down or up on the UI object under it (a click when it comes up where it went down).</summary>
+        internal void Press(Rewired.Components.PlayerMouse source, bool down)
+        {
+            var data = new PointerEventData(EventSystem.current) { position = source.screenPosition, button = PointerEventData.InputButton.Left };
+            var hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(data, hits);
+            GameObject target = hits.Count > 0 ? hits[0].gameObject : null;
+            data.pointerCurrentRaycast = hits.Count > 0 ? hits[0] : default;
+            if (down)
+            {
+                m_pressed = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+                return;
+            }
+            ExecuteEvents.Execute(m_pressed, data, ExecuteEvents.pointerUpHandler);
+            if (m_pressed != null && m_pressed == ExecuteEvents.GetEventHandler<IPointerClickHandler>(target)) ExecuteEvents.Execute(m_pressed, data, ExecuteEvents.pointerClickHandler);
+            m_pressed = null;
+        }
     }
 }
 

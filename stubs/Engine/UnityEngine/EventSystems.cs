@@ -201,7 +201,7 @@ namespace UnityEngine.EventSystems
         {
             raycastResults.Clear();
             foreach (BaseRaycaster r in Object.FindObjectsOfType<BaseRaycaster>()) r.Raycast(eventData, raycastResults);
-            raycastResults.Sort((a, b) => b.depth.CompareTo(a.depth));
+            raycastResults.Sort((a, b) => a.sortingOrder != b.sortingOrder ? b.sortingOrder.CompareTo(a.sortingOrder) : b.depth.CompareTo(a.depth));
         }
 
         // ---------------------------------------------------------------- host pointer

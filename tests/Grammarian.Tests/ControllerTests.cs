@@ -1,0 +1,53 @@
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using Grammarian.Gameplay;
+using Grammarian.InputSystem;
+using Grammarian.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Grammarian.Tests
+{
+    public class ControllerTests : HostTest
+    {
+        /// <summary>Tilts the stick so the virtual pointer travels to the screen point (it moves at 1000 px/s times its speed).</summary>
+        void PointTo(Vector2 screen)
+        {
+            Vector2 d = screen - GrammarianInputManager.MouseState.screenPosition;
+            float speed = 1000f * Mathf.Max(1f, Mathf.Max(UnityEngine.Screen.width, UnityEngine.Screen.height) / 1024f);
+            Run(string.Format(CultureInfo.InvariantCulture, "stick {0} {1} {2}", d.x / d.magnitude, d.y / d.magnitude, d.magnitude / speed));
+        }
+
+        [Fact]
+        public void AControllerDrivesThePointerWordsShortcutsAndWorldObjectsUntilTheMouseIsBack()
+        {
+            ToOffice("1.1");
+            var gameplay = Active<CanvasGameplay>();
+            var input = Active<GrammarianInputManager>();
+            Run("plug Xbox Controller");
+            var glyphs = (Plawius.ControllerIcons)typeof(GrammarianInputManager).GetField("m_fontSettings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(input);
+            Assert.Equal("Xbox glyphs", glyphs.GetActiveFont().name);
+
+            var doc = gameplay.documents.OfType<UIDocumentFTW>().First();
+            Run("click " + doc.name, "wait 1");
+            Assert.False(GrammarianInputManager.UsingVirtualMouse);
+            Run("action Document_Left");
+            Assert.True(GrammarianInputManager.UsingVirtualMouse);
+            for (int i = 0; i < doc.GetQuestionInfo()[0].minWordID; i++) Run("action Document_Right");
+            Run("wait 0.1", "action Submit", "wait 0.5");
+            Assert.Equal(1, doc.GenerateReport().correct);
+
+            Run("click dimUI", "wait 1", "action Document_Left");
+            PointTo(Camera.main.WorldToScreenPoint(Active<BriefingObject>().transform.position));
+            Run("action Submit", "wait 0.5");
+            Assert.True(gameplay.briefingUI.gameObject.activeInHierarchy);
+
+            Run("click closeButton", "wait 0.5", "action Shortcut_Left", "wait 0.3");
+            Assert.True(Active<CanvasPlayer>().inventoryUI.gameObject.activeInHierarchy);
+
+            Run("unplug", "click closeButton");
+            Assert.False(GrammarianInputManager.UsingVirtualMouse);
+        }
+    }
+}
