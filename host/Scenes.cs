@@ -37,6 +37,8 @@ namespace Host
             SceneManager.Register(settings.endDemoScene, EndDemo);
             SceneManager.Register(settings.creditsScene, Credits);
             SceneManager.Register(settings.battleScene, Battle);
+            SceneManager.Register("DocDebugger", DocDebugger);
+            SceneManager.Register("AuthorTools", AuthorTools);
             for (int i = 0; i < ApartmentSettings.Instance.data.Count; i++)
             {
                 int index = i;
@@ -602,6 +604,7 @@ namespace Host
                 Engine.FillPending();
                 if (!(doc is UIDocumentCT)) Unset(hover, nameof(HoverHighlight2.m_dropdown));
                 Label(doc.briefingButton.transform, "label", "Rules");
+                doc.avatar.useSeed = true;
                 // Only the body text takes the pointer: the panel lies behind it and the header beside it.
                 foreach (Graphic g in go.GetComponentsInChildren<Graphic>(true)) g.raycastTarget = g.gameObject == text;
             });
@@ -643,6 +646,7 @@ namespace Host
                 Set(leaderboard, "m_defaultMessage", "You did better than [score]% of players.");
                 Set(leaderboard, "m_topScoreMessage", "Nobody did better!");
                 Engine.FillPending();
+                review.avatar.useSeed = true;
                 foreach (var (button, label, action) in new[] { (review.prevButton, "Previous", RewiredConsts.Action.Command_Left), (review.nextButton, "Next", RewiredConsts.Action.Command_Right) })
                 {
                     var shortcut = Button(button.transform.parent, button.name, null).gameObject.AddComponent<UIVMouseButtonII>();
@@ -785,6 +789,7 @@ namespace Host
                 Engine.FillPending();
                 if (!(doc is Grammarian.Battle.UI.UIBattleDocCT)) Unset(hover, nameof(HoverHighlight2.m_dropdown));
                 Label(doc.briefingButton.transform, "label", "Rules");
+                doc.avatar.useSeed = true;
                 foreach (Graphic g in go.GetComponentsInChildren<Graphic>(true)) g.raycastTarget = g.gameObject == text;
             });
             return doc;
@@ -851,6 +856,38 @@ namespace Host
             Set(lvComplete, "m_buttonDelay", 1f);
             Label(Get<RectTransform>(lvComplete, "m_winTitle"), "text", "You win!");
             Label(Get<RectTransform>(lvComplete, "m_loseTitle"), "text", "You lose...");
+        }
+
+        // ------------------------------------------------------------------ tools for the game's authors (run with --editor)
+
+        /// <summary>The render check: opens each document of DocumentAssets in the first office scene and writes its error log.</summary>
+        static void DocDebugger()
+        {
+            SceneCamera();
+            var debugger = Add<Grammarian.Debugger.DocDebugger>("DocDebugger", null);
+            // The editor's reference to the office scene asset, of which the debugger reads the name.
+            Set(debugger, "m_officeScene", new Object { name = OfficeSettings.Instance.officeData[0].sceneName });
+            Set(debugger, "m_outputLogPath", "DocDebugger/error_log.json");
+            Set(debugger, "m_timeScale", 10f);
+        }
+
+        /// <summary>The small tools: an avatar, the export parser, a text that reports the word clicked and the font width generator.</summary>
+        static void AuthorTools()
+        {
+            SceneCamera();
+            Transform c = Canvas("CanvasTools").transform;
+            var avatar = Add<AvaTest>("avatar", c);
+            (avatar.nameSeed, avatar.gender, avatar.useSeed) = ("Dana Hart", Gender.Female, true);
+            Add<TesParsing>("parsing", c).source = "{\"cloze_consequential_export\":[{\"id\":1,\"chapter\":\"1.2\"},{\"id\":2,\"chapter\":\"2.1\"}]}";
+            var sample = Label(c, "sample", "Click any word of this line.");
+            ((RectTransform)sample.transform).sizeDelta = new Vector2(900, 100);
+            sample.gameObject.AddComponent<InteractableText>();
+            var testEvent = Add<TestEvent>("testEvent", c);
+            var generator = Label(c, "fontGenerator", "");
+            generator.fontSize = 40;
+            generator.gameObject.AddComponent<FontAssetsGenerator>();
+            Engine.FillPending();
+            sample.GetComponent<InteractableText>().onClick.AddPersistentListener(testEvent, nameof(TestEvent.DebugInfo));
         }
     }
 }

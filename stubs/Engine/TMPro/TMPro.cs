@@ -248,7 +248,20 @@ namespace TMPro
         public override void SetAllDirty() { m_dirty = true; }
         public override void SetVerticesDirty() { m_dirty = true; }
 
-        protected override void OnEnable() { if (m_textInfo == null) ForceMeshUpdate(); }
+        protected override void OnEnable() { if (m_textInfo == null) ForceMeshUpdate(); s_toRender.Add(this); }
+
+        /// <summary>An enabled text builds its mesh when the frame renders, which raises the text-changed event again.</summary>
+        static readonly List<TMP_Text> s_toRender = new List<TMP_Text>();
+        static TMP_Text()
+        {
+            Engine.OnFrameEnd += () =>
+            {
+                var texts = s_toRender.ToList();
+                s_toRender.Clear();
+                foreach (TMP_Text t in texts) if (Alive(t) && t.isActiveAndEnabled) TMPro_EventManager.TEXT_CHANGED_EVENT.Call(t);
+            };
+            Engine.ResetHooks += s_toRender.Clear;
+        }
 
         // ---------------------------------------------------------------- layout
 
