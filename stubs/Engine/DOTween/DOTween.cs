@@ -13,18 +13,11 @@ namespace DG.Tweening.Core
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public class TweenerCore<T1, T2, TPlugOptions> : Tweener { }
     public abstract class ABSSequentiable { }
 }
 
 namespace DG.Tweening.Plugins.Options
 {
-    public struct FloatOptions { }
-    public struct VectorOptions { }
-    public struct ColorOptions { }
-    public struct QuaternionOptions { }
-    public struct StringOptions { }
-    public struct NoOptions { }
 }
 
 namespace DG.Tweening
@@ -41,7 +34,6 @@ namespace DG.Tweening
     public enum UpdateType { Normal, Late, Fixed, Manual }
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
     public enum ScrambleMode { None, All, Uppercase, Lowercase, Numerals, Custom }
-    public enum AutoPlay { None, AutoPlaySequences, AutoPlayTweeners, All }
     public enum LogBehaviour { Default, Verbose, ErrorsOnly }
 
     public delegate void TweenCallback();
@@ -54,7 +46,6 @@ namespace DG.Tweening
         public int intId = -999;
         public object target;
         public float timeScale = 1f;
-        public bool isBackwards;
         public bool active = true;
         public TweenCallback onComplete, onKill, onPlay, onPause, onRewind, onStart, onStepComplete, onUpdate;
 
@@ -67,7 +58,6 @@ namespace DG.Tweening
         internal bool m_inSequence;
         internal bool m_relative, m_from;
 
-        public float fullPosition => m_completedLoops * m_duration + m_position;
         public bool isRelative => m_relative;
 
         /// <summary>Captures start values the first time the tween runs.</summary>
@@ -280,8 +270,6 @@ namespace DG.Tweening
         static readonly List<Tween> s_tweens = new List<Tween>();
         public static Ease defaultEaseType = Ease.OutQuad;
         public static bool defaultAutoKill = true;
-        public static bool defaultAutoPlay = true;
-        public static LoopType defaultLoopType = LoopType.Restart;
         public static float timeScale = 1f;
         public static bool useSafeMode = true;
         public static LogBehaviour logBehaviour;
@@ -317,7 +305,6 @@ namespace DG.Tweening
         }
 
         public static IDictionary<Tween, bool> Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null) => null;
-        public static void SetTweensCapacity(int tweeners, int sequences) { }
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) => Make(() => getter(), v => setter(v), endValue, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b);
         public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration) => Make(() => getter(), v => setter(v), endValue, duration, (a, b, t) => (int)Math.Round(a + (b - a) * t), (a, b) => a + b);
@@ -354,16 +341,10 @@ namespace DG.Tweening
         static IEnumerable<Tween> Matching(object targetOrId) => s_tweens.Where(t => t.active && (Equals(t.id, targetOrId) || ReferenceEquals(t.target, targetOrId) || (targetOrId is string s && t.stringId == s))).ToList();
 
         public static int Kill(object targetOrId, bool complete = false) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) KillTween(t, complete); return l.Count; }
-        public static int KillAll(bool complete = false) { var l = s_tweens.ToList(); foreach (Tween t in l) KillTween(t, complete); return l.Count; }
         public static int Complete(object targetOrId, bool withCallbacks = false) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) if (!t.m_complete) t.Finish(); return l.Count; }
-        public static int CompleteAll(bool withCallbacks = false) { var l = s_tweens.ToList(); foreach (Tween t in l) if (!t.m_complete) t.Finish(); return l.Count; }
         public static int Pause(object targetOrId) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) t.m_playing = false; return l.Count; }
         public static int Play(object targetOrId) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) t.m_playing = true; return l.Count; }
         public static int Restart(object targetOrId, bool includeDelay = true, float changeDelayTo = -1) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) t.Restart(); return l.Count; }
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false) => Matching(targetOrId).Any(t => !alsoCheckIfIsPlaying || t.m_playing);
-        public static List<Tween> TweensById(object id, bool playingOnly = false) => s_tweens.Where(t => t.active && Equals(t.id, id) && (!playingOnly || t.m_playing)).ToList();
-        public static List<Tween> TweensByTarget(object target, bool playingOnly = false) => s_tweens.Where(t => t.active && ReferenceEquals(t.target, target) && (!playingOnly || t.m_playing)).ToList();
-        public static int TotalPlayingTweens() => s_tweens.Count(t => t.active && t.m_playing);
     }
 
     public static class DOVirtual
@@ -381,8 +362,6 @@ namespace DG.Tweening
             float v = from;
             return DOTween.Make(() => v, x => { v = x; onVirtualUpdate(x); }, to, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b);
         }
-
-        public static float EasedValue(float from, float to, float lifetimePercentage, Ease easeType) => from + (to - from) * Easing.Evaluate(easeType, lifetimePercentage);
     }
 
     public static class TweenSettingsExtensions
@@ -443,21 +422,13 @@ namespace DG.Tweening
             s.m_duration += interval;
             return s;
         }
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { s.m_items.Add((s.m_duration, null, callback)); return s; }
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) { s.m_items.Add((atPosition, null, callback)); s.Recalc(); return s; }
-        public static Sequence PrependCallback(this Sequence s, TweenCallback callback) { s.m_items.Add((0, null, callback)); return s; }
     }
 
     public static class TweenExtensions
     {
         public static bool IsActive(this Tween t) => t != null && t.active;
-        public static bool IsPlaying(this Tween t) => t != null && t.active && t.m_playing;
-        public static bool IsComplete(this Tween t) => t != null && t.m_complete;
         public static bool IsInitialized(this Tween t) => t != null && t.m_started;
         public static float Duration(this Tween t, bool includeLoops = true) => t == null ? 0 : includeLoops && t.m_loops > 0 ? t.m_duration * t.m_loops : t.m_duration;
-        public static float Elapsed(this Tween t, bool includeLoops = true) => t == null ? 0 : includeLoops ? t.fullPosition : t.m_position;
-        public static float ElapsedPercentage(this Tween t, bool includeLoops = true) => t == null || t.m_duration <= 0 ? 0 : t.m_position / t.m_duration;
-        public static int CompletedLoops(this Tween t) => t?.m_completedLoops ?? 0;
         public static void Kill(this Tween t, bool complete = false) => DOTween.KillTween(t, complete);
         public static void Complete(this Tween t) => Complete(t, false);
         public static void Complete(this Tween t, bool withCallbacks)
@@ -467,7 +438,6 @@ namespace DG.Tweening
         }
         public static T Play<T>(this T t) where T : Tween { if (t != null && t.active) { t.m_playing = true; if (!t.m_inSequence) DOTween.Remove(t); if (!t.m_inSequence) DOTween.Add(t); } return t; }
         public static T Pause<T>(this T t) where T : Tween { if (t != null) { t.m_playing = false; t.Fire(t.onPause); } return t; }
-        public static void TogglePause(this Tween t) { if (t != null) t.m_playing = !t.m_playing; }
         public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
         {
             if (t == null || !t.active) return;
@@ -484,8 +454,6 @@ namespace DG.Tweening
             t.m_playing = false;
             t.Fire(t.onRewind);
         }
-        public static void PlayForward(this Tween t) => t?.Play();
-        public static void PlayBackwards(this Tween t) { if (t != null) t.isBackwards = true; }
         public static void Goto(this Tween t, float to, bool andPlay = false)
         {
             if (t == null || !t.active) return;
@@ -495,7 +463,6 @@ namespace DG.Tweening
             t.m_playing = andPlay;
         }
         public static YieldInstruction WaitForCompletion(this Tween t) => new Tween.Wait(t);
-        public static YieldInstruction WaitForKill(this Tween t) => new Tween.Wait(t);
     }
 
     /// <summary>The DO* shortcuts the game calls, on transforms, UI graphics, canvas groups, audio and text.</summary>
@@ -507,11 +474,8 @@ namespace DG.Tweening
         static Tweener C(object target, Func<Color> g, Action<Color> s, Color end, float d) => DOTween.Make(g, s, end, d, DOTween.LerpColor, (a, b) => a + b, target);
 
         public static Tweener DOMove(this Transform t, Vector3 end, float d, bool snapping = false) => V3(t, () => t.position, v => t.position = v, end, d);
-        public static Tweener DOMoveX(this Transform t, float end, float d, bool snapping = false) => F(t, () => t.position.x, x => t.position = new Vector3(x, t.position.y, t.position.z), end, d);
-        public static Tweener DOMoveY(this Transform t, float end, float d, bool snapping = false) => F(t, () => t.position.y, y => t.position = new Vector3(t.position.x, y, t.position.z), end, d);
         public static Tweener DOLocalMove(this Transform t, Vector3 end, float d, bool snapping = false) => V3(t, () => t.localPosition, v => t.localPosition = v, end, d);
         public static Tweener DOLocalMoveX(this Transform t, float end, float d, bool snapping = false) => F(t, () => t.localPosition.x, x => t.localPosition = new Vector3(x, t.localPosition.y, t.localPosition.z), end, d);
-        public static Tweener DOLocalMoveY(this Transform t, float end, float d, bool snapping = false) => F(t, () => t.localPosition.y, y => t.localPosition = new Vector3(t.localPosition.x, y, t.localPosition.z), end, d);
         public static Tweener DOScale(this Transform t, Vector3 end, float d) => V3(t, () => t.localScale, v => t.localScale = v, end, d);
         public static Tweener DOScale(this Transform t, float end, float d) => V3(t, () => t.localScale, v => t.localScale = v, new Vector3(end, end, end), d);
         public static Tweener DOPunchScale(this Transform t, Vector3 punch, float d, int vibrato = 10, float elasticity = 1f) { Vector3 s0 = t.localScale; return F(t, () => 0f, x => t.localScale = s0 + punch * (float)Math.Sin(x * Math.PI), 1f, d); }
@@ -520,9 +484,6 @@ namespace DG.Tweening
         public static Tweener DOLocalRotate(this Transform t, Vector3 end, float d, RotateMode mode = RotateMode.Fast) { Quaternion q0 = t.localRotation, q1 = Quaternion.Euler(end); return F(t, () => 0f, x => t.localRotation = Quaternion.Slerp(q0, q1, x), 1f, d); }
         public static Tweener DORotateQuaternion(this Transform t, Quaternion end, float d) { Quaternion q0 = default; return DOTween.Make(() => { q0 = t.rotation; return 0f; }, x => t.rotation = Quaternion.Slerp(q0, end, x), 1f, d, (a, b, k) => a + (b - a) * k, (a, b) => a + b, t); }
         public static Tweener DOAnchorPos(this RectTransform t, Vector2 end, float d, bool snapping = false) => V2(t, () => t.anchoredPosition, v => t.anchoredPosition = v, end, d);
-        public static Tweener DOAnchorPosX(this RectTransform t, float end, float d, bool snapping = false) => F(t, () => t.anchoredPosition.x, x => t.anchoredPosition = new Vector2(x, t.anchoredPosition.y), end, d);
-        public static Tweener DOAnchorPosY(this RectTransform t, float end, float d, bool snapping = false) => F(t, () => t.anchoredPosition.y, y => t.anchoredPosition = new Vector2(t.anchoredPosition.x, y), end, d);
-        public static Tweener DOSizeDelta(this RectTransform t, Vector2 end, float d, bool snapping = false) => V2(t, () => t.sizeDelta, v => t.sizeDelta = v, end, d);
         public static Tweener DOFade(this CanvasGroup g, float end, float d) => F(g, () => g.alpha, a => g.alpha = a, end, d);
         public static Tweener DOFade(this Graphic g, float end, float d) => F(g, () => g.color.a, a => { Color c = g.color; c.a = a; g.color = c; }, end, d);
         public static Tweener DOFade(this SpriteRenderer r, float end, float d) => F(r, () => r.color.a, a => { Color c = r.color; c.a = a; r.color = c; }, end, d);
@@ -532,9 +493,6 @@ namespace DG.Tweening
         public static Tweener DOColor(this SpriteRenderer r, Color end, float d) => C(r, () => r.color, c => r.color = c, end, d);
         public static Tweener DOColor(this Material m, Color end, float d) => C(m, () => m.color, c => m.color = c, end, d);
         public static Tweener DOFillAmount(this Image i, float end, float d) => F(i, () => i.fillAmount, v => i.fillAmount = v, end, d);
-        public static Tweener DOValue(this Slider s, float end, float d, bool snapping = false) => F(s, () => s.value, v => s.value = v, end, d);
-        public static Tweener DOPitch(this AudioSource s, float end, float d) => F(s, () => s.pitch, v => s.pitch = v, end, d);
-        public static Tweener DOVerticalNormalizedPos(this ScrollRect s, float end, float d, bool snapping = false) => F(s, () => s.verticalNormalizedPosition, v => s.verticalNormalizedPosition = v, end, d);
 
         /// <summary>Types the text in: the shown prefix grows with the tween.</summary>
         public static Tweener DOText(this TMP_Text t, string end, float d, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null) =>
@@ -623,10 +581,8 @@ namespace DG.Tweening
         public void DORestart() { foreach (var a in OnObject(null)) RestartOne(a); }
         public void DORestart(bool fromHere) => DORestart();
         public void DORestartById(string id) { foreach (var a in OnObject(id)) RestartOne(a); }
-        public void DOPlayById(string id) { foreach (var a in OnObject(id)) a.tween?.Play(); }
         public void DOComplete() { foreach (var a in OnObject(null)) if (a.tween != null && a.tween.active) a.tween.Complete(); }
         public void DOKill() { foreach (var a in OnObject(null)) a.tween?.Kill(); }
-        public void DORewind() { foreach (var a in OnObject(null)) a.tween?.Rewind(); }
         public List<Tween> GetTweens() => OnObject(null).Where(a => a.tween != null).Select(a => a.tween).ToList();
 
         void OnDestroy() { if (tween != null && tween.active) tween.Kill(); }

@@ -55,7 +55,6 @@ namespace AW
         public Board[] boards = new Board[0];
 
         public Element GetElement(string elementId) => boards.Select(b => b.GetElement(elementId)).FirstOrDefault(e => e != null);
-        public Board GetBoard(string boardName) => boards.FirstOrDefault(b => b.realName == boardName);
     }
 
     /// <summary>Walks the project from the current element; each step calls the callback given to Play.</summary>

@@ -122,9 +122,6 @@ public sealed class ObjectPool : MonoBehaviour
         }
         else if (obj != null) Destroy(obj);
     }
-
-    public static int CountPooled(GameObject prefab) => s_pooled.TryGetValue(prefab, out var l) ? l.Count : 0;
-    public static int CountSpawned(GameObject prefab) => s_spawned.Count(p => p.Value == prefab);
 }
 
 public static class ObjectPoolExtensions
@@ -146,7 +143,6 @@ public class LetterBoxer : MonoBehaviour
     public float y = 9f;
     public float width = 1920f;
     public float height = 1080f;
-    public bool onAwake = true;
     public bool onUpdate = true;
 
     void Update()

@@ -28,7 +28,6 @@ namespace Rewired
         public ControllerType type { get; internal set; }
         public bool isConnected { get; internal set; } = true;
         public bool enabled { get; set; } = true;
-        public Guid hardwareTypeGuid { get; set; }
     }
 
     public sealed class Joystick : Controller
@@ -78,7 +77,6 @@ namespace Rewired
 
         public int id { get; }
         public string name { get; }
-        public string descriptiveName => name;
         public bool isPlaying { get; set; } = true;
         public ControllerHelper controllers { get; }
 
@@ -93,19 +91,13 @@ namespace Rewired
         /// <summary>True when pressed (the host's presses are single presses, so no repeats follow).</summary>
         public bool GetButtonRepeating(int actionId) => m_down.Contains(actionId);
         public bool GetButtonRepeating(string action) => GetButtonRepeating(ReInput.ActionId(action));
-        public bool GetNegativeButtonDown(int actionId) => m_axes.TryGetValue(actionId, out float v) && v < 0 && m_down.Contains(actionId);
-        public bool GetAnyButton() => m_held.Count > 0;
-        public bool GetAnyButtonDown() => m_down.Count > 0;
         public float GetAxis(int actionId) => m_axes.TryGetValue(actionId, out float v) ? v : (m_held.Contains(actionId) ? 1f : 0f);
         public float GetAxis(string action) => GetAxis(ReInput.ActionId(action));
         public float GetAxisRaw(int actionId) => GetAxis(actionId);
-        public Vector2 GetAxis2D(int x, int y) => new Vector2(GetAxis(x), GetAxis(y));
 
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType) => m_delegates.Add((callback, eventType, -1));
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId) => m_delegates.Add((callback, eventType, actionId));
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName) => m_delegates.Add((callback, eventType, ReInput.ActionId(actionName)));
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback) => m_delegates.RemoveAll(d => d.cb == callback);
-        public void ClearInputEventDelegates() => m_delegates.Clear();
 
         internal void Fire(InputActionEventType type, int action)
         {
@@ -125,18 +117,14 @@ namespace Rewired
             public MapHelper maps { get; }
             public int joystickCount => m_controllers.Count(c => c.type == ControllerType.Joystick);
             public IList<Joystick> Joysticks => m_controllers.OfType<Joystick>().ToList();
-            public bool hasKeyboard => m_player.id == ReInput.SystemPlayerId;
-            public bool hasMouse => m_player.id == ReInput.SystemPlayerId;
             public Keyboard Keyboard { get; } = new Keyboard();
             public Mouse Mouse { get; } = new Mouse();
             public Controller GetLastActiveController() => m_controllers.LastOrDefault();
             public Controller GetLastActiveController(ControllerType type) => m_controllers.LastOrDefault(c => c.type == type);
             public IEnumerable<Controller> Controllers => m_controllers.ToList();
-            public int controllerCount => m_controllers.Count;
             public void AddController(Controller c, bool removeFromOtherPlayers) { if (!m_controllers.Contains(c)) m_controllers.Add(c); }
             public void RemoveController(Controller c) => m_controllers.Remove(c);
             public bool ContainsController(Controller c) => m_controllers.Contains(c);
-            public void ClearAllControllers() => m_controllers.Clear();
             public event Action<ControllerAssignmentChangedEventArgs> ControllerAddedEvent;
             public event Action<ControllerAssignmentChangedEventArgs> ControllerRemovedEvent;
             internal void Raise(ControllerAssignmentChangedEventArgs args) => (args.state ? ControllerAddedEvent : ControllerRemovedEvent)?.Invoke(args);
@@ -147,7 +135,6 @@ namespace Rewired
                 public void SetMapsEnabled(bool state, int categoryId) => m_enabled[categoryId] = state;
                 public void SetMapsEnabled(bool state, string categoryName) => m_enabled[ReInput.CategoryId(categoryName)] = state;
                 public void SetMapsEnabled(bool state, int categoryId, int layoutId) => m_enabled[categoryId] = state;
-                public bool IsEnabled(int categoryId) => !m_enabled.TryGetValue(categoryId, out bool e) || e;
             }
         }
     }
@@ -277,10 +264,6 @@ namespace Rewired
             public Player GetPlayer(string name) => name == "System" ? Get(SystemPlayerId) : Get(int.TryParse(name.Replace("Player", ""), out int i) ? i : 0);
             public Player GetSystemPlayer() => Get(SystemPlayerId);
             public Player SystemPlayer => Get(SystemPlayerId);
-            public IList<Player> Players => new[] { Get(0) };
-            public IList<Player> AllPlayers => new[] { Get(SystemPlayerId), Get(0) };
-            public int playerCount => 1;
-            public int allPlayerCount => 2;
         }
 
         public sealed class ControllerHelper
@@ -348,16 +331,12 @@ namespace Rewired.Integration.UnityUI
     {
         readonly List<Rewired.Components.PlayerMouse> m_sources = new List<Rewired.Components.PlayerMouse>();
         public IList<Rewired.Components.PlayerMouse> MouseInputSources => m_sources;
-        public int mouseInputSourceCount => m_sources.Count;
-        public bool useAllRewiredGamePlayers { get; set; }
-        public bool useRewiredSystemPlayer { get; set; } = true;
         public string horizontalAxis { get; set; } = "UIHorizontal";
         public string verticalAxis { get; set; } = "UIVertical";
         public string submitButton { get; set; } = "UISubmit";
         public string cancelButton { get; set; } = "UICancel";
         public void AddMouseInputSource(Rewired.Components.PlayerMouse source) { if (source != null && !m_sources.Contains(source)) m_sources.Add(source); }
         public void RemoveMouseInputSource(Rewired.Components.PlayerMouse source) => m_sources.Remove(source);
-        public void ClearMouseInputSources() => m_sources.Clear();
 
         GameObject m_pressed;
 

@@ -15,15 +15,11 @@ using UnityEngine.UI;
 namespace TMPro
 {
     public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516, Justified = 528, BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, Midline = 4610, Capline = 8706 }
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
     [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
     [Flags] public enum TMP_VertexDataUpdateFlags { None = 0, Vertices = 1, Uv0 = 2, Uv2 = 4, Uv4 = 8, Colors32 = 16, All = 255 }
-    public enum TextRenderFlags { DontRender = 0, Render = 255 }
 
     public class TMP_Asset : ScriptableObject { }
     public class TMP_FontAsset : TMP_Asset { }
-    public class TMP_SpriteAsset : TMP_Asset { }
-    public class TMP_StyleSheet : ScriptableObject { }
 
     public struct TMP_CharacterInfo
     {
@@ -73,9 +69,6 @@ namespace TMPro
         public Extents lineExtents;
     }
 
-    public struct TMP_PageInfo { public int firstCharacterIndex, lastCharacterIndex; public float ascender, baseLine, descender; }
-    public struct TMP_LinkInfo { public TMP_Text textComponent; public int hashCode, linkIdFirstCharacterIndex, linkIdLength, linkTextfirstCharacterIndex, linkTextLength; public string GetLinkID() => ""; public string GetLinkText() => ""; }
-
     public struct TMP_MeshInfo
     {
         public Mesh mesh;
@@ -109,16 +102,13 @@ namespace TMPro
         public int characterCount, spriteCount, spaceCount, wordCount, linkCount, lineCount, pageCount, materialCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[8];
         public TMP_WordInfo[] wordInfo = new TMP_WordInfo[16];
-        public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[2];
-        public TMP_PageInfo[] pageInfo = new TMP_PageInfo[4];
         public TMP_MeshInfo[] meshInfo = new TMP_MeshInfo[1];
 
         public TMP_TextInfo() { }
         public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
 
         public TMP_MeshInfo[] CopyMeshInfoVertexData() => meshInfo.Select(m => m.Copy()).ToArray();
-        public void ClearMeshInfo(bool updateMesh) { }
     }
 
     /// <summary>The global text-changed event that TextMeshPro raises after each layout.</summary>
@@ -140,10 +130,6 @@ namespace TMPro
     {
         public static Color32 Tint(this Color32 c1, Color32 c2) =>
             new Color32((byte)(c1.r / 255f * c2.r / 255f * 255), (byte)(c1.g / 255f * c2.g / 255f * 255), (byte)(c1.b / 255f * c2.b / 255f * 255), (byte)(c1.a / 255f * c2.a / 255f * 255));
-        public static Color32 Tint(this Color32 c1, float tint) =>
-            new Color32((byte)Mathf.Clamp(c1.r * tint, 0, 255), (byte)Mathf.Clamp(c1.g * tint, 0, 255), (byte)Mathf.Clamp(c1.b * tint, 0, 255), (byte)Mathf.Clamp(c1.a * tint, 0, 255));
-        public static Color32 Multiply(this Color32 c1, Color32 c2) => c1.Tint(c2);
-        public static bool Compare(this Color32 a, Color32 b) => a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a;
     }
 
     public abstract class TMP_Text : MaskableGraphic
@@ -173,36 +159,15 @@ namespace TMPro
 
         public TMP_TextInfo textInfo { get { if (m_textInfo == null) ForceMeshUpdate(); return m_textInfo; } }
         public float fontSize { get => m_fontSize; set { if (m_fontSize == value) return; m_fontSize = value; Relayout(); } }
-        public float fontSizeMin { get; set; } = 10f;
-        public float fontSizeMax { get; set; } = 72f;
-        public bool enableAutoSizing { get; set; }
         public TMP_FontAsset font { get; set; }
-        public Material fontSharedMaterial { get; set; }
-        public Material fontMaterial { get; set; }
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public bool enableWordWrapping { get; set; } = true;
-        public TextOverflowModes overflowMode { get; set; }
         public bool richText { get; set; } = true;
-        public bool isRightToLeftText { get; set; }
         public Vector4 margin { get; set; }
-        public float characterSpacing { get; set; }
-        public float wordSpacing { get; set; }
         public float lineSpacing { get; set; }
-        public float paragraphSpacing { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public int maxVisibleWords { get; set; } = 99999;
-        public int maxVisibleLines { get; set; } = 99999;
-        public int firstVisibleCharacter { get; set; }
-        public int pageToDisplay { get; set; } = 1;
-        public bool havePropertiesChanged { get; set; }
-        public bool autoSizeTextContainer { get; set; }
-        public bool isTextOverflowing => renderedHeight > rectTransform.rect.height;
-        public TMP_SpriteAsset spriteAsset { get; set; }
-        public bool isUsingBold => (fontStyle & FontStyles.Bold) != 0;
         public override Color color { get => m_color; set { m_color = value; Relayout(); } }
         public float alpha { get => m_color.a; set => color = new Color(m_color.r, m_color.g, m_color.b, value); }
-        public Color32 faceColor { get => m_color; set => color = value; }
         public float renderedWidth { get; private set; }
         public float renderedHeight { get; private set; }
         public Vector2 GetRenderedValues() => new Vector2(renderedWidth, renderedHeight);
@@ -225,8 +190,6 @@ namespace TMPro
         public void SetText(string t) => text = t;
         public void SetText(string format, float arg0) => text = format.Replace("{0}", arg0.ToString());
         public void SetText(StringBuilder sb) => text = sb.ToString();
-        public string GetParsedText() => Strip(m_text).text;
-        public TMP_TextInfo GetTextInfo(string t) { m_text = t ?? ""; ForceMeshUpdate(); return m_textInfo; }
 
         public virtual void ForceMeshUpdate() => ForceMeshUpdate(false, false);
         public virtual void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false)
@@ -241,10 +204,7 @@ namespace TMPro
         /// <summary>The mesh colours were written by the caller; nothing else to redo.</summary>
         public virtual void UpdateVertexData() { }
         public virtual void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { }
-        public virtual void UpdateGeometry(Mesh mesh, int index) { }
-        public void UpdateMeshPadding() { }
         public void GraphicUpdateComplete() { }
-        public void LayoutComplete() { }
         public override void SetAllDirty() { m_dirty = true; }
         public override void SetVerticesDirty() { m_dirty = true; }
 
@@ -525,7 +485,6 @@ namespace TMPro
             return best;
         }
 
-        public static int FindNearestCharacter(TMP_Text text, Vector3 position, Camera camera, bool visibleOnly) => FindIntersectingCharacter(text, position, camera, visibleOnly);
         public static int FindIntersectingLine(TMP_Text text, Vector3 position, Camera camera)
         {
             Vector3 p = ToLocal(text, position, camera);
@@ -533,7 +492,6 @@ namespace TMPro
                 if (p.y <= text.textInfo.lineInfo[l].ascender && p.y >= text.textInfo.lineInfo[l].descender) return l;
             return -1;
         }
-        public static int FindIntersectingLink(TMP_Text text, Vector3 position, Camera camera) => -1;
         public static bool IsIntersectingRectTransform(RectTransform rt, Vector3 position, Camera camera)
         {
             Vector3 world = camera != null ? camera.ScreenToWorldPoint(position) : position;
@@ -557,12 +515,6 @@ namespace TMPro
             public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
 
-        [Serializable]
-        public class OptionDataList
-        {
-            public List<OptionData> options = new List<OptionData>();
-        }
-
         List<OptionData> m_options = new List<OptionData>();
         int m_value;
         bool m_shown;
@@ -571,7 +523,6 @@ namespace TMPro
         public TMP_Text captionText { get; set; }
         public Image captionImage { get; set; }
         public TMP_Text itemText { get; set; }
-        public Image itemImage { get; set; }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public float alphaFadeSpeed { get; set; } = 0.15f;
         /// <summary>Whether the option list is open (Show/Hide).</summary>
@@ -676,10 +627,7 @@ namespace TMPro
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        [Serializable] public class TextSelectionEvent : UnityEvent<string, int, int> { }
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
 
         string m_text = "";
@@ -687,21 +635,16 @@ namespace TMPro
         public Graphic placeholder { get; set; }
         public int characterLimit { get; set; }
         public ContentType contentType { get; set; }
-        public LineType lineType { get; set; }
         public CharacterValidation characterValidation { get; set; }
         public bool readOnly { get; set; }
         public bool isFocused { get; private set; }
-        public int caretPosition { get; set; }
-        public OnValidateInput onValidateInput { get; set; }
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public float pointSize { get; set; } = 14f;
 
         public string text { get => m_text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string value) => SetText(value, false);
 
         void SetText(string value, bool notify)
         {
@@ -718,7 +661,6 @@ namespace TMPro
         public void ActivateInputField() => isFocused = true;
         public void DeactivateInputField() { if (isFocused) { isFocused = false; onEndEdit.Invoke(m_text); } }
         public override void Select() { base.Select(); isFocused = true; onSelect.Invoke(m_text); }
-        public void ForceLabelUpdate() { if (textComponent != null) textComponent.text = m_text; }
 
         /// <summary>Host: typing the text and leaving the field (end of edit), as a player would.</summary>
         public void Type(string value)
@@ -733,6 +675,4 @@ namespace TMPro
         public virtual void OnPointerClick(PointerEventData eventData) { if (IsInteractable()) ActivateInputField(); }
         public virtual void OnSubmit(BaseEventData eventData) { if (isFocused) { onSubmit.Invoke(m_text); DeactivateInputField(); } else ActivateInputField(); }
     }
-
-    public class TMP_SubMeshUI : MaskableGraphic { }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine
     {
         static readonly System.Collections.Generic.List<string> s_names = new System.Collections.Generic.List<string> { "Default" };
         public static int NameToID(string name) { if (!s_names.Contains(name)) s_names.Add(name); return s_names.IndexOf(name); }
-        public static string IDToName(int id) => id >= 0 && id < s_names.Count ? s_names[id] : "";
-        public static int GetLayerValueFromID(int id) => id;
     }
 
     public sealed class Canvas : Behaviour
@@ -27,29 +25,13 @@ namespace UnityEngine
         public string sortingLayerName { get; set; } = "Default";
         public bool overrideSorting { get; set; }
         public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
-        public bool pixelPerfect { get; set; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;
-        public Canvas rootCanvas { get { Canvas c = this; foreach (Canvas p in GetComponentsInParent<Canvas>(true)) c = p; return c; } }
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
-    }
-
-    public sealed class CanvasRenderer : Component
-    {
-        public Color color { get; private set; } = Color.white;
-        public void SetColor(Color c) => color = c;
-        public Color GetColor() => color;
-        public void SetAlpha(float a) => color = new Color(color.r, color.g, color.b, a);
-        public float GetAlpha() => color.a;
-        public bool cull { get; set; }
     }
 
     public class Texture : Object
@@ -66,21 +48,13 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; m_pixels = new Color[width * height]; Engine.Register(this); }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         Texture2D() { m_pixels = new Color[0]; }
-        public Color GetPixel(int x, int y) => m_pixels.Length == 0 ? Color.clear : m_pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
-        public void SetPixel(int x, int y, Color c) { if (m_pixels.Length > 0) m_pixels[y * width + x] = c; }
-        public Color[] GetPixels() => (Color[])m_pixels.Clone();
-        public void SetPixels(Color[] colors) => m_pixels = (Color[])colors.Clone();
         public void Apply() { }
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
     }
-
-    public sealed class RenderTexture : Texture { }
 
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 100, 100);
-        public Rect textureRect => rect;
         public Vector2 pivot { get; set; } = new Vector2(50, 50);
         public float pixelsPerUnit { get; set; } = 100f;
         public Vector4 border { get; set; }
@@ -106,7 +80,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         public static Shader Find(string name) { var s = new Shader { name = name }; Engine.Register(s); return s; }
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -122,12 +95,7 @@ namespace UnityEngine
         public void SetFloat(int id, float v) => m_values[id.ToString()] = v;
         public float GetFloat(string name) => m_values.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetColor(string name, Color c) => m_values[name] = c;
-        public Color GetColor(string name) => m_values.TryGetValue(name, out object v) && v is Color c ? c : Color.white;
         public void SetInt(string name, int v) => m_values[name] = v;
-        public void SetTexture(string name, Texture t) => m_values[name] = t;
-        public bool HasProperty(string name) => m_values.ContainsKey(name);
-        public void EnableKeyword(string k) { }
-        public void DisableKeyword(string k) { }
     }
 
     public sealed class Font : Object
@@ -142,7 +110,6 @@ namespace UnityEngine
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public Material material { get; set; }
-        public Material sharedMaterial { get => material; set => material = value; }
         public Bounds bounds => new Bounds(transform.position, Vector3.one);
         public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
@@ -151,14 +118,8 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
     }
-
-    public sealed class MeshRenderer : Renderer { }
-    public sealed class LineRenderer : Renderer { }
-    public sealed class TrailRenderer : Renderer { public void Clear() { } }
 
     // ------------------------------------------------------------------ animation
 
@@ -169,8 +130,6 @@ namespace UnityEngine
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0; outTangent = 0; }
         public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
-
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
     /// <summary>Hermite curve through its keys, clamped outside them, as Unity evaluates it.</summary>
     [Serializable]
@@ -183,16 +142,12 @@ namespace UnityEngine
         public Keyframe[] keys { get => m_Curve.ToArray(); set => m_Curve = value.ToList(); }
         public int length => m_Curve.Count;
         public Keyframe this[int i] => m_Curve[i];
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
-        public int AddKey(float time, float value) { m_Curve.Add(new Keyframe(time, value)); m_Curve.Sort((a, b) => a.time.CompareTo(b.time)); return m_Curve.FindIndex(k => k.time == time); }
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
         {
             float s = t1 == t0 ? 0 : (v1 - v0) / (t1 - t0);
             return new AnimationCurve(new Keyframe(t0, v0, 0, s), new Keyframe(t1, v1, s, 0));
         }
         public static AnimationCurve Constant(float t0, float t1, float v) => new AnimationCurve(new Keyframe(t0, v), new Keyframe(t1, v));
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
 
         public float Evaluate(float t)
         {
@@ -210,27 +165,6 @@ namespace UnityEngine
         }
     }
 
-    [Serializable]
-    public class Gradient
-    {
-        public Color Evaluate(float t) => Color.white;
-    }
-
-    public sealed class RuntimeAnimatorController : Object { }
-    public sealed class AnimationClip : Object { public float length { get; set; } = 1f; }
-
-    public struct AnimatorStateInfo
-    {
-        internal string m_name;
-        public float normalizedTime { get; internal set; }
-        public float length => 1f;
-        public float speed => 1f;
-        public bool loop { get; internal set; }
-        public int shortNameHash => Animator.StringToHash(m_name ?? "");
-        public int fullPathHash => Animator.StringToHash("Base Layer." + (m_name ?? ""));
-        public bool IsName(string name) => name == m_name || name == "Base Layer." + m_name;
-    }
-
     public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
 
     /// <summary>Keeps the current state, its normalized time (1 per second) and the parameters.</summary>
@@ -243,11 +177,7 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
         public AnimatorUpdateMode updateMode { get; set; }
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public bool applyRootMotion { get; set; }
         public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool isInitialized => true;
-        public string CurrentState => m_state;
 
         public static int StringToHash(string name)
         {
@@ -261,10 +191,8 @@ namespace UnityEngine
         public void CrossFade(string stateName, float duration) => Play(stateName);
         public void CrossFade(string stateName, float duration, int layer) => Play(stateName);
         public void CrossFade(string stateName, float duration, int layer, float normalizedTime) => Play(stateName, layer, normalizedTime);
-        public void CrossFadeInFixedTime(string stateName, float duration) => Play(stateName);
         public void SetTrigger(string name) { m_triggers.Add(name); m_params[name] = true; }
         public void SetTrigger(int id) => SetTrigger("#" + id);
-        public void ResetTrigger(string name) { m_triggers.Remove(name); m_params.Remove(name); }
         public void SetBool(string name, bool v) => m_params[name] = v;
         public void SetBool(int id, bool v) => m_params["#" + id] = v;
         public bool GetBool(string name) => m_params.TryGetValue(name, out object v) && v is bool b && b;
@@ -274,11 +202,6 @@ namespace UnityEngine
         public float GetFloat(string name) => m_params.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetInteger(string name, int v) => m_params[name] = v;
         public void SetInteger(int id, int v) => m_params["#" + id] = v;
-        public int GetInteger(string name) => m_params.TryGetValue(name, out object v) && v is int i ? i : 0;
-        public bool IsTriggered(string name) => m_triggers.Contains(name);
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { m_name = m_state, normalizedTime = m_time };
-        public bool IsInTransition(int layer) => false;
-        public void Rebind() { m_time = 0; }
         public void Update(float deltaTime) => m_time += deltaTime * speed;
 
         void Update() => m_time += (updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed;
@@ -290,11 +213,7 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length { get; set; }
-        public int samples => (int)(length * frequency);
-        public int frequency { get; set; } = 44100;
         public int channels { get; set; } = 2;
-        public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
     }
 
     /// <summary>Plays silently: isPlaying stays true for the clip's length (always, when looped) until stopped.</summary>
@@ -310,26 +229,22 @@ namespace UnityEngine
         public float panStereo { get; set; }
         public float spatialBlend { get; set; }
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public int priority { get; set; } = 128;
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying => m_playing && !m_paused && m_delay <= 0f;
         public float time { get => m_time; set => m_time = value; }
-        public int timeSamples { get => (int)(m_time * 44100); set => m_time = value / 44100f; }
         /// <summary>What was last played with PlayOneShot (silent).</summary>
         public AudioClip lastOneShot { get; private set; }
 
         public void Play() { m_playing = clip != null; m_paused = false; m_time = 0f; m_delay = 0f; }
         public void Play(ulong delay) => Play();
         public void PlayDelayed(float delay) { Play(); m_delay = delay; }
-        public void PlayScheduled(double time) => Play();
         public void Stop() { m_playing = false; m_paused = false; m_time = 0f; }
         public void Pause() { if (m_playing) m_paused = true; }
         public void UnPause() => m_paused = false;
         public void PlayOneShot(AudioClip c) => lastOneShot = c;
         public void PlayOneShot(AudioClip c, float volumeScale) => lastOneShot = c;
-        public static void PlayClipAtPoint(AudioClip c, Vector3 p) { }
 
         void Awake() { if (playOnAwake && clip != null) Play(); }
 
@@ -342,12 +257,6 @@ namespace UnityEngine
             if (loop) m_time = clip.length > 0 ? m_time % clip.length : 0f;
             else { m_playing = false; m_time = 0f; }
         }
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     // ------------------------------------------------------------------ physics 2D
@@ -364,7 +273,6 @@ namespace UnityEngine
             if (i < 0 && !string.IsNullOrEmpty(name)) { s_layers.Add(name); i = s_layers.Count - 1; }
             return i;
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < s_layers.Count ? s_layers[layer] : "";
         public static int GetMask(params string[] names) => names.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | (1 << l));
     }
 
@@ -416,17 +324,12 @@ namespace UnityEngine
         }
     }
 
-    public sealed class CircleCollider2D : Collider2D { public float radius { get; set; } = 0.5f; }
-    public sealed class PolygonCollider2D : Collider2D { }
-
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
 
     public sealed class Rigidbody2D : Component
     {
         public RigidbodyType2D bodyType { get; set; }
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public Vector2 velocity { get; set; }
-        public float gravityScale { get; set; } = 1f;
         public bool simulated { get; set; } = true;
         public Vector2 position { get => transform.position; set => transform.position = value; }
         public void MovePosition(Vector2 p) => transform.position = p;
@@ -447,8 +350,6 @@ namespace UnityEngine
         public bool useTriggers;
         public bool useLayerMask;
         public LayerMask layerMask;
-        public ContactFilter2D NoFilter() => new ContactFilter2D { useTriggers = true };
-        public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
     }
 
     /// <summary>2D queries answered from the colliders' bounds (a ray at a point finds what covers that point); trigger messages from overlaps.</summary>
@@ -517,7 +418,6 @@ namespace UnityEngine
         }
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) => At(origin).Select(c => new RaycastHit2D { collider = c, point = origin }).ToArray();
         public static Collider2D OverlapPoint(Vector2 point) => At(point).FirstOrDefault();
-        public static Collider2D[] OverlapPointAll(Vector2 point) => At(point).ToArray();
         public static RaycastHit2D GetRayIntersection(Ray ray) => Raycast(ray.origin, ray.direction);
         public static RaycastHit2D GetRayIntersection(Ray ray, float distance) => Raycast(ray.origin, ray.direction);
         public static RaycastHit2D GetRayIntersection(Ray ray, float distance, int mask) => Raycast(ray.origin, ray.direction);
@@ -532,8 +432,6 @@ namespace UnityEngine
     {
         bool m_playing;
         public bool isPlaying => m_playing;
-        public bool isStopped => !m_playing;
-        public int particleCount => 0;
         public void Play() => m_playing = true;
         public void Play(bool withChildren) => m_playing = true;
         public void Stop() => m_playing = false;
@@ -541,7 +439,6 @@ namespace UnityEngine
         public void Stop(bool withChildren, ParticleSystemStopBehavior b) => m_playing = false;
         public void Pause() => m_playing = false;
         public void Clear() { }
-        public void Emit(int count) { }
         public MainModule main => new MainModule(this);
 
         public struct MainModule
@@ -549,11 +446,8 @@ namespace UnityEngine
             readonly ParticleSystem m_ps;
             internal MainModule(ParticleSystem ps) { m_ps = ps; }
             public MinMaxGradient startColor { get; set; }
-            public MinMaxCurve startSize { get; set; }
-            public MinMaxCurve startLifetime { get; set; }
             public float duration { get; set; }
             public bool loop { get; set; }
-            public float simulationSpeed { get; set; }
         }
 
         public struct MinMaxGradient
@@ -603,7 +497,6 @@ namespace UnityEngine.Audio
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool SetFloat(string name, float value) { m_floats[name] = value; return true; }
         public bool GetFloat(string name, out float value) => m_floats.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => m_floats.Remove(name);
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
             if (!m_groups.TryGetValue(subPath ?? "", out AudioMixerGroup g))
@@ -614,18 +507,10 @@ namespace UnityEngine.Audio
             }
             return new[] { g };
         }
-        public AudioMixerSnapshot FindSnapshot(string name) { var s = new AudioMixerSnapshot { name = name, audioMixer = this }; Engine.Register(s); return s; }
-        public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach) { }
     }
 
     public class AudioMixerGroup : Object
     {
         public AudioMixer audioMixer { get; internal set; }
-    }
-
-    public class AudioMixerSnapshot : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
-        public void TransitionTo(float timeToReach) { }
     }
 }

@@ -16,14 +16,9 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         public static float deltaTime => s_inFixedStep ? fixedDeltaTime : FrameSeconds * timeScale;
         public static float unscaledDeltaTime => FrameSeconds;
-        public static float smoothDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float time => s_inFixedStep ? s_fixedTime : s_time;
-        public static float fixedTime => s_fixedTime;
-        public static float unscaledTime => s_unscaled;
         public static float realtimeSinceStartup => s_unscaled;
-        public static float timeSinceLevelLoad => s_time - SceneManagement.SceneManager.s_loadTime;
 
         internal static void BeginFrame()
         {
@@ -59,7 +54,6 @@ namespace UnityEngine
 
         static string Prefix(LogType t) => t == LogType.Log ? "[log] " : t == LogType.Warning ? "[warn] " : "[error] ";
 
-        public static bool isDebugBuild => true;
         public static void Log(object message) => Sink(LogType.Log, message?.ToString() ?? "Null");
         public static void Log(object message, Object context) => Log(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
@@ -75,12 +69,9 @@ namespace UnityEngine
         public static void Assert(bool condition, object message) { if (!condition) Sink(LogType.Assert, message?.ToString()); }
         public static void DrawLine(Vector3 a, Vector3 b) { }
         public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void DrawRay(Vector3 a, Vector3 d) { }
-        public static void Break() { }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, Switch = 32 }
-    public enum SystemLanguage { English = 10, Indonesian = 43, Unknown = 42 }
 
     public static class Application
     {
@@ -96,9 +87,6 @@ namespace UnityEngine
             }
             set => s_dataPath = Path.GetFullPath(value);
         }
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
         public static bool isEditor { get; set; }
         public static bool isPlaying => true;
         public static bool isFocused => true;
@@ -106,12 +94,7 @@ namespace UnityEngine
         public static bool isConsolePlatform => false;
         public static RuntimePlatform platform => isEditor ? RuntimePlatform.LinuxEditor : RuntimePlatform.LinuxPlayer;
         public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Grammarian";
-        public static string companyName { get; set; } = "";
-        public static string identifier => "com.grammarian";
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static readonly List<string> OpenedUrls = new List<string>();
 
         public static void OpenURL(string url)
@@ -156,10 +139,7 @@ namespace UnityEngine
         public static int width { get { Ensure(); return s_width; } }
         public static int height { get { Ensure(); return s_height; } }
         public static FullScreenMode fullScreenMode { get { Ensure(); return s_mode; } set => SetResolution(width, height, value); }
-        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static float dpi => 96f;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { (1280, 720), (1366, 768), (1600, 900), (1920, 1080) }
             .Select(r => new Resolution { width = r.Item1, height = r.Item2, refreshRate = 60 }).ToArray();
         public static void SetResolution(int w, int h, FullScreenMode mode)
@@ -177,41 +157,24 @@ namespace UnityEngine
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
-
-    public enum CursorLockMode { None, Locked, Confined }
 
     public static class SystemInfo
     {
         public static string deviceUniqueIdentifier => "device-" + Environment.MachineName.ToLowerInvariant();
-        public static string deviceModel => "host";
-        public static string operatingSystem => Environment.OSVersion.ToString();
     }
-
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     /// <summary>An orthographic camera at the origin: a world unit is a screen pixel, centred on the screen.</summary>
     public class Camera : Behaviour
     {
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Object.FindObjectOfType<Camera>();
-        public float orthographicSize { get; set; } = 540f;
         public bool orthographic { get; set; } = true;
         public float aspect { get; set; } = 16f / 9f;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public Color backgroundColor { get; set; } = Color.black;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.SolidColor;
-        public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         public Vector3 WorldToScreenPoint(Vector3 p) => (Vector3)(Vector2)transform.InverseTransformPoint(p) + new Vector3(Screen.width / 2f, Screen.height / 2f, p.z);
         public Vector3 ScreenToWorldPoint(Vector3 p) => transform.TransformPoint(new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, 0)) + new Vector3(0, 0, p.z);
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * Screen.width, p.y * Screen.height, p.z);
-        public Vector3 WorldToViewportPoint(Vector3 p) => ScreenToViewportPoint(WorldToScreenPoint(p));
-        public Ray ScreenPointToRay(Vector3 p) => new Ray(ScreenToWorldPoint(p), Vector3.forward);
     }
 
     public struct Ray
@@ -236,10 +199,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>(), s_held = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_nextDown = new HashSet<KeyCode>(), s_nextUp = new HashSet<KeyCode>();
         public static Vector3 mousePosition { get; set; } = new Vector3(960f, 540f, 0);
-        public static Vector2 mouseScrollDelta { get; set; }
-        public static bool mousePresent => true;
-        public static bool touchSupported => false;
-        public static int touchCount => 0;
         public static string inputString { get; set; } = "";
 
         static readonly HashSet<KeyCode> s_tapped = new HashSet<KeyCode>(), s_nextTap = new HashSet<KeyCode>();
@@ -268,7 +227,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
         public static bool anyKeyDown => s_down.Count > 0;
-        public static bool anyKey => s_held.Count > 0;
         public static float GetAxis(string name) => 0f;
         public static float GetAxisRaw(string name) => 0f;
         public static bool GetButtonDown(string name) => false;

@@ -32,10 +32,6 @@ namespace UnityEngine.Events
         public void AddPersistentListener(Object target, string methodName, object argument = null) =>
             m_persistent.Add(new PersistentCall { target = target, method = methodName, argument = argument });
 
-        public int GetPersistentEventCount() => m_persistent.Count;
-        public Object GetPersistentTarget(int index) => m_persistent[index].target;
-        public string GetPersistentMethodName(int index) => m_persistent[index].method;
-        public void SetPersistentListenerState(int index, UnityEventCallState state) => m_persistent[index].state = state;
         public void RemoveAllListeners() => m_runtime.Clear();
 
         protected void AddDelegate(Delegate d) { if (d != null) m_runtime.Add(d); }

@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     public class UploadHandler : IDisposable
@@ -69,20 +68,12 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public bool isDone => m_result > 0;
         public Result result => m_result < 0 ? Result.InProgress : (Result)m_result;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-        public float downloadProgress => isDone ? 1f : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         public static UnityWebRequest Post(string uri, string postData, string contentType) =>
             new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = contentType });
 
         public void SetRequestHeader(string name, string value) => m_headers[name] = value;
-        public string GetRequestHeader(string name) => m_headers.TryGetValue(name, out string v) ? v : null;
-        public string GetResponseHeader(string name) => null;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -123,7 +114,6 @@ namespace UnityEngine.Networking
             return op;
         }
 
-        public void Abort() { }
         public void Dispose() { }
     }
 }
@@ -152,7 +142,6 @@ namespace UnityEngine.Analytics
 
         public static AnalyticsResult GameStart(System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("game_start", eventData);
         public static AnalyticsResult GameOver(string name = null, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("game_over", With("name", name, eventData));
-        public static AnalyticsResult LevelStart(string levelName, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("level_start", With("level_name", levelName, eventData));
         public static AnalyticsResult LevelComplete(string levelName, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("level_complete", With("level_name", levelName, eventData));
         public static AnalyticsResult LevelFail(string levelName, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("level_fail", With("level_name", levelName, eventData));
         public static AnalyticsResult LevelQuit(string levelName, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("level_quit", With("level_name", levelName, eventData));
@@ -162,7 +151,6 @@ namespace UnityEngine.Analytics
     public static class Analytics
     {
         public static bool enabled { get; set; } = true;
-        public static AnalyticsResult CustomEvent(string name, System.Collections.Generic.IDictionary<string, object> data = null) => AnalyticsEvent.Write(name, data);
     }
 }
 

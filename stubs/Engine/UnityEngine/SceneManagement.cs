@@ -20,7 +20,6 @@ namespace UnityEngine.SceneManagement
         public string path => Data == null ? "" : "Assets/Scenes/" + Data.name + ".unity";
         public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data?.loaded ?? false;
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => Data != null;
         public GameObject[] GetRootGameObjects() { Scene self = this; return Engine.AllGameObjects().Where(g => g.transform.parent == null && g.scene == self).ToArray(); }
         public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
@@ -84,7 +83,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => s_scenes.Values.Count(s => s.loaded && s.buildIndex >= 0);
-        public static int sceneCountInBuildSettings => s_buildOrder.Count;
         public static Scene GetActiveScene()
         {
             if (!s_active.IsValid()) s_active = NewScene("Untitled", -2);
@@ -188,9 +186,6 @@ namespace UnityEngine.SceneManagement
             if (s_active == scene) activeSceneChanged?.Invoke(previous, scene);
             sceneLoaded?.Invoke(scene, mode);
         }
-
-        /// <summary>Host: loads a scene now (the first scene at start).</summary>
-        public static void LoadNow(string name, LoadSceneMode mode = LoadSceneMode.Single) => Load(name, mode);
 
         internal static void Reset()
         {

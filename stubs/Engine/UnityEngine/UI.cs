@@ -14,57 +14,31 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_color; set => m_color = value; }
         public virtual bool raycastTarget { get; set; } = true;
         public virtual Material material { get; set; }
-        public Material materialForRendering => material;
         public virtual Texture mainTexture => null;
         public Canvas canvas => GetComponentInParent<Canvas>(true);
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
         public RectTransform rectTransform => (RectTransform)transform;
         public int depth => transform.GetSiblingIndex();
         public virtual void SetAllDirty() { }
         public virtual void SetVerticesDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetMaterialDirty() { }
-        public virtual void Rebuild(CanvasUpdate update) { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => m_color = new Color(m_color.r, m_color.g, m_color.b, alpha);
-        public void CrossFadeColor(Color target, float duration, bool ignoreTimeScale, bool useAlpha) => m_color = useAlpha ? target : new Color(target.r, target.g, target.b, m_color.a);
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => raycastTarget;
     }
 
-    public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender }
-
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum Origin360 { Bottom, Right, Top, Left }
 
         public Sprite sprite { get; set; }
         public Sprite overrideSprite { get => m_override ?? sprite; set => m_override = value; }
         Sprite m_override;
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; }
         float m_fill = 1f;
         public float fillAmount { get => m_fill; set => m_fill = Mathf.Clamp01(value); }
-        public bool fillClockwise { get; set; } = true;
-        public int fillOrigin { get; set; }
-        public bool preserveAspect { get; set; }
-        public bool fillCenter { get; set; } = true;
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public float pixelsPerUnitMultiplier { get; set; } = 1f;
         public override Texture mainTexture => sprite?.texture;
         public void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = sprite.rect.size; }
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
     }
 
     public class Text : MaskableGraphic
@@ -74,8 +48,6 @@ namespace UnityEngine.UI
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
         public float lineSpacing { get; set; } = 1f;
         public float preferredWidth => (text?.Length ?? 0) * fontSize * 0.5f;
         public float preferredHeight => fontSize * 1.2f;
@@ -87,10 +59,6 @@ namespace UnityEngine.UI
     {
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode { get; set; }
-        public Selectable selectOnUp { get; set; }
-        public Selectable selectOnDown { get; set; }
-        public Selectable selectOnLeft { get; set; }
-        public Selectable selectOnRight { get; set; }
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
@@ -106,14 +74,6 @@ namespace UnityEngine.UI
         public static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.gray, selectedColor = Color.white, disabledColor = Color.gray, colorMultiplier = 1, fadeDuration = 0.1f };
     }
 
-    public struct SpriteState
-    {
-        public Sprite highlightedSprite { get; set; }
-        public Sprite pressedSprite { get; set; }
-        public Sprite selectedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
-    }
-
     public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
@@ -127,7 +87,6 @@ namespace UnityEngine.UI
         public Transition transition { get; set; } = Transition.ColorTint;
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public SpriteState spriteState { get; set; }
         public Graphic targetGraphic { get; set; }
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
         public bool isPointerInside { get; private set; }
@@ -155,10 +114,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerUp(PointerEventData eventData) => isPointerDown = false;
         public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
         public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
-        public Selectable FindSelectableOnUp() => navigation.selectOnUp;
-        public Selectable FindSelectableOnDown() => navigation.selectOnDown;
-        public Selectable FindSelectableOnLeft() => navigation.selectOnLeft;
-        public Selectable FindSelectableOnRight() => navigation.selectOnRight;
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -184,13 +139,11 @@ namespace UnityEngine.UI
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-        public enum ToggleTransition { None, Fade }
 
         bool m_isOn;
         ToggleGroup m_group;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public Graphic graphic { get; set; }
-        public ToggleTransition toggleTransition { get; set; }
         public ToggleGroup group
         {
             get => m_group;
@@ -226,16 +179,12 @@ namespace UnityEngine.UI
         internal void Register(Toggle t) { if (!m_toggles.Contains(t)) m_toggles.Add(t); }
         internal void Unregister(Toggle t) => m_toggles.Remove(t);
         internal bool IsRegistered(Toggle t) => m_toggles.Contains(t);
-        public void RegisterToggle(Toggle t) => Register(t);
-        public void UnregisterToggle(Toggle t) => Unregister(t);
         public void NotifyToggleOn(Toggle t, bool sendCallback = true)
         {
             foreach (Toggle o in m_toggles.ToList())
                 if (o != t) { if (sendCallback) o.isOn = false; else o.SetIsOnWithoutNotify(false); }
         }
         public IEnumerable<Toggle> ActiveToggles() => m_toggles.Where(t => t.isOn);
-        public bool AnyTogglesOn() => m_toggles.Any(t => t.isOn);
-        public void SetAllTogglesOff(bool sendCallback = true) { foreach (Toggle t in m_toggles.ToList()) if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
     }
 
     public class Slider : Selectable, IDragHandler
@@ -249,8 +198,6 @@ namespace UnityEngine.UI
         public float maxValue { get; set; } = 1f;
         public bool wholeNumbers { get; set; }
         public Direction direction { get; set; }
-        public RectTransform fillRect { get; set; }
-        public RectTransform handleRect { get; set; }
         public float value { get => m_value; set => Set(value, true); }
         public float normalizedValue
         {
@@ -283,31 +230,22 @@ namespace UnityEngine.UI
         float m_value;
         public float value { get => m_value; set { value = Mathf.Clamp01(value); if (m_value == value) return; m_value = value; onValueChanged.Invoke(value); } }
         public float size { get; set; } = 0.2f;
-        public int numberOfSteps { get; set; }
     }
 
     public class ScrollRect : UIBehaviour, IDragHandler, IScrollHandler
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
 
         Vector2 m_normalized = new Vector2(0, 1);
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float scrollSensitivity { get; set; } = 1f;
-        public bool inertia { get; set; } = true;
-        public Scrollbar horizontalScrollbar { get; set; }
         public Scrollbar verticalScrollbar { get; set; }
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         public Vector2 normalizedPosition { get => m_normalized; set { if (m_normalized == value) return; m_normalized = value; onValueChanged.Invoke(value); } }
-        public float horizontalNormalizedPosition { get => m_normalized.x; set => normalizedPosition = new Vector2(Mathf.Clamp01(value), m_normalized.y); }
         public float verticalNormalizedPosition { get => m_normalized.y; set => normalizedPosition = new Vector2(m_normalized.x, Mathf.Clamp01(value)); }
-        public void StopMovement() => velocity = Vector2.zero;
         public virtual void OnDrag(PointerEventData eventData)
         {
             float h = content != null ? Math.Max(1f, content.sizeDelta.y) : 1f;
@@ -319,27 +257,9 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
-    public class RectMask2D : UIBehaviour { }
-    public class Shadow : UIBehaviour { public Color effectColor { get; set; } = Color.black; public Vector2 effectDistance { get; set; } = new Vector2(1, -1); }
-    public class Outline : Shadow { }
-
-    public class CanvasScaler : UIBehaviour
-    {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
-        public ScaleMode uiScaleMode { get; set; }
-        public Vector2 referenceResolution { get; set; } = new Vector2(1920, 1080);
-        public ScreenMatchMode screenMatchMode { get; set; }
-        public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-    }
-
     /// <summary>Hits the active graphics under its canvas whose screen rect holds the point, topmost first.</summary>
     public class GraphicRaycaster : BaseRaycaster
     {
-        public bool ignoreReversedGraphics { get; set; } = true;
-
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
             Canvas canvas = GetComponent<Canvas>();
@@ -366,54 +286,14 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
-        public TextAnchor childAlignment { get; set; }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; }
-        public bool childControlHeight { get; set; }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class GridLayoutGroup : LayoutGroup { public Vector2 cellSize { get; set; } = new Vector2(100, 100); public Vector2 spacing { get; set; } }
-
-    public class ContentSizeFitter : UIBehaviour
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
-        public void SetLayoutHorizontal() { }
-        public void SetLayoutVertical() { }
-    }
-
-    public class LayoutElement : UIBehaviour
-    {
-        public bool ignoreLayout { get; set; }
-        public float minWidth { get; set; } = -1;
-        public float minHeight { get; set; } = -1;
-        public float preferredWidth { get; set; } = -1;
-        public float preferredHeight { get; set; } = -1;
-        public float flexibleWidth { get; set; } = -1;
-        public float flexibleHeight { get; set; } = -1;
-    }
-
-    public class AspectRatioFitter : UIBehaviour
-    {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
-        public AspectMode aspectMode { get; set; }
-        public float aspectRatio { get; set; } = 1f;
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
-    }
 
     public class Dropdown : Selectable
     {
