@@ -53,7 +53,7 @@ namespace StandIn
                 {
                     HttpListenerContext context;
                     try { context = m_listener.GetContext(); } catch { return; }
-                    lock (this) Answer(context);
+                    Answer(context);
                 }
             }) { IsBackground = true }.Start();
         }

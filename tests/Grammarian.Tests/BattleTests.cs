@@ -112,7 +112,7 @@ namespace Grammarian.Tests
         public void TheDemoStopsAtItsLastStageAndItsEndScreenDeletesTheSave()
         {
             ToBattle(GameplaySettings.Instance.demoSettings.maxStageID, 1000f, 0);
-            typeof(GameplaySettings).GetField("m_enableDemo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(GameplaySettings.Instance, true);
+            Setting("m_enableDemo", true);
             AnswerEveryDocument();
             Run("wait 4", "click m_continueButton", "wait 3");
             Assert.Equal(GameplaySettings.Instance.demoSettings.maxStageID, SavedGame().currentStage);

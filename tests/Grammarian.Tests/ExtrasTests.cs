@@ -12,9 +12,6 @@ namespace Grammarian.Tests
     {
         const string RatingKey = "grammarian.ratingdata";
 
-        static void Setting(string field, object value) =>
-            typeof(GameplaySettings).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameplaySettings.Instance, value);
-
 
         bool RatingShown() => Screen().Contains("uiRating/m_askLaterButton");
 

@@ -67,6 +67,10 @@ namespace Grammarian.Tests
             Run("wait 5");
         }
 
+        /// <summary>Sets one of GameplaySettings' private switches (demo, cheats, test mode) for this run.</summary>
+        protected static void Setting(string field, object value) =>
+            typeof(GameplaySettings).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(GameplaySettings.Instance, value);
+
         protected static void Slot(SavegameData d, Furniture.Category category, int level) =>
             d.furnitureData.slotData[d.furnitureData.slotData.FindIndex(s => s.category == category)] = new SavegameData.FurnitureSlotData { category = category, level = level };
 

@@ -61,8 +61,7 @@ namespace Grammarian.Tests
         public void MovingApartmentOpensTheNewOneAndTheDemoKeepsItsLimit()
         {
             ShopEvening(500);
-            var demo = typeof(GameplaySettings).GetField("m_enableDemo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            demo.SetValue(GameplaySettings.Instance, true);
+            Setting("m_enableDemo", true);
             Run("click shopButton", "click apartmentsButton", "click apartment3/moveButton");
             Assert.Contains("This apartment is not in the demo.", Screen());
             Run("click okButton", "click apartment2/moveButton", "click yesButton");
