@@ -236,6 +236,8 @@ namespace Host
             var feedback = Add<UIUserFeedback>("uiFeedback", c, false);
             var rating = Add<UIRatingWindow>("uiRating", c, false);
             Set(rating, "m_images", Enumerable.Range(1, 5).Select(i => Add<Image>("star" + i, rating.transform)).ToList());
+            Set(rating, "m_androidRateLink", "https://play.google.com/store");
+            Set(rating, "m_iosRateLink", "https://www.apple.com/app-store/");
             var bgm = Add<AudioSource>("bgmSource", c);
             bgm.playOnAwake = false;
             bgm.loop = true;

@@ -22,8 +22,7 @@ namespace Grammarian {
 		{
 			get
 			{
-				// Built once and cached; UpdateItems does not reset it, so later edits to items
-				// are missed until a reload.
+				// Built once and cached until UpdateItems replaces the items.
 				if (m_itemDict == null) {
 					m_itemDict = GenerateItemDictionary (items);
 				}
@@ -57,6 +56,7 @@ namespace Grammarian {
 				});
 			}
 			fontSize = text.fontSize;
+			m_itemDict = null;
 		}
 
 		const float M_SPACEMOD = 1.1f;

@@ -31,12 +31,9 @@ namespace Grammarian.UI
     private bool m_timeState = false;
     public bool IsFull {
         get {
-            if (m_inventories == null) {
-                Initialize();    
-            }
-            // Counts only real items, so with capacity 4 and saved items ["A","B"] this is false;
-            // builds the slots first if the bag was never opened.
-            return m_inventories.FindAll(x => x.invName != M_EMPTYNAME).Count >= capacity;
+            // Counts the items as saved now, so with capacity 4 and saved items ["A","B"] this is
+            // false; items the shop or a gift added since the slots were built count too.
+            return SavegameManager.Instance.data.inventories.Count >= capacity;
         }
     }
     private const string M_EMPTYNAME = "Empty";
@@ -160,17 +157,16 @@ namespace Grammarian.UI
     }
 
     /// <summary>
-    /// Removes the item from the list before applying its effects, then appends an empty slot at
-    /// the end so the list stays at capacity and the remaining items shift forward.
+    /// Applies the item's effects; only if they applied is it removed from the list and an empty
+    /// slot appended at the end so the list stays at capacity and the remaining items shift forward.
     /// </summary>
     public void UseSelectedInventory() {
       if (SelectedInventory == null || SelectedInventory.invName == M_EMPTYNAME) { return; }
       
+      if (!SelectedInventory.ApplyEffects()) { return; }
       m_inventories.Remove(SelectedInventory);
-      if (SelectedInventory.ApplyEffects()) {
-        SelectedInventory.useItemSound?.Play();
-        if (SelectedInventory is InvMagnifier) { ShowMagnifierReminder(); }
-      }
+      SelectedInventory.useItemSound?.Play();
+      if (SelectedInventory is InvMagnifier) { ShowMagnifierReminder(); }
       m_inventories.Add(InstantiateInventory(assets.emptyInventory));
       Destroy(SelectedInventory.gameObject);
       SelectedInventory = null;

@@ -218,6 +218,7 @@ namespace Grammarian.UI
       switch (result)
       {
         case WindowPopup.DialogResult.Yes:
+          Application.OpenURL(Application.platform == RuntimePlatform.IPhonePlayer ? m_iosRateLink : m_androidRateLink);
           break;
         case WindowPopup.DialogResult.No:
         default:

@@ -34,7 +34,7 @@ namespace Grammarian.Tests
         }
 
         [Fact]
-        public void ALowRatingOffersTheFeedbackForm()
+        public void ALowRatingOffersTheFeedbackFormAndAHighOneTheStore()
         {
             PlayerPrefs.SetString(RatingKey, "{\"ratingCounter\":9}");
             PlayerPrefs.Save();
@@ -45,6 +45,11 @@ namespace Grammarian.Tests
             Assert.Contains("button CanvasMainMenu/uiFeedback/m_sendButton", Screen());
             Assert.False(RatingShown());
             Assert.Equal(2, JsonUtility.FromJson<SavegameData.RatingData>(PlayerPrefs.GetString(RatingKey)).lastRating);
+
+            PlayerPrefs.SetString(RatingKey, "{\"ratingCounter\":9}");
+            Start();
+            Run("wait 1", "click star5", "click yesButton");
+            Assert.Equal("https://play.google.com/store", Assert.Single(Application.OpenedUrls));
         }
 
         [Fact]

@@ -44,17 +44,15 @@ namespace Grammarian.Tests
         [Fact]
         public void BuyingIsRefusedWithoutTheMoneyOrWithAFullBag()
         {
-            ShopEvening(5);
-            Run("click shopButton", "click itemsButton", "click consumablePrefab(Clone)", "click purchaseButton");
+            ShopEvening(5, d => d.inventories = new List<string> { "Coffee", "Noodles", "Chocolate" });
+            Run("click bagButton", "click closeButton", "click shopButton", "click itemsButton", "click consumablePrefab(Clone)", "click purchaseButton");
             Assert.Contains("You don't have enough money for this.", Screen());
             Run("click okButton");
 
             SavegameManager.Instance.data.money = 100;
-            SavegameManager.Instance.data.inventories = new List<string> { "Coffee", "Coffee", "Noodles", "Chocolate" };
-            Active<CanvasPlayer>().inventoryUI.Initialize();
-            Run("click purchaseButton");
+            Run("click purchaseButton", "click yesButton", "click discountConsumable", "click purchaseButton");
             Assert.Contains("Your bag has no room for another item.", Screen());
-            Assert.Equal(100, SavegameManager.Instance.data.money);
+            Assert.Equal((90, 4), (SavegameManager.Instance.data.money, SavegameManager.Instance.data.inventories.Count));
         }
 
         [Fact]
@@ -75,10 +73,11 @@ namespace Grammarian.Tests
         [Fact]
         public void UsingItemsFromTheBagChangesThePlayerAndUsesThemUp()
         {
-            ContinueAt("1.1", d => { d.inventories = new List<string> { "Coffee", "Chocolate" }; d.stamina = 50; d.mood = 2; });
-            Run("click bagButton", "click Coffee(Clone)", "click useButton", "click Chocolate(Clone)", "click useButton", "click closeButton");
+            ContinueAt("1.1", d => { d.inventories = new List<string> { "Coffee", "Chocolate", "Hourglass" }; d.stamina = 50; d.mood = 2; });
+            Run("click bagButton", "click Coffee(Clone)", "click useButton", "click Chocolate(Clone)", "click useButton", "click Hourglass(Clone)", "click useButton", "click closeButton");
             Assert.Equal((65f, 2.5f), (Active<PlayerManager>().stamina, Active<PlayerManager>().mood));
-            Assert.Empty(SavegameManager.Instance.data.inventories);
+            // The hourglass slows only the office clock, so at home it stays in the bag.
+            Assert.Equal(new[] { "Hourglass" }, SavegameManager.Instance.data.inventories);
         }
 
         [Fact]

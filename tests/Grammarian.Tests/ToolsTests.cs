@@ -60,12 +60,11 @@ namespace Grammarian.Tests
         {
             Run("call SceneManager.LoadScene AuthorTools", "wait 0.5");
             var fonts = Resources.Load<FontAssets>("FontAssets");
-            fonts.items.Clear();
+            fonts.GetWidth("is", 40); // measures with the shipped widths first
             Run("call FontAssetsGenerator.ClearCharacters", "call FontAssetsGenerator.Generate");
             Assert.Equal((40f, 95), (fonts.fontSize, fonts.items.Count));
-            float width = fonts.items.First(i => i.character == 'i').width;
-            Assert.True(width > 0);
-            Assert.Equal(2 * width * 1.1f, fonts.GetWidth("is", 40), 3);
+            Assert.Equal(20f, fonts.items.First(i => i.character == 'i').width);
+            Assert.Equal(44f, fonts.GetWidth("is", 40), 3);
         }
     }
 }
