@@ -142,7 +142,7 @@ namespace Host
                     anim.autoPlay = false;
                     if (id == "Hide") anim.onComplete.AddPersistentListener(notif.gameObject, nameof(GameObject.SetActive), false);
                 }
-                Add<UIPause>("pauseUI", c, false);
+                Obj("pauseUI", c, typeof(UIPause), typeof(UIDim)).SetActive(false);
                 Add<UISmartWatch>("smartWatchUI", c, false);
                 var pointer = Add<UIMousePointer>("pointer", c, false);
                 Engine.FillPending();
@@ -169,11 +169,16 @@ namespace Host
                     Shortcut(button, action);
                 foreach (Transform fx in new[] { cp.correctEffect, cp.moodEffect, cp.staminaEffect, cp.tooltipGameplay, cp.tooltipReview, cp.slowmoFX, cp.cardTransform })
                     fx.gameObject.SetActive(false);
+                Label(cp.tooltipGameplay, "text", "");
+                Label(cp.tooltipReview, "text", "");
                 Button(cp.popupWindow.transform, "okButton", "OK");
                 Button(cp.popupWindow.transform, "yesButton", "Yes");
                 Button(cp.popupWindow.transform, "noButton", "No");
                 Button(cp.pauseUI.transform, "resumeButton", "Resume", On(cp.pauseUI, nameof(UIPause.Close)));
                 Button(cp.pauseUI.transform, "mainMenuButton", "Main menu", On(cp.pauseUI, nameof(UIPause.ToMainMenu)));
+                var pauseDim = cp.pauseUI.GetComponent<UIDim>();
+                pauseDim.backAction = Action(RewiredConsts.Action.Cancel);
+                pauseDim.onBack.AddPersistentListener(cp.pauseUI, nameof(UIPause.Close));
             });
         }
 
@@ -258,6 +263,7 @@ namespace Host
             Button(mainMenu.transform, "discordButton", "Discord", On(feedback, nameof(UIUserFeedback.OpenDiscord)));
             FeedbackPanel(feedback);
             CheatPanel(cheat, mainMenu);
+            Set(mainMenu, "m_exitAction", Action(RewiredConsts.Action.Cancel));
             Label(mainMenu.transform.Find("wishlistButton"), "label", "Wishlist");
             Label(Get<Button>(rating, "m_askLaterButton").transform, "label", "Ask me later");
             Label(Get<Button>(rating, "m_neverAskButton").transform, "label", "Never ask");
@@ -325,8 +331,8 @@ namespace Host
                 TMP_Dropdown d = (TMP_Dropdown)typeof(UISettings).GetField(field).GetValue(settings);
                 Transform row = Obj(field.Replace("Dropdown", "Row"), s).transform;
                 d.transform.SetParent(row, false);
-                d.options = options.Select(o => new TMP_Dropdown.OptionData(o)).ToList();
                 d.captionText = Add<TextMeshProUGUI>("caption", d.transform);
+                d.options = options.Select(o => new TMP_Dropdown.OptionData(o)).ToList();
                 d.template = Add<RectTransform>("Template", d.transform, false);
             }
             settings.masterSlider.onValueChanged.AddPersistentListener(settings, nameof(UISettings.UpdateMasterVolume));
@@ -405,6 +411,17 @@ namespace Host
             ("Inventory/Chocolate", typeof(InvMood)), ("Inventory/Magnifier", typeof(InvMagnifier)), ("Inventory/Hourglass", typeof(InvSlowdown)),
         };
 
+        /// <summary>The rule book's page prefabs that BriefingAssets names, one a subtopic, each holding its rule's text.</summary>
+        static readonly (string id, string rule)[] s_briefingPages =
+        {
+            ("1.1", "Some words are often misspelled. Write 'receive', 'separate' and 'definitely', not 'recieve', 'seperate' or 'definately'."),
+            ("1.2", "Keep the letters you do not hear, as in 'knife' and 'Wednesday', and check doubled letters: 'necessary', 'accommodate', 'address'."),
+            ("1.3", "Words that sound alike differ in meaning: 'their' (of them), 'there' (that place), 'they're' (they are); 'its' (of it), 'it's' (it is)."),
+            ("2.1", "The verb agrees with its subject: 'she writes', 'they write'. Words between the subject and the verb do not change the subject."),
+            ("2.2", "A finished action takes the past tense: 'yesterday she wrote', not 'yesterday she writes'. Irregular verbs have their own forms: 'went', 'bought'."),
+            ("2.3", "Use 'an' before a vowel sound and 'a' before a consonant sound: 'an hour', 'an email', 'a user', 'a report'."),
+        };
+
         static void RegisterPrefabs()
         {
             foreach (var (path, component) in s_prefabs)
@@ -414,6 +431,8 @@ namespace Host
                     else { go.AddComponent<SpriteRenderer>(); go.AddComponent<BoxCollider2D>(); }
                     go.AddComponent(component);
                 }));
+            foreach (var (id, rule) in s_briefingPages)
+                Resources.RegisterPrefab("Briefing/" + id, () => Engine.BuildPrefab("page " + id, go => Label(go.transform, "text", rule)));
         }
 
         /// <summary>A reference the scene leaves empty (the code finds it at run time): the loader's filled child goes.</summary>
@@ -672,6 +691,13 @@ namespace Host
             Button(briefing.closeButton.transform.parent, briefing.closeButton.name, "Close");
         }
 
+        /// <summary>The combo display: its count and caption sit on the panel that it shows and hides.</summary>
+        static void ComboPanel(UICombo combo)
+        {
+            combo.comboText.transform.SetParent(combo.panel.transform, false);
+            combo.captionText.transform.SetParent(combo.panel.transform, false);
+        }
+
         static void Office()
         {
             // Prefabs first: they fill their own fields before the scene's objects exist.
@@ -699,7 +725,7 @@ namespace Host
             Obj("sleepDim", c, typeof(Image), typeof(SleepDim)).SetActive(false);
             Obj("docDeskPos", c).transform.localPosition = new Vector3(-300, -300, 0);
             Obj("docUIPos", c);
-            Add<UICombo>("comboUI", c);
+            var combo = Add<UICombo>("comboUI", c);
             Label(c, "officeName", OfficeSettings.Instance.GetDisplayName(SavegameManager.Instance.data.currentStage));
             GameObject briefingObject = Obj("BriefingObject", null, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BriefingObject), typeof(NonUIEventHandler), typeof(UIVMouseBrief));
             briefingObject.transform.position = new Vector3(-500, 200, 0);
@@ -725,6 +751,8 @@ namespace Host
             Engine.FillPending();
 
             DialogPanel(dialog);
+            dim.backAction = Action(RewiredConsts.Action.Cancel);
+            ComboPanel(combo);
             TutorialPages(gameplay.tutorialPrefab);
             PointerEvents(briefingObject.GetComponent<BriefingObject>());
             Set(briefingObject.GetComponent<UIVMouseBrief>(), "m_spriteRenderer", briefingObject.GetComponent<SpriteRenderer>());
@@ -842,13 +870,14 @@ namespace Host
             showIn.autoPlay = false;
             var indexText = Add<Grammarian.Battle.UI.DocumentIndexText>("documentIndexText", bottom);
             Add<Grammarian.Battle.UI.UIBattleTimer>("battleTimer", c);
-            Add<UICombo>("comboUI", c);
+            var combo = Add<UICombo>("comboUI", c);
             Add<Grammarian.Battle.UI.UIMirrorDocument>("mirrorDocument", c, false);
             var background = Add<Grammarian.Battle.UI.BattleBackground>("background", c);
             Set(background, "m_backgrounds", OfficeSettings.Instance.officeData.Select(o => Obj(o.displayName, background.transform).transform).ToList());
             Engine.FillPending();
 
             DialogPanel(Get<UIDialog>(manager, "m_UIDialog"));
+            ComboPanel(combo);
             BriefingPanel(Get<UIBriefing>(manager, "m_briefingUI"));
             TutorialPages(Get<CanvasTutorial>(manager, "m_tutorialPrefab"));
             Get<UIDim>(manager, "m_topDim").onBack.AddPersistentListener(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.CloseBriefing));

@@ -38,7 +38,9 @@ namespace Grammarian.Tests
             Run("wait 0.1", "action Submit", "wait 0.5");
             Assert.Equal(1, doc.GenerateReport().correct);
 
-            Run("click dimUI", "wait 1", "action Document_Left");
+            Run("action Cancel", "wait 1");
+            Assert.Equal(UIDocument.Mode.Desk, doc.mode);
+            Run("action Document_Left");
             PointTo(Camera.main.WorldToScreenPoint(Active<BriefingObject>().transform.position));
             Run("action Submit", "wait 0.5");
             Assert.True(gameplay.briefingUI.gameObject.activeInHierarchy);

@@ -89,7 +89,9 @@ namespace Grammarian.Tests
         [Fact]
         public void ClosingSettingsWithoutSavingRevertsTheVolume()
         {
-            Run("click settingsButton", "call UISettings.UpdateSFXVolume 0.1", "click closeButton");
+            Run("click settingsButton");
+            Assert.Contains("textModeDropdown/caption: Normal", Screen());
+            Run("call UISettings.UpdateSFXVolume 0.1", "click closeButton");
             Assert.Equal(1f, Active<AudioManager>().SFXVolume, 3);
             Assert.False(File.Exists(Path.Combine(DataDir, "audiosettings.json")));
         }
@@ -97,7 +99,9 @@ namespace Grammarian.Tests
         [Fact]
         public void QuitEndsTheGameOnlyAfterYes()
         {
-            Run("click quitButton", "click noButton");
+            Run("action Cancel");
+            Assert.Contains("Quit the game?", Screen());
+            Run("click noButton");
             Assert.False(Game.Ended);
             Run("click quitButton", "click yesButton");
             Assert.True(Game.Ended);

@@ -42,6 +42,9 @@ namespace Grammarian.Tests
             Assert.Equal(UIDocument.Mode.UI, Gameplay.documents[0].mode);
             Run("click dimUI", "wait 1");
             Assert.Equal(UIDocument.Mode.Desk, Gameplay.documents[0].mode);
+
+            Run("click BriefingObject", "wait 1");
+            Assert.Contains("briefingUI/pageviewParent/page 1.1(Clone)/text: Some words are often misspelled.", Screen());
         }
 
         [Fact]
@@ -61,10 +64,17 @@ namespace Grammarian.Tests
             Run("word " + slots[1].word);
             Assert.Equal(2, Gameplay.GetComponent<ComboManager>().combo);
             Assert.Equal(GameplaySettings.Instance.combo.GetData(2).bonusMoney, Gameplay.GetComponent<ComboManager>().collectedMoney);
-            Assert.Contains("comboUI/captionText: Nice", Screen());
+            Assert.Contains("comboUI/panel/captionText: Nice", Screen());
 
+            float mood = Active<PlayerManager>().mood;
             Run("word " + Word(slots[1].doc.tmpText, 0));
             Assert.Equal(0, Gameplay.GetComponent<ComboManager>().combo);
+            // The third quick wrong click is brute answering: it costs mood and says why.
+            Run("word " + Word(slots[1].doc.tmpText, 0), "word " + Word(slots[1].doc.tmpText, 0), "wait 0.1");
+            Assert.Equal(mood - 0.5f, Active<PlayerManager>().mood);
+            Assert.Contains("tooltipGameplay/text: ", Screen());
+            Run("wait 2");
+            Assert.DoesNotContain("comboUI/", Screen());
         }
 
         [Fact]
@@ -138,9 +148,11 @@ namespace Grammarian.Tests
         public void ThePauseActionOpensThePauseMenuAndQuittingReachesTheMainMenu()
         {
             ToOffice("1.1");
-            Run("action Start");
+            Run("action Start", "action Start");
             Assert.Contains("pauseUI/mainMenuButton", Screen());
-            Run("click mainMenuButton", "click yesButton", "wait 3");
+            Run("click resumeButton");
+            Assert.True(Active<TimeManager>().enabled);
+            Run("action Start", "click mainMenuButton", "click yesButton", "wait 3");
             Assert.StartsWith("scene MainMenu", Screen());
             Assert.Contains("\"event\":\"level_quit\",\"level_name\":\"1.1\"", File.ReadAllText(Path.Combine(DataDir, "analytics.log")));
         }
