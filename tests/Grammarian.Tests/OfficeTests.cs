@@ -113,13 +113,10 @@ namespace Grammarian.Tests
                 Open(doc);
                 foreach (var q in doc.GetQuestionInfo()) Run("word " + Word(doc.tmpText, q.minWordID));
             }
-            var summary = Gameplay.GenerateReportSummary();
             Run("click dimUI", "wait 1", "click exitButton", "click yesButton", "wait 1");
             UIScore score = Active<UIScore>();
-            Assert.Equal((int)((float)summary.correct / summary.totalQuestion * 100), score.CurrentScore);
-            int salary = OfficeSettings.Instance.GetBaseSalary("1.1");
-            Assert.Equal(salary.ToString(), score.baseSalaryText.text);
-            Assert.Equal(ScoreUtility.CalculatePenalty(summary.correct, summary.totalQuestion, salary), -int.Parse(score.penaltyText.text));
+            // 4 of the day's 6 slots (the CT document is left open): 66, and a third of the intern's 40 taken off.
+            Assert.Equal((66, "40", 13), (score.CurrentScore, score.baseSalaryText.text, -int.Parse(score.penaltyText.text)));
             int payment = score.TotalPayment;
 
             Run("click homeButton", "wait 1");
@@ -127,7 +124,7 @@ namespace Grammarian.Tests
             Run("wait 3");
             SavegameData saved = SavedGame();
             Assert.Equal(100 + payment, saved.money);
-            Assert.Equal(score.IsPassed ? "1.2" : "1.1", saved.currentStage);
+            Assert.Equal("1.2", saved.currentStage);
             Assert.StartsWith("scene Apartment1", Screen());
         }
 

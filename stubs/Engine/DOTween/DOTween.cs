@@ -12,12 +12,6 @@ namespace DG.Tweening.Core
 {
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
-
-    public abstract class ABSSequentiable { }
-}
-
-namespace DG.Tweening.Plugins.Options
-{
 }
 
 namespace DG.Tweening
@@ -31,15 +25,12 @@ namespace DG.Tweening
     }
 
     public enum LoopType { Restart, Yoyo, Incremental }
-    public enum UpdateType { Normal, Late, Fixed, Manual }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
     public enum ScrambleMode { None, All, Uppercase, Lowercase, Numerals, Custom }
-    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
 
     public delegate void TweenCallback();
     public delegate void TweenCallback<in T>(T value);
 
-    public abstract class Tween : ABSSequentiable
+    public abstract class Tween
     {
         public object id;
         public string stringId;
@@ -47,13 +38,12 @@ namespace DG.Tweening
         public object target;
         public float timeScale = 1f;
         public bool active = true;
-        public TweenCallback onComplete, onKill, onPlay, onPause, onRewind, onStart, onStepComplete, onUpdate;
+        public TweenCallback onComplete, onPlay, onStepComplete;
 
         internal float m_duration, m_delay, m_position, m_delayLeft;
         internal int m_loops = 1, m_completedLoops;
         internal LoopType m_loopType = LoopType.Restart;
         internal Ease m_ease = DOTween.defaultEaseType;
-        internal AnimationCurve m_curve;
         internal bool m_playing = true, m_started, m_complete, m_unscaled, m_autoKill = DOTween.defaultAutoKill;
         internal bool m_inSequence;
         internal bool m_relative, m_from;
@@ -69,7 +59,7 @@ namespace DG.Tweening
         {
             if (m_duration <= 0) return 1f;
             float x = Mathf.Clamp01(t / m_duration);
-            return m_curve != null && m_ease == Ease.INTERNAL_Custom ? m_curve.Evaluate(x) : Easing.Evaluate(m_ease, x);
+            return Easing.Evaluate(m_ease, x);
         }
 
         internal bool TargetGone => target is UnityEngine.Object o && !o;
@@ -87,7 +77,7 @@ namespace DG.Tweening
             if (!active || !m_playing || m_complete) return;
             if (m_delayLeft > 0) { m_delayLeft -= dt; if (m_delayLeft > 0) return; dt = -m_delayLeft; m_delayLeft = 0; }
             if (TargetGone) { DOTween.KillTween(this, false); return; }
-            if (!m_started) { m_started = true; Startup(); Fire(onStart); Fire(onPlay); }
+            if (!m_started) { m_started = true; Startup(); Fire(onPlay); }
             m_position += dt * timeScale;
             while (m_duration > 0 && m_position >= m_duration && (m_loops < 0 || m_completedLoops < m_loops - 1))
             {
@@ -104,16 +94,14 @@ namespace DG.Tweening
                 return;
             }
             Apply(m_position, m_loopType != LoopType.Yoyo || m_completedLoops % 2 == 0);
-            Fire(onUpdate);
         }
 
         internal void Finish()
         {
-            if (!m_started) { m_started = true; Startup(); Fire(onStart); }
+            if (!m_started) { m_started = true; Startup(); }
             m_position = m_duration;
             if (m_loops > 0) m_completedLoops = m_loops - 1;
             Apply(m_duration, m_loopType != LoopType.Yoyo || m_completedLoops % 2 == 0);
-            Fire(onUpdate);
             m_complete = true;
             m_playing = false;
             Fire(onStepComplete);
@@ -161,11 +149,6 @@ namespace DG.Tweening
         internal float m_lastAppendStart;
         float m_applied = -1f;
 
-        internal override void Startup()
-        {
-            foreach (var i in m_items.Where(i => i.tween != null).OrderBy(i => i.at)) { }
-        }
-
         internal override void Apply(float loopTime, bool forwards)
         {
             float t = forwards ? loopTime : m_duration - loopTime;
@@ -182,7 +165,7 @@ namespace DG.Tweening
                 if (tw == null) continue;
                 float local = t - item.at;
                 if (local < 0 && !tw.m_started) continue;
-                if (!tw.m_started) { tw.m_started = true; tw.Startup(); tw.Fire(tw.onStart); }
+                if (!tw.m_started) { tw.m_started = true; tw.Startup(); }
                 float full = tw.m_duration * Math.Max(1, tw.m_loops) + tw.m_delay;
                 float lt = Mathf.Clamp(local - tw.m_delay, 0, full);
                 int loops = tw.m_duration > 0 ? Math.Min((int)(lt / tw.m_duration), Math.Max(0, tw.m_loops - 1)) : 0;
@@ -271,8 +254,6 @@ namespace DG.Tweening
         public static Ease defaultEaseType = Ease.OutQuad;
         public static bool defaultAutoKill = true;
         public static float timeScale = 1f;
-        public static bool useSafeMode = true;
-        public static LogBehaviour logBehaviour;
 
         static DOTween()
         {
@@ -301,18 +282,9 @@ namespace DG.Tweening
             t.m_playing = false;
             s_tweens.Remove(t);
             if (t is Sequence s) foreach (var i in s.m_items) if (i.tween != null) i.tween.active = false;
-            t.Fire(t.onKill);
         }
 
-        public static IDictionary<Tween, bool> Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null) => null;
-
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) => Make(() => getter(), v => setter(v), endValue, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b);
-        public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration) => Make(() => getter(), v => setter(v), endValue, duration, (a, b, t) => (int)Math.Round(a + (b - a) * t), (a, b) => a + b);
-        public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration) => Make(() => getter(), v => setter(v), endValue, duration, Vector2.LerpUnclamped, (a, b) => a + b);
-        public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) => Make(() => getter(), v => setter(v), endValue, duration, Vector3.LerpUnclamped, (a, b) => a + b);
-        public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration) => Make(() => getter(), v => setter(v), endValue, duration, LerpColor, (a, b) => a + b);
-        public static Tweener ToAlpha(DOGetter<Color> getter, DOSetter<Color> setter, float endValue, float duration) =>
-            Make(() => getter().a, a => { Color c = getter(); c.a = a; setter(c); }, endValue, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b);
 
         internal static Color LerpColor(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 
@@ -336,15 +308,6 @@ namespace DG.Tweening
         }
 
         public static Sequence Sequence() => Add(new Sequence());
-        public static Sequence Sequence(object target) { var s = Sequence(); s.target = target; return s; }
-
-        static IEnumerable<Tween> Matching(object targetOrId) => s_tweens.Where(t => t.active && (Equals(t.id, targetOrId) || ReferenceEquals(t.target, targetOrId) || (targetOrId is string s && t.stringId == s))).ToList();
-
-        public static int Kill(object targetOrId, bool complete = false) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) KillTween(t, complete); return l.Count; }
-        public static int Complete(object targetOrId, bool withCallbacks = false) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) if (!t.m_complete) t.Finish(); return l.Count; }
-        public static int Pause(object targetOrId) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) t.m_playing = false; return l.Count; }
-        public static int Play(object targetOrId) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) t.m_playing = true; return l.Count; }
-        public static int Restart(object targetOrId, bool includeDelay = true, float changeDelayTo = -1) { var l = Matching(targetOrId).ToList(); foreach (Tween t in l) t.Restart(); return l.Count; }
     }
 
     public static class DOVirtual
@@ -356,43 +319,23 @@ namespace DG.Tweening
             s.m_unscaled = ignoreTimeScale;
             return s;
         }
-
-        public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
-        {
-            float v = from;
-            return DOTween.Make(() => v, x => { v = x; onVirtualUpdate(x); }, to, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b);
-        }
     }
 
     public static class TweenSettingsExtensions
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.m_ease = ease; return t; }
-        public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween { t.m_ease = ease; return t; }
-        public static T SetEase<T>(this T t, AnimationCurve curve) where T : Tween { t.m_ease = Ease.INTERNAL_Custom; t.m_curve = curve; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.m_delay = delay; t.m_delayLeft = delay; return t; }
-        public static T SetLoops<T>(this T t, int loops) where T : Tween { t.m_loops = loops == 0 ? 1 : loops; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType type) where T : Tween { t.m_loops = loops == 0 ? 1 : loops; t.m_loopType = type; return t; }
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; if (id is string s) t.stringId = s; if (id is int i) t.intId = i; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
-        public static T SetAutoKill<T>(this T t) where T : Tween { t.m_autoKill = true; return t; }
         public static T SetAutoKill<T>(this T t, bool autoKill) where T : Tween { t.m_autoKill = autoKill; return t; }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.m_unscaled = isIndependentUpdate; return t; }
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween { t.m_unscaled = isIndependentUpdate; return t; }
         public static T SetRelative<T>(this T t) where T : Tween { t.m_relative = true; return t; }
-        public static T SetRelative<T>(this T t, bool isRelative) where T : Tween { t.m_relative = isRelative; return t; }
-        public static T SetRecyclable<T>(this T t, bool recyclable = true) where T : Tween => t;
-        public static T SetSpeedBased<T>(this T t, bool isSpeedBased = true) where T : Tween => t;
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
         public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween { t.onPlay = action; return t; }
-        public static T OnPause<T>(this T t, TweenCallback action) where T : Tween { t.onPause = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
         public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { t.onStepComplete = action; return t; }
-        public static T OnRewind<T>(this T t, TweenCallback action) where T : Tween { t.onRewind = action; return t; }
 
         public static Tweener From(this Tweener t) { t.m_from = true; ApplyFrom(t); return t; }
-        public static Tweener From(this Tweener t, bool isRelative) { t.m_from = true; t.m_relative = isRelative; ApplyFrom(t); return t; }
         static void ApplyFrom(Tweener t) { t.m_startup?.Invoke(); t.m_apply?.Invoke(0f); }
 
         static Sequence Put(Sequence s, float at, Tween t)
@@ -408,20 +351,7 @@ namespace DG.Tweening
 
         public static Sequence Append(this Sequence s, Tween t) { s.m_lastAppendStart = s.m_duration; return Put(s, s.m_duration, t); }
         public static Sequence Join(this Sequence s, Tween t) => Put(s, s.m_lastAppendStart, t);
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t) => Put(s, atPosition, t);
-        public static Sequence Prepend(this Sequence s, Tween t)
-        {
-            float d = t.m_duration * Math.Max(1, t.m_loops) + t.m_delay;
-            for (int i = 0; i < s.m_items.Count; i++) s.m_items[i] = (s.m_items[i].at + d, s.m_items[i].tween, s.m_items[i].callback);
-            return Put(s, 0, t);
-        }
         public static Sequence AppendInterval(this Sequence s, float interval) { s.m_lastAppendStart = s.m_duration; s.m_duration += interval; s.m_items.Add((s.m_duration, null, null)); return s; }
-        public static Sequence PrependInterval(this Sequence s, float interval)
-        {
-            for (int i = 0; i < s.m_items.Count; i++) s.m_items[i] = (s.m_items[i].at + interval, s.m_items[i].tween, s.m_items[i].callback);
-            s.m_duration += interval;
-            return s;
-        }
     }
 
     public static class TweenExtensions
@@ -437,7 +367,7 @@ namespace DG.Tweening
             t.Finish();
         }
         public static T Play<T>(this T t) where T : Tween { if (t != null && t.active) { t.m_playing = true; if (!t.m_inSequence) DOTween.Remove(t); if (!t.m_inSequence) DOTween.Add(t); } return t; }
-        public static T Pause<T>(this T t) where T : Tween { if (t != null) { t.m_playing = false; t.Fire(t.onPause); } return t; }
+        public static T Pause<T>(this T t) where T : Tween { if (t != null) t.m_playing = false; return t; }
         public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
         {
             if (t == null || !t.active) return;
@@ -446,21 +376,6 @@ namespace DG.Tweening
             if (!includeDelay) t.m_delayLeft = 0;
             DOTween.Remove(t);
             DOTween.Add(t);
-        }
-        public static void Rewind(this Tween t, bool includeDelay = true)
-        {
-            if (t == null || !t.active) return;
-            t.Restart();
-            t.m_playing = false;
-            t.Fire(t.onRewind);
-        }
-        public static void Goto(this Tween t, float to, bool andPlay = false)
-        {
-            if (t == null || !t.active) return;
-            if (!t.m_started) { t.m_started = true; t.Startup(); }
-            t.m_position = Mathf.Clamp(to, 0, t.m_duration);
-            t.Apply(t.m_position, true);
-            t.m_playing = andPlay;
         }
         public static YieldInstruction WaitForCompletion(this Tween t) => new Tween.Wait(t);
     }
@@ -477,35 +392,15 @@ namespace DG.Tweening
         public static Tweener DOLocalMove(this Transform t, Vector3 end, float d, bool snapping = false) => V3(t, () => t.localPosition, v => t.localPosition = v, end, d);
         public static Tweener DOLocalMoveX(this Transform t, float end, float d, bool snapping = false) => F(t, () => t.localPosition.x, x => t.localPosition = new Vector3(x, t.localPosition.y, t.localPosition.z), end, d);
         public static Tweener DOScale(this Transform t, Vector3 end, float d) => V3(t, () => t.localScale, v => t.localScale = v, end, d);
-        public static Tweener DOScale(this Transform t, float end, float d) => V3(t, () => t.localScale, v => t.localScale = v, new Vector3(end, end, end), d);
-        public static Tweener DOPunchScale(this Transform t, Vector3 punch, float d, int vibrato = 10, float elasticity = 1f) { Vector3 s0 = t.localScale; return F(t, () => 0f, x => t.localScale = s0 + punch * (float)Math.Sin(x * Math.PI), 1f, d); }
-        public static Tweener DOShakePosition(this Transform t, float d, float strength = 1, int vibrato = 10, float randomness = 90, bool snapping = false, bool fadeOut = true) { Vector3 p0 = t.localPosition; return F(t, () => 0f, x => t.localPosition = x >= 1 ? p0 : p0 + new Vector3((float)Math.Sin(x * vibrato * Math.PI) * strength * (1 - x), 0, 0), 1f, d); }
-        public static Tweener DORotate(this Transform t, Vector3 end, float d, RotateMode mode = RotateMode.Fast) { Quaternion q0 = t.rotation, q1 = Quaternion.Euler(end); return F(t, () => 0f, x => t.rotation = Quaternion.Slerp(q0, q1, x), 1f, d); }
-        public static Tweener DOLocalRotate(this Transform t, Vector3 end, float d, RotateMode mode = RotateMode.Fast) { Quaternion q0 = t.localRotation, q1 = Quaternion.Euler(end); return F(t, () => 0f, x => t.localRotation = Quaternion.Slerp(q0, q1, x), 1f, d); }
         public static Tweener DORotateQuaternion(this Transform t, Quaternion end, float d) { Quaternion q0 = default; return DOTween.Make(() => { q0 = t.rotation; return 0f; }, x => t.rotation = Quaternion.Slerp(q0, end, x), 1f, d, (a, b, k) => a + (b - a) * k, (a, b) => a + b, t); }
         public static Tweener DOAnchorPos(this RectTransform t, Vector2 end, float d, bool snapping = false) => V2(t, () => t.anchoredPosition, v => t.anchoredPosition = v, end, d);
-        public static Tweener DOFade(this CanvasGroup g, float end, float d) => F(g, () => g.alpha, a => g.alpha = a, end, d);
-        public static Tweener DOFade(this Graphic g, float end, float d) => F(g, () => g.color.a, a => { Color c = g.color; c.a = a; g.color = c; }, end, d);
-        public static Tweener DOFade(this SpriteRenderer r, float end, float d) => F(r, () => r.color.a, a => { Color c = r.color; c.a = a; r.color = c; }, end, d);
         public static Tweener DOFade(this AudioSource s, float end, float d) => F(s, () => s.volume, v => s.volume = v, end, d);
-        public static Tweener DOFade(this Material m, float end, float d) => F(m, () => m.color.a, a => { Color c = m.color; c.a = a; m.color = c; }, end, d);
         public static Tweener DOColor(this Graphic g, Color end, float d) => C(g, () => g.color, c => g.color = c, end, d);
-        public static Tweener DOColor(this SpriteRenderer r, Color end, float d) => C(r, () => r.color, c => r.color = c, end, d);
-        public static Tweener DOColor(this Material m, Color end, float d) => C(m, () => m.color, c => m.color = c, end, d);
         public static Tweener DOFillAmount(this Image i, float end, float d) => F(i, () => i.fillAmount, v => i.fillAmount = v, end, d);
 
         /// <summary>Types the text in: the shown prefix grows with the tween.</summary>
         public static Tweener DOText(this TMP_Text t, string end, float d, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null) =>
             F(t, () => 0f, x => t.text = end.Substring(0, (int)Math.Round(Mathf.Clamp01(x) * end.Length)), 1f, d).SetEase(Ease.Linear);
-        public static Tweener DOText(this Text t, string end, float d, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null) =>
-            F(t, () => 0f, x => t.text = end.Substring(0, (int)Math.Round(Mathf.Clamp01(x) * end.Length)), 1f, d).SetEase(Ease.Linear);
-
-        public static int DOKill(this Component c, bool complete = false) => DOTween.Kill(c, complete);
-        public static int DOKill(this Material m, bool complete = false) => DOTween.Kill(m, complete);
-        public static int DOComplete(this Component c, bool withCallbacks = false) => DOTween.Complete(c, withCallbacks);
-        public static int DOPause(this Component c) => DOTween.Pause(c);
-        public static int DOPlay(this Component c) => DOTween.Play(c);
-        public static int DORestart(this Component c, bool includeDelay = true) => DOTween.Restart(c, includeDelay);
     }
 
     public enum DOTweenAnimationType { None, Move, LocalMove, Rotate, LocalRotate, Scale, Color, Fade, Text, PunchPosition, PunchRotation, PunchScale, ShakePosition, ShakeRotation, ShakeScale, CameraAspect, CameraBackgroundColor, CameraFieldOfView, CameraOrthoSize, CameraPixelRect, CameraRect, UIWidthHeight }
@@ -524,9 +419,6 @@ namespace DG.Tweening
         public bool autoKill = true;
         public bool isRelative, isFrom, isIndependentUpdate;
         public Vector3 endValueV3 = Vector3.one;
-        public float endValueFloat;
-        public Color endValueColor = Color.white;
-        public string endValueString = "";
         public UnityEngine.Events.UnityEvent onComplete = new UnityEngine.Events.UnityEvent();
         public UnityEngine.Events.UnityEvent onPlay = new UnityEngine.Events.UnityEvent();
         public Tween tween;
@@ -539,25 +431,7 @@ namespace DG.Tweening
             Transform t = transform;
             switch (animationType)
             {
-                case DOTweenAnimationType.Move: tween = t.DOMove(endValueV3, duration); break;
                 case DOTweenAnimationType.LocalMove: tween = t.DOLocalMove(endValueV3, duration); break;
-                case DOTweenAnimationType.Rotate: tween = t.DORotate(endValueV3, duration); break;
-                case DOTweenAnimationType.LocalRotate: tween = t.DOLocalRotate(endValueV3, duration); break;
-                case DOTweenAnimationType.Fade:
-                    CanvasGroup cg = GetComponent<CanvasGroup>();
-                    Graphic g = GetComponent<Graphic>();
-                    tween = cg != null ? cg.DOFade(endValueFloat, duration) : g != null ? g.DOFade(endValueFloat, duration) : t.DOScale(t.localScale, duration);
-                    break;
-                case DOTweenAnimationType.Color:
-                    Graphic gc = GetComponent<Graphic>();
-                    tween = gc != null ? gc.DOColor(endValueColor, duration) : t.DOScale(t.localScale, duration);
-                    break;
-                case DOTweenAnimationType.Text:
-                    TMP_Text tx = GetComponent<TMP_Text>();
-                    tween = tx != null ? tx.DOText(endValueString, duration) : t.DOScale(t.localScale, duration);
-                    break;
-                case DOTweenAnimationType.PunchScale: tween = t.DOPunchScale(endValueV3, duration); break;
-                case DOTweenAnimationType.ShakePosition: tween = t.DOShakePosition(duration, endValueFloat); break;
                 default: tween = t.DOScale(endValueV3, duration); break;
             }
             tween.SetId(id).SetTarget(gameObject).SetDelay(delay).SetLoops(loops, loopType).SetAutoKill(autoKill).SetUpdate(isIndependentUpdate)
@@ -576,13 +450,9 @@ namespace DG.Tweening
             a.tween.Restart();
         }
 
-        public void DOPlay() { foreach (var a in OnObject(null)) a.tween?.Play(); }
-        public void DOPause() { foreach (var a in OnObject(null)) a.tween?.Pause(); }
         public void DORestart() { foreach (var a in OnObject(null)) RestartOne(a); }
-        public void DORestart(bool fromHere) => DORestart();
         public void DORestartById(string id) { foreach (var a in OnObject(id)) RestartOne(a); }
         public void DOComplete() { foreach (var a in OnObject(null)) if (a.tween != null && a.tween.active) a.tween.Complete(); }
-        public void DOKill() { foreach (var a in OnObject(null)) a.tween?.Kill(); }
         public List<Tween> GetTweens() => OnObject(null).Where(a => a.tween != null).Select(a => a.tween).ToList();
 
         void OnDestroy() { if (tween != null && tween.active) tween.Kill(); }

@@ -35,24 +35,11 @@ namespace Sirenix.OdinInspector
         public ValueDropdownAttribute(string valuesGetter) { ValuesGetter = valuesGetter; }
     }
 
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class ButtonAttribute : Attribute
-    {
-        public ButtonAttribute() { }
-        public ButtonAttribute(string name) { }
-        public ButtonAttribute(int buttonSize) { }
-        public ButtonAttribute(string name, int buttonSize) { }
-    }
-
-    public interface IValueDropdownItem { string GetText(); object GetValue(); }
-
-    public struct ValueDropdownItem<T> : IValueDropdownItem
+    public struct ValueDropdownItem<T>
     {
         public string Text;
         public T Value;
         public ValueDropdownItem(string text, T value) { Text = text; Value = value; }
-        public string GetText() => Text;
-        public object GetValue() => Value;
     }
 
     public class ValueDropdownList<T> : List<ValueDropdownItem<T>>
@@ -111,7 +98,6 @@ public sealed class ObjectPool : MonoBehaviour
 
     public static bool IsSpawned(GameObject obj) => obj != null && s_spawned.ContainsKey(obj);
 
-    public static void Recycle<T>(T obj) where T : Component => Recycle(obj.gameObject);
     public static void Recycle(GameObject obj)
     {
         if (obj != null && s_spawned.TryGetValue(obj, out GameObject prefab))
@@ -127,11 +113,6 @@ public sealed class ObjectPool : MonoBehaviour
 public static class ObjectPoolExtensions
 {
     public static T Spawn<T>(this T prefab) where T : Component => ObjectPool.Spawn(prefab);
-    public static T Spawn<T>(this T prefab, Transform parent) where T : Component => ObjectPool.Spawn(prefab, parent);
-    public static GameObject Spawn(this GameObject prefab) => ObjectPool.Spawn(prefab);
-    public static void Recycle<T>(this T obj) where T : Component => ObjectPool.Recycle(obj);
-    public static void Recycle(this GameObject obj) => ObjectPool.Recycle(obj);
-    public static void CreatePool<T>(this T prefab, int initialPoolSize) where T : Component => ObjectPool.CreatePool(prefab, initialPoolSize);
 }
 
 /// <summary>Keeps the camera's viewport at the designed aspect ratio.</summary>
@@ -143,7 +124,6 @@ public class LetterBoxer : MonoBehaviour
     public float y = 9f;
     public float width = 1920f;
     public float height = 1080f;
-    public bool onUpdate = true;
 
     void Update()
     {

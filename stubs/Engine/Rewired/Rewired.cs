@@ -26,7 +26,6 @@ namespace Rewired
         public string name { get; set; } = "";
         public string hardwareName { get; set; } = "";
         public ControllerType type { get; internal set; }
-        public bool isConnected { get; internal set; } = true;
         public bool enabled { get; set; } = true;
     }
 
@@ -58,12 +57,7 @@ namespace Rewired
         public Player player { get; internal set; }
         public int playerId => player?.id ?? -1;
         public int actionId { get; internal set; }
-        public string actionName => ReInput.ActionName(actionId);
         public InputActionEventType eventType { get; internal set; }
-        public UpdateLoopType updateLoop { get; internal set; }
-        public bool GetButton() => player.GetButton(actionId);
-        public bool GetButtonDown() => player.GetButtonDown(actionId);
-        public float GetAxis() => player.GetAxis(actionId);
     }
 
     /// <summary>Rewired's input manager component (the scene object that makes ReInput ready).</summary>
@@ -83,28 +77,20 @@ namespace Rewired
         internal Player(int id, string name) { this.id = id; this.name = name; controllers = new ControllerHelper(this); }
 
         public bool GetButton(int actionId) => m_held.Contains(actionId);
-        public bool GetButton(string action) => GetButton(ReInput.ActionId(action));
         public bool GetButtonDown(int actionId) => m_down.Contains(actionId);
-        public bool GetButtonDown(string action) => GetButtonDown(ReInput.ActionId(action));
         public bool GetButtonUp(int actionId) => m_up.Contains(actionId);
-        public bool GetButtonUp(string action) => GetButtonUp(ReInput.ActionId(action));
         /// <summary>True when pressed (the host's presses are single presses, so no repeats follow).</summary>
         public bool GetButtonRepeating(int actionId) => m_down.Contains(actionId);
-        public bool GetButtonRepeating(string action) => GetButtonRepeating(ReInput.ActionId(action));
         public float GetAxis(int actionId) => m_axes.TryGetValue(actionId, out float v) ? v : (m_held.Contains(actionId) ? 1f : 0f);
-        public float GetAxis(string action) => GetAxis(ReInput.ActionId(action));
-        public float GetAxisRaw(int actionId) => GetAxis(actionId);
 
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType) => m_delegates.Add((callback, eventType, -1));
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId) => m_delegates.Add((callback, eventType, actionId));
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName) => m_delegates.Add((callback, eventType, ReInput.ActionId(actionName)));
 
         internal void Fire(InputActionEventType type, int action)
         {
             foreach (var d in m_delegates.ToList())
                 if (d.type == type && (d.action < 0 || d.action == action))
                 {
-                    try { d.cb(new InputActionEventData { player = this, actionId = action, eventType = type, updateLoop = UpdateLoopType.Update }); }
+                    try { d.cb(new InputActionEventData { player = this, actionId = action, eventType = type }); }
                     catch (Exception e) { Debug.LogException(e); }
                 }
         }
@@ -120,9 +106,8 @@ namespace Rewired
             public Keyboard Keyboard { get; } = new Keyboard();
             public Mouse Mouse { get; } = new Mouse();
             public Controller GetLastActiveController() => m_controllers.LastOrDefault();
-            public Controller GetLastActiveController(ControllerType type) => m_controllers.LastOrDefault(c => c.type == type);
-            public IEnumerable<Controller> Controllers => m_controllers.ToList();
             public void AddController(Controller c, bool removeFromOtherPlayers) { if (!m_controllers.Contains(c)) m_controllers.Add(c); }
+            public IEnumerable<Controller> Controllers => m_controllers.ToList();
             public void RemoveController(Controller c) => m_controllers.Remove(c);
             public bool ContainsController(Controller c) => m_controllers.Contains(c);
             public event Action<ControllerAssignmentChangedEventArgs> ControllerAddedEvent;
@@ -134,7 +119,6 @@ namespace Rewired
                 readonly Dictionary<int, bool> m_enabled = new Dictionary<int, bool>();
                 public void SetMapsEnabled(bool state, int categoryId) => m_enabled[categoryId] = state;
                 public void SetMapsEnabled(bool state, string categoryName) => m_enabled[ReInput.CategoryId(categoryName)] = state;
-                public void SetMapsEnabled(bool state, int categoryId, int layoutId) => m_enabled[categoryId] = state;
             }
         }
     }
@@ -180,7 +164,6 @@ namespace Rewired
         }
         internal static int ActionId(string name) => int.TryParse(name, out int id) ? id : Const("Action", name);
         internal static int CategoryId(string name) => Const("Category", name);
-        internal static string ActionName(int id) => ConstType("Action")?.GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == id)?.Name ?? id.ToString();
 
         /// <summary>Host: the player's action (by id) is pressed next frame and released the frame after.</summary>
         public static void Press(int playerId, int actionId, float axis = 1f) => s_pending.Add((playerId, actionId, axis));
@@ -220,7 +203,6 @@ namespace Rewired
                     ControllerAssignmentChangedEvent?.Invoke(removed);
                     p.controllers.Raise(removed);
                 }
-            j.isConnected = false;
             ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs { name = j.name, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
         }
 
@@ -363,11 +345,7 @@ namespace Rewired.Integration.UnityUI
 namespace Rewired.UI.ControlMapper
 {
     /// <summary>Rewired's remapping UI (the game only imports its namespace).</summary>
-    public class ControlMapper : MonoBehaviour
-    {
-        public void Open() { }
-        public void Close(bool save) { }
-    }
+    public class ControlMapper : MonoBehaviour { }
 }
 
 namespace Rewired.Dev

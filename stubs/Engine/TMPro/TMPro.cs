@@ -64,7 +64,7 @@ namespace TMPro
     {
         public int characterCount, visibleCharacterCount, spaceCount, wordCount;
         public int firstCharacterIndex, firstVisibleCharacterIndex, lastCharacterIndex, lastVisibleCharacterIndex;
-        public float length, lineHeight, ascender, baseline, descender, maxAdvance, width, marginLeft, marginRight;
+        public float length, lineHeight, ascender, baseline, descender, maxAdvance, width;
         public TextAlignmentOptions alignment;
         public Extents lineExtents;
     }
@@ -483,20 +483,6 @@ namespace TMPro
                 if (d < bestDist) { bestDist = d; best = w; }
             }
             return best;
-        }
-
-        public static int FindIntersectingLine(TMP_Text text, Vector3 position, Camera camera)
-        {
-            Vector3 p = ToLocal(text, position, camera);
-            for (int l = 0; l < text.textInfo.lineCount; l++)
-                if (p.y <= text.textInfo.lineInfo[l].ascender && p.y >= text.textInfo.lineInfo[l].descender) return l;
-            return -1;
-        }
-        public static bool IsIntersectingRectTransform(RectTransform rt, Vector3 position, Camera camera)
-        {
-            Vector3 world = camera != null ? camera.ScreenToWorldPoint(position) : position;
-            Vector3 p = rt.InverseTransformPoint(world);
-            return rt.rect.Contains(new Vector2(p.x, p.y));
         }
     }
 

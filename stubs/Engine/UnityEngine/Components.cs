@@ -23,7 +23,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
         public float planeDistance { get; set; } = 100f;
     }
 

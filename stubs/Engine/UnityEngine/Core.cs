@@ -55,20 +55,12 @@ namespace UnityEngine
         static string Prefix(LogType t) => t == LogType.Log ? "[log] " : t == LogType.Warning ? "[warn] " : "[error] ";
 
         public static void Log(object message) => Sink(LogType.Log, message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Sink(LogType.Warning, message?.ToString() ?? "Null");
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Sink(LogType.Error, message?.ToString() ?? "Null");
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => Sink(LogType.Exception, e.ToString());
-        public static void LogException(Exception e, Object context) => LogException(e);
-        public static void Assert(bool condition) { if (!condition) Sink(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Sink(LogType.Assert, message?.ToString()); }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, Switch = 32 }
@@ -89,7 +81,6 @@ namespace UnityEngine
         }
         public static bool isEditor { get; set; }
         public static bool isPlaying => true;
-        public static bool isFocused => true;
         public static bool isMobilePlatform => false;
         public static bool isConsolePlatform => false;
         public static RuntimePlatform platform => isEditor ? RuntimePlatform.LinuxEditor : RuntimePlatform.LinuxPlayer;
@@ -104,7 +95,6 @@ namespace UnityEngine
         }
 
         public static void Quit() => Engine.Quit();
-        public static void Quit(int exitCode) => Engine.Quit();
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -168,8 +158,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Object.FindObjectOfType<Camera>();
-        public bool orthographic { get; set; } = true;
-        public float aspect { get; set; } = 16f / 9f;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public float depth { get; set; }
 
@@ -199,7 +187,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>(), s_held = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_nextDown = new HashSet<KeyCode>(), s_nextUp = new HashSet<KeyCode>();
         public static Vector3 mousePosition { get; set; } = new Vector3(960f, 540f, 0);
-        public static string inputString { get; set; } = "";
 
         static readonly HashSet<KeyCode> s_tapped = new HashSet<KeyCode>(), s_nextTap = new HashSet<KeyCode>();
 
@@ -217,19 +204,14 @@ namespace UnityEngine
             s_nextDown.Clear(); s_nextUp.Clear(); s_nextTap.Clear();
         }
 
-        internal static void Reset() { mousePosition = new Vector3(960f, 540f, 0); s_down.Clear(); s_held.Clear(); s_up.Clear(); s_nextDown.Clear(); s_nextUp.Clear(); s_tapped.Clear(); s_nextTap.Clear(); inputString = ""; }
+        internal static void Reset() { mousePosition = new Vector3(960f, 540f, 0); s_down.Clear(); s_held.Clear(); s_up.Clear(); s_nextDown.Clear(); s_nextUp.Clear(); s_tapped.Clear(); s_nextTap.Clear(); }
 
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
         public static bool GetKey(KeyCode key) => s_held.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-        public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKeyDown(k);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
         public static bool anyKeyDown => s_down.Count > 0;
-        public static float GetAxis(string name) => 0f;
-        public static float GetAxisRaw(string name) => 0f;
-        public static bool GetButtonDown(string name) => false;
-        public static bool GetButton(string name) => false;
     }
 }

@@ -71,7 +71,6 @@ namespace UnityEngine
             return result;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
         public static void UnloadAsset(Object asset)
         {
             foreach (var key in s_cache.Where(p => ReferenceEquals(p.Value, asset)).Select(p => p.Key).ToList()) s_cache.Remove(key);

@@ -66,7 +66,6 @@ namespace UnityEngine
         public static void FillDefaults(object target, GameObject owner) => FillFields(target, owner, 0, target as Component, false);
 
         /// <summary>Data only: strings, lists and serializable classes (what JsonUtility's result holds).</summary>
-        internal static void FillData(object target) => FillFields(target, null, 0, null, true);
 
         static void FillFields(object target, GameObject owner, int depth, Component self, bool dataOnly)
         {

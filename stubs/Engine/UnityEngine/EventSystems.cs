@@ -44,7 +44,6 @@ namespace UnityEngine.EventSystems
         public BaseRaycaster module;
         public float distance, index;
         public int depth, sortingLayer, sortingOrder;
-        public Vector3 worldPosition, worldNormal;
         public Vector2 screenPosition;
         public void Clear() => this = default;
     }
@@ -123,8 +122,6 @@ namespace UnityEngine.EventSystems
         protected virtual void Start() { }
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
-        protected virtual void OnRectTransformDimensionsChange() { }
-        protected virtual void OnValidate() { }
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 

@@ -69,9 +69,6 @@ namespace UnityEngine.Networking
         public bool isDone => m_result > 0;
         public Result result => m_result < 0 ? Result.InProgress : (Result)m_result;
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Post(string uri, string postData, string contentType) =>
-            new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = contentType });
 
         public void SetRequestHeader(string name, string value) => m_headers[name] = value;
 
@@ -141,16 +138,10 @@ namespace UnityEngine.Analytics
         }
 
         public static AnalyticsResult GameStart(System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("game_start", eventData);
-        public static AnalyticsResult GameOver(string name = null, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("game_over", With("name", name, eventData));
         public static AnalyticsResult LevelComplete(string levelName, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("level_complete", With("level_name", levelName, eventData));
         public static AnalyticsResult LevelFail(string levelName, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("level_fail", With("level_name", levelName, eventData));
         public static AnalyticsResult LevelQuit(string levelName, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write("level_quit", With("level_name", levelName, eventData));
         public static AnalyticsResult Custom(string customEventName, System.Collections.Generic.IDictionary<string, object> eventData = null) => Write(customEventName, eventData);
-    }
-
-    public static class Analytics
-    {
-        public static bool enabled { get; set; } = true;
     }
 }
 

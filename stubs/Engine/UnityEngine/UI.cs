@@ -32,8 +32,6 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
 
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get => m_override ?? sprite; set => m_override = value; }
-        Sprite m_override;
         public Type type { get; set; }
         float m_fill = 1f;
         public float fillAmount { get => m_fill; set => m_fill = Mathf.Clamp01(value); }
