@@ -32,9 +32,6 @@ namespace DG.Tweening
 
     public abstract class Tween
     {
-        public object id;
-        public string stringId;
-        public int intId = -999;
         public object target;
         public float timeScale = 1f;
         public bool active = true;
@@ -47,8 +44,6 @@ namespace DG.Tweening
         internal bool m_playing = true, m_started, m_complete, m_unscaled, m_autoKill = DOTween.defaultAutoKill;
         internal bool m_inSequence;
         internal bool m_relative, m_from;
-
-        public bool isRelative => m_relative;
 
         /// <summary>Captures start values the first time the tween runs.</summary>
         internal virtual void Startup() { }
@@ -326,7 +321,6 @@ namespace DG.Tweening
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.m_ease = ease; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.m_delay = delay; t.m_delayLeft = delay; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType type) where T : Tween { t.m_loops = loops == 0 ? 1 : loops; t.m_loopType = type; return t; }
-        public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; if (id is string s) t.stringId = s; if (id is int i) t.intId = i; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T SetAutoKill<T>(this T t, bool autoKill) where T : Tween { t.m_autoKill = autoKill; return t; }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.m_unscaled = isIndependentUpdate; return t; }
@@ -434,7 +428,7 @@ namespace DG.Tweening
                 case DOTweenAnimationType.LocalMove: tween = t.DOLocalMove(endValueV3, duration); break;
                 default: tween = t.DOScale(endValueV3, duration); break;
             }
-            tween.SetId(id).SetTarget(gameObject).SetDelay(delay).SetLoops(loops, loopType).SetAutoKill(autoKill).SetUpdate(isIndependentUpdate)
+            tween.SetTarget(gameObject).SetDelay(delay).SetLoops(loops, loopType).SetAutoKill(autoKill).SetUpdate(isIndependentUpdate)
                 .OnComplete(() => onComplete?.Invoke()).OnPlay(() => onPlay?.Invoke());
             tween.SetEase(easeType);
             if (isRelative) tween.SetRelative();

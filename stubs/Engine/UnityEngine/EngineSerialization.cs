@@ -63,22 +63,22 @@ namespace UnityEngine
         // ------------------------------------------------------------------ defaults
 
         /// <summary>Fills a component's or asset's serialized fields left null, as Unity's loader would.</summary>
-        public static void FillDefaults(object target, GameObject owner) => FillFields(target, owner, 0, target as Component, false);
+        public static void FillDefaults(object target, GameObject owner) => FillFields(target, owner, 0, target as Component);
 
         /// <summary>Data only: strings, lists and serializable classes (what JsonUtility's result holds).</summary>
 
-        static void FillFields(object target, GameObject owner, int depth, Component self, bool dataOnly)
+        static void FillFields(object target, GameObject owner, int depth, Component self)
         {
             if (target == null || depth > MaxDepth || IsEngineType(target.GetType())) return;
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
                 object v = f.GetValue(target);
-                object nv = FillValue(f.FieldType, v, f.Name, owner, depth, self, dataOnly);
+                object nv = FillValue(f.FieldType, v, f.Name, owner, depth, self);
                 if (!ReferenceEquals(v, nv) || f.FieldType.IsValueType) f.SetValue(target, nv);
             }
         }
 
-        static object FillValue(Type t, object v, string name, GameObject owner, int depth, Component self, bool dataOnly)
+        static object FillValue(Type t, object v, string name, GameObject owner, int depth, Component self)
         {
             if (t == typeof(string)) return v ?? "";
             if (t.IsPrimitive || t.IsEnum) return v;
@@ -87,7 +87,7 @@ namespace UnityEngine
                 Type e = t.GetElementType();
                 var arr = (Array)v ?? Array.CreateInstance(e, 0);
                 if (IsDataType(e))
-                    for (int i = 0; i < arr.Length; i++) arr.SetValue(FillValue(e, arr.GetValue(i), name, owner, depth + 1, self, dataOnly), i);
+                    for (int i = 0; i < arr.Length; i++) arr.SetValue(FillValue(e, arr.GetValue(i), name, owner, depth + 1, self), i);
                 return arr;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
@@ -95,13 +95,13 @@ namespace UnityEngine
                 Type e = t.GetGenericArguments()[0];
                 var list = (IList)v ?? (IList)Activator.CreateInstance(t);
                 if (IsDataType(e))
-                    for (int i = 0; i < list.Count; i++) list[i] = FillValue(e, list[i], name, owner, depth + 1, self, dataOnly);
+                    for (int i = 0; i < list.Count; i++) list[i] = FillValue(e, list[i], name, owner, depth + 1, self);
                 return list;
             }
             if (typeof(Events.UnityEventBase).IsAssignableFrom(t)) return v ?? New(t);
             if (typeof(Object).IsAssignableFrom(t))
             {
-                if (v != null || dataOnly) return v;
+                if (v != null) return v;
                 if (typeof(ScriptableObject).IsAssignableFrom(t))
                     return t.IsAbstract ? null : (Resources.Load(t.Name, t) ?? ScriptableObject.CreateInstance(t));
                 if (t == typeof(GameObject))
@@ -118,7 +118,7 @@ namespace UnityEngine
             if (t.IsValueType)
             {
                 object boxed = v ?? Activator.CreateInstance(t);
-                FillFields(boxed, owner, depth + 1, self, dataOnly);
+                FillFields(boxed, owner, depth + 1, self);
                 return boxed;
             }
             if (v == null)
@@ -126,7 +126,7 @@ namespace UnityEngine
                 if (t.IsAbstract || t.IsGenericTypeDefinition) return null;
                 v = New(t);
             }
-            FillFields(v, owner, depth + 1, self, dataOnly);
+            FillFields(v, owner, depth + 1, self);
             return v;
         }
 
