@@ -37,7 +37,7 @@ namespace Grammarian.Document
 
                 // Both separators are listed so that lines split on CRLF and on LF. Header fields
                 // are then read at the fixed indices given by LineContent.
-                string[] lines = source.Split(new string[] { Environment.NewLine, "\n" }, StringSplitOptions.None);
+                string[] lines = source.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
 
                 doc.documentType = GetDocumentType(lines[(int)LineContent.DOC_TYPE]);
 
@@ -87,7 +87,7 @@ namespace Grammarian.Document
             {
                 CGDocument doc = new CGDocument();
 
-                List<string> lines = new List<string>(source.Split(new string[] { Environment.NewLine, "\n" }, StringSplitOptions.None));
+                List<string> lines = new List<string>(source.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None));
 
                 // Content starts one line later than M_CONTENT_STARTING_LINE (8).
                 int contentStartingIndex = 9;

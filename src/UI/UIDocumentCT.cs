@@ -172,6 +172,7 @@ namespace Grammarian.UI
             int foundID = m_questionInfo.FindIndex(x => (info.wordIndex >= x.minWordID && info.wordIndex <= x.maxWordID));
             if (foundID >= 0 && m_questionInfo[foundID].isQuestion)
             {
+                m_activeQuestion = -1;
                 ShowDropdown(info, foundID);
 
                 m_activeQuestion = foundID;

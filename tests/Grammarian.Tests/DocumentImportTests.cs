@@ -57,6 +57,10 @@ namespace Grammarian.Tests
             Assert.Equal("The client left.\n", doc.failedConsequence.content);
 
             Assert.Null(DocumentReader.ReadConsequentialDocument(text.Replace("---Failed---", "---Lost---"), "cons_2.txt"));
+
+            // CRLF files read the same as LF ones.
+            Assert.Equal("Deal signed", DocumentReader.ReadConsequentialDocument(text.Replace("\n", "\r\n"), "cons_3.txt").passedConsequence.title);
+            Assert.Equal(Gender.Female, DocumentReader.ReadDocument(string.Format(Header, "FTW").Replace("\n", "\r\n") + "---Content---\r\nWe [recieve] it.", "doc_8.txt").gender);
         }
 
         [Fact]

@@ -98,7 +98,9 @@ namespace Grammarian.Tests
             var q = ct.GetQuestionInfo();
             Run("word " + Word(ct.tmpText, q[0].minWordID), "pick " + q[0].answerID, "wait 0.5");
             q = ct.GetQuestionInfo();
-            Run("word " + Word(ct.tmpText, q[1].minWordID), "pick " + (q[1].answerID == 0 ? 1 : 0), "wait 0.5");
+            // Slot 1 keeps its shown word; re-opening slot 0 must not write slot 0's choice into it.
+            Run("word " + Word(ct.tmpText, q[1].minWordID), "pick 0", "wait 0.5", "word " + Word(ct.tmpText, q[0].minWordID), "wait 0.5");
+            Assert.Equal(0, ct.GetQuestionInfo()[1].selectedOpt);
             var report = ct.GenerateReport();
             Assert.Equal((1, 1, 0), (report.correct, report.wrong, report.missed));
             Assert.Contains(ct.GetQuestionInfo()[0].options[q[0].answerID], ct.tmpText.text);
