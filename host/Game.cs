@@ -237,7 +237,7 @@ namespace Host
             var texts = Hierarchy().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Grammarian.UI.InteractableText>())
                 .Where(i => i != null && i.isActiveAndEnabled)
                 .OrderBy(i => Vector2.Distance(ToScreen(i.transform, ((RectTransform)i.transform).TransformPoint(((RectTransform)i.transform).rect.center)), centre)).ToList();
-            foreach (Grammarian.UI.InteractableText target in texts)
+            foreach (Grammarian.UI.InteractableText target in texts.Take(1))
             {
                 TMP_Text tmp = target.GetComponent<TMP_Text>();
                 TMP_TextInfo info = tmp.textInfo;

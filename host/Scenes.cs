@@ -107,6 +107,14 @@ namespace Host
 
         static RewiredPlayerAction Action(int actionId) => new RewiredPlayerAction { playerID = RewiredConsts.Player.Player0, actionID = actionId };
 
+        /// <summary>A panel's modal backdrop (a UIDim on the panel's own object): Cancel or a click on it calls the panel's BACK method.</summary>
+        static void DimBack(Component panel, string back)
+        {
+            var dim = panel.GetComponent<UIDim>();
+            dim.backAction = Action(RewiredConsts.Action.Cancel);
+            dim.onBack.AddPersistentListener(panel, back);
+        }
+
         // ------------------------------------------------------------------ boot objects
 
         /// <summary>The persistent objects every scene finds: player, managers, input, API and the player canvas.</summary>
@@ -128,10 +136,8 @@ namespace Host
 
                 Canvas canvas = Canvas("CanvasPlayer", typeof(CanvasPlayer));
                 Transform c = canvas.transform;
-                Add<WindowPopup>("popupWindow", c, false);
-                Add<UIReminderWindow>("reminderWindow", c, false);
-                Add<UIInventory>("inventoryUI", c, false);
-                Add<UIMusicPlayer>("musicPlayer", c, false);
+                foreach (var (name, panel) in new[] { ("popupWindow", typeof(WindowPopup)), ("reminderWindow", typeof(UIReminderWindow)), ("inventoryUI", typeof(UIInventory)), ("musicPlayer", typeof(UIMusicPlayer)) })
+                    Obj(name, c, panel, typeof(UIDim)).SetActive(false);
                 var notif = Add<UIMusicNotif>("musicNotif", c, false);
                 foreach (string id in new[] { "Show", "Hide" })
                 {
@@ -176,9 +182,12 @@ namespace Host
                 Button(cp.popupWindow.transform, "noButton", "No");
                 Button(cp.pauseUI.transform, "resumeButton", "Resume", On(cp.pauseUI, nameof(UIPause.Close)));
                 Button(cp.pauseUI.transform, "mainMenuButton", "Main menu", On(cp.pauseUI, nameof(UIPause.ToMainMenu)));
-                var pauseDim = cp.pauseUI.GetComponent<UIDim>();
-                pauseDim.backAction = Action(RewiredConsts.Action.Cancel);
-                pauseDim.onBack.AddPersistentListener(cp.pauseUI, nameof(UIPause.Close));
+                DimBack(cp.pauseUI, nameof(UIPause.Close));
+                DimBack(cp.inventoryUI, nameof(UIInventory.Close));
+                DimBack(cp.musicPlayer, nameof(UIMusicPlayer.Close));
+                DimBack(cp.reminderWindow, nameof(UIReminderWindow.Close));
+                foreach (Transform fx in new[] { cp.correctEffect, cp.moodEffect, cp.staminaEffect, cp.tooltipGameplay, cp.tooltipReview })
+                    fx.gameObject.AddComponent<Grammarian.DeactivateTimer>().duration = 1.5f;
             });
         }
 
@@ -557,7 +566,7 @@ namespace Host
             apartment.morningTime = "7:0";
             apartment.pauseAction = Action(RewiredConsts.Action.Start);
             var transport = Add<UITransport>("transportUI", c, false);
-            Add<UIShop>("shopUI", c, false);
+            Obj("shopUI", c, typeof(UIShop), typeof(UIDim)).SetActive(false);
             var dialog = Add<UIDialog>("dialogUI", c, false);
             Obj("sleepDim", c, typeof(Image), typeof(SleepDim)).SetActive(false);
             var news = Add<UINews>("newsUI", c, false);
@@ -575,6 +584,7 @@ namespace Host
             DialogPanel(dialog);
             PointerEvents(triviaFurniture);
             ShopPanels(apartment.shopUI, c);
+            DimBack(apartment.shopUI, nameof(UIShop.Back));
             Button(transport.workButton.transform.parent, transport.workButton.name, "Go to work");
             foreach (Transform t in new[] { transport.itemPrefab.selectedTransform, transport.itemPrefab.lockedTransform }) t.gameObject.SetActive(false);
             Button(transport.itemPrefab.transform, "selectButton", null);
@@ -880,6 +890,8 @@ namespace Host
             ComboPanel(combo);
             BriefingPanel(Get<UIBriefing>(manager, "m_briefingUI"));
             TutorialPages(Get<CanvasTutorial>(manager, "m_tutorialPrefab"));
+            foreach (var score in progress.GetComponentsInChildren<Grammarian.Battle.UI.UIScoreText>())
+                Get<TMP_Text>(score, "m_addScorePrefab").gameObject.AddComponent<Grammarian.DeactivateTimer>().duration = 1.5f;
             Get<UIDim>(manager, "m_topDim").onBack.AddPersistentListener(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.CloseBriefing));
             Shortcut(Button(bottom, "previousDocumentButton", "Previous document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.PreviousDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI))), RewiredConsts.Action.Command_Left);
             Shortcut(Button(bottom, "nextDocumentButton", "Next document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.NextDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI))), RewiredConsts.Action.Command_Right);

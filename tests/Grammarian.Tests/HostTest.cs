@@ -37,7 +37,7 @@ namespace Grammarian.Tests
 
         protected SavegameData SavedGame() => JsonUtility.FromJson<SavegameData>(File.ReadAllText(Path.Combine(DataDir, "savegame.json")));
 
-        /// <summary>A save at the stage, with every dialog and tutorial already seen unless kept, then Continue.</summary>
+        /// <summary>A save at the stage, with every reminder, tutorial and dialog (unless kept) already seen, then Continue.</summary>
         protected void ContinueAt(string stage, Action<SavegameData> edit = null, bool keepDialogs = false)
         {
             SavegameManager save = SavegameManager.Instance;
@@ -45,6 +45,7 @@ namespace Grammarian.Tests
             save.data.currentStage = stage;
             save.data.unlockedBrief = stage;
             for (int i = 0; i < save.data.tutorialData.Count; i++) save.data.tutorialData[i] = new SavegameData.TutorialData { tutorialType = save.data.tutorialData[i].tutorialType, isTriggered = true };
+            save.data.reminderTriggers = new SavegameData.ReminderTriggers { upgradeApartment = true, buyFurniture = true, aboutStamina = true, aboutMood = true, lowStamina = true, lowMood = true, executeCombo = true, useHint = true, bruteAnswer = true };
             if (!keepDialogs)
                 for (int i = 0; i < save.data.dialogData.Count; i++) save.data.dialogData[i] = new SavegameData.DialogData { boardName = save.data.dialogData[i].boardName, isTriggered = true };
             edit?.Invoke(save.data);

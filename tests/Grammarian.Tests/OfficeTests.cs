@@ -75,6 +75,7 @@ namespace Grammarian.Tests
             Assert.Contains("tooltipGameplay/text: ", Screen());
             Run("wait 2");
             Assert.DoesNotContain("comboUI/", Screen());
+            Assert.DoesNotContain("tooltipGameplay/", Screen());
         }
 
         [Fact]
@@ -151,6 +152,9 @@ namespace Grammarian.Tests
             Assert.Contains("pauseUI/mainMenuButton", Screen());
             Run("click resumeButton");
             Assert.True(Active<TimeManager>().enabled);
+            // Cancel under the quit prompt leaves the pause menu open, so No then Resume runs the clock again.
+            Run("action Start", "click mainMenuButton", "action Cancel", "click noButton", "click resumeButton");
+            Assert.True(Active<TimeManager>().enabled);
             Run("action Start", "click mainMenuButton", "click yesButton", "wait 3");
             Assert.StartsWith("scene MainMenu", Screen());
             Assert.Contains("\"event\":\"level_quit\",\"level_name\":\"1.1\"", File.ReadAllText(Path.Combine(DataDir, "analytics.log")));
@@ -186,6 +190,7 @@ namespace Grammarian.Tests
                 Run($"drag {doc.name} {Active<DocumentTray>().transform.position.x - doc.transform.position.x} 0");
             Run("wait 1.5");
             Assert.Contains("Every document is finished.", Screen());
+            Run("click noButton");
             Assert.Contains("button CanvasPlayer/doneButton", Screen());
         }
     }

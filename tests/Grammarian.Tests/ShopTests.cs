@@ -74,7 +74,9 @@ namespace Grammarian.Tests
         public void UsingItemsFromTheBagChangesThePlayerAndUsesThemUp()
         {
             ContinueAt("1.1", d => { d.inventories = new List<string> { "Coffee", "Chocolate", "Hourglass" }; d.stamina = 50; d.mood = 2; });
-            Run("click bagButton", "click Coffee(Clone)", "click useButton", "click Chocolate(Clone)", "click useButton", "click Hourglass(Clone)", "click useButton", "click closeButton");
+            Run("click bagButton");
+            Assert.DoesNotContain("button CanvasPlayer/shopButton", Screen());
+            Run("click Coffee(Clone)", "click useButton", "click Chocolate(Clone)", "click useButton", "click Hourglass(Clone)", "click useButton", "click closeButton");
             Assert.Equal((65f, 2.5f), (Active<PlayerManager>().stamina, Active<PlayerManager>().mood));
             // The hourglass slows only the office clock, so at home it stays in the bag.
             Assert.Equal(new[] { "Hourglass" }, SavegameManager.Instance.data.inventories);

@@ -65,8 +65,6 @@ namespace UnityEngine
         /// <summary>Fills a component's or asset's serialized fields left null, as Unity's loader would.</summary>
         public static void FillDefaults(object target, GameObject owner) => FillFields(target, owner, 0, target as Component);
 
-        /// <summary>Data only: strings, lists and serializable classes (what JsonUtility's result holds).</summary>
-
         static void FillFields(object target, GameObject owner, int depth, Component self)
         {
             if (target == null || depth > MaxDepth || IsEngineType(target.GetType())) return;
