@@ -129,7 +129,8 @@ namespace Host
                     case "stick": return Stick(rest);
                     case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Engine.Step(); return "";
                     case "action":
-                        if (!ReInput.Press(0, rest)) return "no action named " + rest;
+                        string[] press = rest.Split(' ');
+                        if (!ReInput.Press(0, press[0], press.Length > 1 ? float.Parse(press[1], CultureInfo.InvariantCulture) : 1f)) return "no action named " + press[0];
                         Engine.Step();
                         return "";
                     case "quit": Application.Quit(); return "";

@@ -48,7 +48,14 @@ namespace Grammarian.Tests
             Run("click closeButton", "wait 0.5", "action Shortcut_Left", "wait 0.3");
             Assert.True(Active<CanvasPlayer>().inventoryUI.gameObject.activeInHierarchy);
 
-            Run("unplug", "click closeButton");
+            // A CT slot: Submit opens its list, the pad moves down one item and Submit picks it.
+            var ct = gameplay.documents.OfType<UIDocumentCT>().First();
+            Run("click closeButton", "wait 0.5", "click " + ct.name, "wait 1", "action Document_Left");
+            for (int i = 0; i < ct.GetQuestionInfo()[0].minWordID; i++) Run("action Document_Right");
+            Run("wait 0.1", "action Submit", "wait 0.5", "action Dropdown_Vertical -1", "action Dropdown_Submit", "wait 0.5");
+            Assert.Equal(1, ct.GetQuestionInfo()[0].selectedOpt);
+
+            Run("unplug", "click dimUI");
             Assert.False(GrammarianInputManager.UsingVirtualMouse);
         }
     }

@@ -320,6 +320,30 @@ namespace Rewired.Integration.UnityUI
         public void AddMouseInputSource(Rewired.Components.PlayerMouse source) { if (source != null && !m_sources.Contains(source)) m_sources.Add(source); }
         public void RemoveMouseInputSource(Rewired.Components.PlayerMouse source) => m_sources.Remove(source);
 
+        /// <summary>
+        /// UI navigation, as Unity's module does with its axes and buttons, from the actions of player 0
+        /// that the names give (empty names, none): the vertical action moves the selection to the
+        /// previous (up) or next (down) selectable beside it, submit and cancel go to the selected object.
+        /// </summary>
+        void Update()
+        {
+            GameObject selected = EventSystem.current?.currentSelectedGameObject;
+            if (selected == null || !selected.activeInHierarchy) return;
+            Player player = ReInput.players.GetPlayer(0);
+            int vertical = ReInput.ActionId(verticalAxis);
+            if (verticalAxis.Length > 0 && player.GetButtonDown(vertical) && player.GetAxis(vertical) != 0f)
+            {
+                var items = selected.transform.parent.Cast<Transform>().Select(t => t.GetComponent<UnityEngine.UI.Selectable>())
+                    .Where(i => i != null && i.IsActive() && i.IsInteractable()).ToList();
+                int next = items.FindIndex(i => i.gameObject == selected) + (player.GetAxis(vertical) > 0f ? -1 : 1);
+                if (next >= 0 && next < items.Count) items[next].Select();
+            }
+            else if (submitButton.Length > 0 && player.GetButtonDown(ReInput.ActionId(submitButton)))
+                ExecuteEvents.ExecuteHierarchy(selected, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            else if (cancelButton.Length > 0 && player.GetButtonDown(ReInput.ActionId(cancelButton)))
+                ExecuteEvents.ExecuteHierarchy(selected, new BaseEventData(EventSystem.current), ExecuteEvents.cancelHandler);
+        }
+
         GameObject m_pressed;
 
         /// <summary>The source's left button goes down or up on the UI object under it (a click when it comes up where it went down).</summary>

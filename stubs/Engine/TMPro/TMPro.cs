@@ -553,13 +553,20 @@ namespace TMPro
                 m_list.name = "Dropdown List";
                 m_list.transform.SetParent(template.parent, false);
                 m_list.SetActive(true);
-                // One labelled item per option, as TextMeshPro lays them out in the list's content.
+                // One labelled item per option, as TextMeshPro lays them out in the list's content: a
+                // toggle that picks its option, on for the current value, which is selected.
                 Transform content = m_list.GetComponent<ScrollRect>()?.content ?? m_list.transform;
                 for (int i = 0; i < m_options.Count; i++)
                 {
                     var item = new GameObject("Item " + i + ": " + m_options[i].text);
                     item.transform.SetParent(content, false);
                     item.AddComponent<TextMeshProUGUI>().text = m_options[i].text;
+                    var toggle = item.AddComponent<Toggle>();
+                    toggle.SetIsOnWithoutNotify(i == m_value);
+                    int index = i;
+                    toggle.onValueChanged.AddListener(_ => Pick(index));
+                    item.AddComponent<DropdownItem>().dropdown = this;
+                    if (i == m_value) EventSystem.current?.SetSelectedGameObject(item);
                 }
             }
             m_shown = true;
@@ -591,12 +598,19 @@ namespace TMPro
             m_destroyRoutine = null;
         }
 
-        /// <summary>Host: picks option index of the open list (as a click on that item would).</summary>
+        /// <summary>Picks option index of the open list and closes it (what its item does; the host's pick).</summary>
         public void Pick(int index)
         {
             if (!m_shown) return;
             value = index;
             Hide();
+        }
+
+        /// <summary>An item of the open list: Cancel on it closes the list.</summary>
+        protected internal class DropdownItem : MonoBehaviour, ICancelHandler
+        {
+            internal TMP_Dropdown dropdown;
+            public virtual void OnCancel(BaseEventData eventData) => dropdown.Hide();
         }
 
         /// <summary>Dropdowns that opened their list (the host picks from the latest).</summary>

@@ -17,6 +17,7 @@ namespace UnityEngine.EventSystems
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
@@ -80,6 +81,7 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IDragHandler> dragHandler => (h, d) => h.OnDrag((PointerEventData)d);
         public static EventFunction<IEndDragHandler> endDragHandler => (h, d) => h.OnEndDrag((PointerEventData)d);
         public static EventFunction<ISubmitHandler> submitHandler => (h, d) => h.OnSubmit(d);
+        public static EventFunction<ICancelHandler> cancelHandler => (h, d) => h.OnCancel(d);
         public static EventFunction<ISelectHandler> selectHandler => (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler => (h, d) => h.OnDeselect(d);
 
