@@ -2,7 +2,7 @@
 // (RewiredConsts), are pressed for one frame or held as axes by the host; the keyboard and mouse
 // belong to the system player; input-event delegates; joysticks that a test or the host plugs in;
 // PlayerMouse, a pointer moved and clicked by a player's actions, and the Rewired input module that
-// sends its clicks to the UI under it.
+// sends its clicks to the UI under it and moves, submits and cancels the UI selection with its named actions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -308,7 +308,7 @@ namespace Rewired.Components
 
 namespace Rewired.Integration.UnityUI
 {
-    /// <summary>Rewired's input module: the mouse sources it reads pointers from.</summary>
+    /// <summary>Rewired's input module: the mouse sources it reads pointers from, and the actions that navigate the UI.</summary>
     public class RewiredStandaloneInputModule : BaseInputModule
     {
         readonly List<Rewired.Components.PlayerMouse> m_sources = new List<Rewired.Components.PlayerMouse>();

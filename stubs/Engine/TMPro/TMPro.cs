@@ -1,7 +1,8 @@
 // Stand-in for TextMeshPro (TMPro): setting text lays it out on a monospace grid (character width
 // and line height from fontSize, wrapped at the rect width, rich-text tags not shown), fills
 // textInfo (characters, words numbered as TextMeshPro numbers them, lines, mesh colours) and raises
-// TEXT_CHANGED_EVENT; TMP_TextUtilities hit-tests that layout. Dropdown and input field keep their state.
+// TEXT_CHANGED_EVENT; TMP_TextUtilities hit-tests that layout. Dropdown and input field keep their state;
+// the dropdown's open list holds a selectable item per option that picks it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
