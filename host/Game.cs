@@ -237,25 +237,23 @@ namespace Host
             Vector2 centre = new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
             var texts = Hierarchy().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Grammarian.UI.InteractableText>())
                 .Where(i => i != null && i.isActiveAndEnabled)
-                .OrderBy(i => Vector2.Distance(ToScreen(i.transform, ((RectTransform)i.transform).TransformPoint(((RectTransform)i.transform).rect.center)), centre)).ToList();
-            foreach (Grammarian.UI.InteractableText target in texts.Take(1))
-            {
-                TMP_Text tmp = target.GetComponent<TMP_Text>();
-                TMP_TextInfo info = tmp.textInfo;
-                int w = Enumerable.Range(0, info.wordCount).FirstOrDefault(i => info.wordInfo[i].characterCount > 0 && info.wordInfo[i].GetWord() == text, -1);
-                if (w < 0) continue;
-                TMP_WordInfo word = info.wordInfo[w];
-                TMP_CharacterInfo first = info.characterInfo[word.firstCharacterIndex], last = info.characterInfo[word.lastCharacterIndex];
-                Vector3 local = (first.bottomLeft + last.topRight) * 0.5f;
-                Input.mousePosition = ToScreen(tmp.transform, tmp.rectTransform.TransformPoint(local));
-                EventSystem.PointerMove(target.gameObject);
-                Engine.Step();
-                Input.Press(KeyCode.Mouse0);
-                EventSystem.PointerClick(target.gameObject);
-                Engine.Step();
-                return "";
-            }
-            return texts.Count == 0 ? "no open document" : "no word " + text + " in the open document";
+                .OrderBy(i => Vector2.Distance(ToScreen(i.transform, ((RectTransform)i.transform).TransformPoint(((RectTransform)i.transform).rect.center)), centre));
+            Grammarian.UI.InteractableText target = texts.FirstOrDefault();
+            if (target == null) return "no open document";
+            TMP_Text tmp = target.GetComponent<TMP_Text>();
+            TMP_TextInfo info = tmp.textInfo;
+            int w = Enumerable.Range(0, info.wordCount).FirstOrDefault(i => info.wordInfo[i].characterCount > 0 && info.wordInfo[i].GetWord() == text, -1);
+            if (w < 0) return "no word " + text + " in the open document";
+            TMP_WordInfo word = info.wordInfo[w];
+            TMP_CharacterInfo first = info.characterInfo[word.firstCharacterIndex], last = info.characterInfo[word.lastCharacterIndex];
+            Vector3 local = (first.bottomLeft + last.topRight) * 0.5f;
+            Input.mousePosition = ToScreen(tmp.transform, tmp.rectTransform.TransformPoint(local));
+            EventSystem.PointerMove(target.gameObject);
+            Engine.Step();
+            Input.Press(KeyCode.Mouse0);
+            EventSystem.PointerClick(target.gameObject);
+            Engine.Step();
+            return "";
         }
 
         /// <summary>Holds the controller's stick at (X, Y), each from -1 to 1, for S seconds, then lets it go.</summary>

@@ -330,17 +330,18 @@ namespace Rewired.Integration.UnityUI
             GameObject selected = EventSystem.current?.currentSelectedGameObject;
             if (selected == null || !selected.activeInHierarchy) return;
             Player player = ReInput.players.GetPlayer(0);
-            int vertical = ReInput.ActionId(verticalAxis);
-            if (verticalAxis.Length > 0 && player.GetButtonDown(vertical) && player.GetAxis(vertical) != 0f)
+            bool Down(string action) => action.Length > 0 && player.GetButtonDown(ReInput.ActionId(action));
+            float vertical = Down(verticalAxis) ? player.GetAxis(ReInput.ActionId(verticalAxis)) : 0f;
+            if (vertical != 0f)
             {
                 var items = selected.transform.parent.Cast<Transform>().Select(t => t.GetComponent<UnityEngine.UI.Selectable>())
                     .Where(i => i != null && i.IsActive() && i.IsInteractable()).ToList();
-                int next = items.FindIndex(i => i.gameObject == selected) + (player.GetAxis(vertical) > 0f ? -1 : 1);
+                int next = items.FindIndex(i => i.gameObject == selected) + (vertical > 0f ? -1 : 1);
                 if (next >= 0 && next < items.Count) items[next].Select();
             }
-            else if (submitButton.Length > 0 && player.GetButtonDown(ReInput.ActionId(submitButton)))
+            else if (Down(submitButton))
                 ExecuteEvents.ExecuteHierarchy(selected, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
-            else if (cancelButton.Length > 0 && player.GetButtonDown(ReInput.ActionId(cancelButton)))
+            else if (Down(cancelButton))
                 ExecuteEvents.ExecuteHierarchy(selected, new BaseEventData(EventSystem.current), ExecuteEvents.cancelHandler);
         }
 
