@@ -325,7 +325,6 @@ namespace Host
             topics.captionText = Add<TextMeshProUGUI>("caption", topics.transform);
             topics.template = Add<RectTransform>("Template", topics.transform, false);
             Get<GameObject>(feedback, "m_dimBlocker").SetActive(false);
-            Set(feedback, "m_closeUIDim", Add<UIDim>("m_closeUIDim", feedback.transform));
             Label(Get<Button>(feedback, "m_sendButton").transform, "label", "Send");
             Label(Get<Button>(feedback, "m_closeButton").transform, "label", "Close");
         }
@@ -571,6 +570,7 @@ namespace Host
             Obj("sleepDim", c, typeof(Image), typeof(SleepDim)).SetActive(false);
             var news = Add<UINews>("newsUI", c, false);
             var unlock = Add<UIUnlockInventory>("unlockInvUI", c, false);
+            unlock.gameObject.AddComponent<UIDim>();
             var trivia = Add<UITriviaWindow>("triviaWindow", c, false);
             Obj("TransportFader", null, typeof(Canvas), typeof(Animator), typeof(TransportFader)).SetActive(false);
             var furniture = Add<FurnitureManager>("FurnitureManager", null);
@@ -890,8 +890,10 @@ namespace Host
             ComboPanel(combo);
             BriefingPanel(Get<UIBriefing>(manager, "m_briefingUI"));
             TutorialPages(Get<CanvasTutorial>(manager, "m_tutorialPrefab"));
+            Get<Image>(progress, "m_progressBar").fillAmount = 0.5f;
             foreach (var score in progress.GetComponentsInChildren<Grammarian.Battle.UI.UIScoreText>())
                 Get<TMP_Text>(score, "m_addScorePrefab").gameObject.AddComponent<Grammarian.DeactivateTimer>().duration = 1.5f;
+            Get<UIDim>(manager, "m_topDim").backAction = Action(RewiredConsts.Action.Cancel);
             Get<UIDim>(manager, "m_topDim").onBack.AddPersistentListener(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.CloseBriefing));
             Shortcut(Button(bottom, "previousDocumentButton", "Previous document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.PreviousDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI))), RewiredConsts.Action.Command_Left);
             Shortcut(Button(bottom, "nextDocumentButton", "Next document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.NextDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI))), RewiredConsts.Action.Command_Right);

@@ -20,6 +20,10 @@ namespace Grammarian.UI
 
         public UnityEngine.Events.UnityEvent onBack;
 
+        // The frame in which a dim last answered the back action, so a dim that becomes the top
+        // later in that frame does not answer the same press.
+        private static int s_backFrame = -1;
+
         /// <summary>
         /// Static and shared by all dims, so the first dim to open records the original states and
         /// the last one to close restores them.
@@ -67,8 +71,9 @@ namespace Grammarian.UI
                 return;
             }
 
-            if (backAction.IsButtonDown())
+            if (backAction.IsButtonDown() && s_backFrame != Time.frameCount)
             {
+                s_backFrame = Time.frameCount;
                 onBack?.Invoke();
             }
         }

@@ -24,7 +24,10 @@ namespace Grammarian.Tests
             Assert.Contains("You got a Music player!", Screen());
             Assert.True(SavegameManager.Instance.data.dialogData.Single(b => b.boardName == "Evening 1.2").isTriggered);
             string clock = Active<TimeManager>().time;
-            Run("click m_okButton", "wait 2", "click m_okButton", "wait 2");
+            // The HUD stays hidden in the gap between two unlock panels.
+            Run("click m_okButton", "wait 0.5");
+            Assert.DoesNotContain("CanvasPlayer/bagButton", Screen());
+            Run("wait 1.5", "click m_okButton", "wait 2");
             Assert.Contains("Chocolate", SavegameManager.Instance.data.inventories);
             Assert.NotEqual(clock, Active<TimeManager>().time);
         }

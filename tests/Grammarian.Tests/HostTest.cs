@@ -55,13 +55,14 @@ namespace Grammarian.Tests
         }
 
         /// <summary>
-        /// From an evening at the stage: sleep, walk to work, wait for the day. The mood (5 unless
+        /// From an evening at the stage: close the unlock reveal, sleep, walk to work, wait for the day. The mood (5 unless
         /// edited) is set again after the walk, which costs some, so no break comes by chance.
         /// </summary>
         protected void ToOffice(string stage, Action<SavegameData> edit = null)
         {
             ContinueAt(stage, d => { d.mood = 5; edit?.Invoke(d); });
             float mood = SavegameManager.Instance.data.mood;
+            for (int i = 0; i < 5 && Active<Grammarian.UI.UIUnlockInventory>() != null; i++) Run("click m_okButton", "wait 1.5");
             Run("click sleepButton", "click yesButton", "wait 5", "click workButton");
             for (int i = 0; i < 60 && Active<CanvasGameplay>() == null; i++) Run("wait 0.1");
             Active<PlayerManager>().mood = mood;

@@ -163,9 +163,12 @@ namespace Grammarian.Tests
         [Fact]
         public void TheMagnifierMarksAnUnansweredSlotAndTheHourglassSlowsTheClock()
         {
-            ToOffice("1.1", d => d.inventories = new List<string> { "Magnifier", "Hourglass" });
+            ToOffice("1.1", d => { d.inventories = new List<string> { "Magnifier", "Hourglass" }; d.reminderTriggers.useHint = false; });
             Run("click bagButton", "click Magnifier(Clone)", "click useButton");
             Assert.Single(Gameplay.documents, d => d.GetComponent<HintManager>().Info.Count == 1);
+            // One Cancel closes the hint reminder only; the bag under it stays open.
+            Run("action Cancel");
+            Assert.Equal((false, true), (Screen().Contains("reminderWindow/"), Screen().Contains("inventoryUI/title: Bag")));
             Run("click Hourglass(Clone)", "click useButton", "click closeButton", "wait 0.2");
             Assert.Equal(1.5f, Active<TimeManager>().TickInSecond);
             Assert.Empty(SavegameManager.Instance.data.inventories);
