@@ -893,8 +893,9 @@ namespace Host
             Get<Image>(progress, "m_progressBar").fillAmount = 0.5f;
             foreach (var score in progress.GetComponentsInChildren<Grammarian.Battle.UI.UIScoreText>())
                 Get<TMP_Text>(score, "m_addScorePrefab").gameObject.AddComponent<Grammarian.DeactivateTimer>().duration = 1.5f;
-            Get<UIDim>(manager, "m_topDim").backAction = Action(RewiredConsts.Action.Cancel);
-            Get<UIDim>(manager, "m_topDim").onBack.AddPersistentListener(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.CloseBriefing));
+            var topDim = Get<UIDim>(manager, "m_topDim");
+            topDim.backAction = Action(RewiredConsts.Action.Cancel);
+            topDim.onBack.AddPersistentListener(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.CloseBriefing));
             Shortcut(Button(bottom, "previousDocumentButton", "Previous document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.PreviousDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI))), RewiredConsts.Action.Command_Left);
             Shortcut(Button(bottom, "nextDocumentButton", "Next document", On(manager, nameof(Grammarian.Battle.Gameplay.BattleManager.NextDocument)), On(indexText, nameof(Grammarian.Battle.UI.DocumentIndexText.UpdateUI))), RewiredConsts.Action.Command_Right);
             Button(Get<Button>(lvComplete, "m_continueButton").transform.parent, "m_continueButton", "Continue", On(lvComplete, nameof(Grammarian.Battle.UI.UILvComplete.Continue)));

@@ -168,7 +168,8 @@ namespace Grammarian.Tests
             Assert.Single(Gameplay.documents, d => d.GetComponent<HintManager>().Info.Count == 1);
             // One Cancel closes the hint reminder only; the bag under it stays open.
             Run("action Cancel");
-            Assert.Equal((false, true), (Screen().Contains("reminderWindow/"), Screen().Contains("inventoryUI/title: Bag")));
+            string screen = Screen();
+            Assert.Equal((false, true), (screen.Contains("reminderWindow/"), screen.Contains("inventoryUI/title: Bag")));
             Run("click Hourglass(Clone)", "click useButton", "click closeButton", "wait 0.2");
             Assert.Equal(1.5f, Active<TimeManager>().TickInSecond);
             Assert.Empty(SavegameManager.Instance.data.inventories);
