@@ -325,6 +325,7 @@ namespace Host
             topics.captionText = Add<TextMeshProUGUI>("caption", topics.transform);
             topics.template = Add<RectTransform>("Template", topics.transform, false);
             Get<GameObject>(feedback, "m_dimBlocker").SetActive(false);
+            Get<UIDim>(feedback, "m_closeUIDim").backAction = Action(RewiredConsts.Action.Cancel);
             Label(Get<Button>(feedback, "m_sendButton").transform, "label", "Send");
             Label(Get<Button>(feedback, "m_closeButton").transform, "label", "Close");
         }
@@ -348,6 +349,10 @@ namespace Host
             settings.sfxSlider.onValueChanged.AddPersistentListener(settings, nameof(UISettings.UpdateSFXVolume));
             Button(s, "saveButton", "Save", On(settings, nameof(UISettings.UpdateSaveGame)), On(settings, nameof(UISettings.Close)));
             Button(s, "closeButton", "Close", On(settings, nameof(UISettings.Close)));
+            // Its dim comes after the loader has filled the form's own dim, so that field does not take this one.
+            settings.gameObject.AddComponent<UIDim>();
+            Engine.FillPending();
+            DimBack(settings, nameof(UISettings.Close));
         }
 
         // ------------------------------------------------------------------ cutscenes and credits
@@ -589,6 +594,8 @@ namespace Host
             foreach (Transform t in new[] { transport.itemPrefab.selectedTransform, transport.itemPrefab.lockedTransform }) t.gameObject.SetActive(false);
             Button(transport.itemPrefab.transform, "selectButton", null);
             Button(news.transform, "closeButton", "OK", On(news, nameof(UINews.Close)));
+            foreach (string field in new[] { "m_okButton", "m_icon", "m_itemName", "m_itemEffect", "m_itemDescription" })
+                Get<Component>(unlock, field).transform.SetParent(Get<RectTransform>(unlock, "m_panel"), false);
             Button(Get<Button>(unlock, "m_okButton").transform.parent, "m_okButton", "OK", On(unlock, nameof(UIUnlockInventory.Next)));
             Set(unlock, "m_buttonDelay", 0.5f);
             Set(unlock, "m_inventoryDescription", "You can now buy [item_name] in the shop.");
@@ -623,6 +630,7 @@ namespace Host
                 doc.uiType = uiType;
                 ((RectTransform)go.transform).sizeDelta = new Vector2(1000, 800);
                 doc.scrollRect = Add<ScrollRect>("scrollRect", go.transform);
+                ((RectTransform)doc.scrollRect.transform).sizeDelta = new Vector2(1000, 800);
                 GameObject text = Obj("tmpText", doc.scrollRect.transform, typeof(TextMeshProUGUI), typeof(InteractableText), typeof(HighlightManager));
                 ((RectTransform)text.transform).sizeDelta = new Vector2(900, 600);
                 doc.scrollRect.content = (RectTransform)text.transform;
@@ -810,6 +818,7 @@ namespace Host
                 doc = go.AddComponent<T>();
                 ((RectTransform)go.transform).sizeDelta = new Vector2(1000, 800);
                 doc.scrollRect = Add<ScrollRect>("scrollRect", go.transform);
+                ((RectTransform)doc.scrollRect.transform).sizeDelta = new Vector2(1000, 800);
                 GameObject text = Obj("tmpText", doc.scrollRect.transform, typeof(TextMeshProUGUI), typeof(InteractableText));
                 ((RectTransform)text.transform).sizeDelta = new Vector2(900, 600);
                 doc.scrollRect.content = (RectTransform)text.transform;

@@ -26,7 +26,9 @@ namespace Grammarian.Tests
             string clock = Active<TimeManager>().time;
             // The HUD stays hidden in the gap between two unlock panels.
             Run("click m_okButton", "wait 0.5");
-            Assert.DoesNotContain("CanvasPlayer/bagButton", Screen());
+            string gap = Screen();
+            Assert.DoesNotContain("CanvasPlayer/bagButton", gap);
+            Assert.DoesNotContain("Music player", gap);
             Run("wait 1.5", "click m_okButton", "wait 2");
             Assert.Contains("Chocolate", SavegameManager.Instance.data.inventories);
             Assert.NotEqual(clock, Active<TimeManager>().time);

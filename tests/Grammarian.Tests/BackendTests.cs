@@ -118,6 +118,8 @@ namespace Grammarian.Tests
             Run("click okButton");
             Assert.Contains("button CanvasMainMenu/uiFeedback/m_sendButton", Screen());
             Assert.Empty(m_server.Feedback);
+            Run("action Cancel", "wait 0.2");
+            Assert.DoesNotContain("uiFeedback", Screen());
         }
 
         [Fact]

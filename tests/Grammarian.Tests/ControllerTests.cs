@@ -29,14 +29,19 @@ namespace Grammarian.Tests
             var glyphs = (Plawius.ControllerIcons)typeof(GrammarianInputManager).GetField("m_fontSettings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(input);
             Assert.Equal("Xbox glyphs", glyphs.GetActiveFont().name);
 
-            var doc = gameplay.documents.OfType<UIDocumentFTW>().First();
+            var doc = gameplay.documents.OfType<UIDocumentFTW>().First(d => d.GetQuestionInfo().Count > 1);
             Run("click " + doc.name, "wait 1");
             Assert.False(GrammarianInputManager.UsingVirtualMouse);
             Run("action Document_Left");
             Assert.True(GrammarianInputManager.UsingVirtualMouse);
+            Assert.Equal(Vector2.zero, doc.scrollRect.content.anchoredPosition);
             for (int i = 0; i < doc.GetQuestionInfo()[0].minWordID; i++) Run("action Document_Right");
             Run("wait 0.1", "action Submit", "wait 0.5");
             Assert.Equal(1, doc.GenerateReport().correct);
+            // The mouse moves back over another wrong word: it is the word clicked, and the virtual pointer goes.
+            Run("word " + doc.tmpText.textInfo.wordInfo[doc.GetQuestionInfo()[1].minWordID].GetWord(), "wait 0.5");
+            Assert.Equal(2, doc.GenerateReport().correct);
+            Assert.False(GrammarianInputManager.UsingVirtualMouse);
 
             Run("action Cancel", "wait 1");
             Assert.Equal(UIDocument.Mode.Desk, doc.mode);

@@ -91,8 +91,10 @@ namespace Grammarian.Tests
         {
             Run("click settingsButton");
             Assert.Contains("textModeDropdown/caption: Normal", Screen());
-            Run("call UISettings.UpdateSFXVolume 0.1", "click closeButton");
+            Run("call UISettings.UpdateSFXVolume 0.1", "action Cancel", "wait 0.2");
             Assert.Equal(1f, Active<AudioManager>().SFXVolume, 3);
+            Assert.DoesNotContain("textModeDropdown", Screen());
+            Assert.DoesNotContain("Quit the game?", Screen());
             Assert.False(File.Exists(Path.Combine(DataDir, "audiosettings.json")));
         }
 

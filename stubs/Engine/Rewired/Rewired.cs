@@ -131,6 +131,7 @@ namespace Rewired
         static readonly List<(Player p, int action)> s_release = new List<(Player, int)>();
         static readonly Dictionary<(int player, int action), float> s_axes = new Dictionary<(int, int), float>();
         static int s_nextJoystick;
+        static Vector3? s_mouse;
 
         public static bool isReady => true;
         public static PlayerHelper players { get; } = new PlayerHelper();
@@ -143,7 +144,7 @@ namespace Rewired
         static ReInput()
         {
             Engine.OnBeforeUpdate += BeginFrame;
-            Engine.ResetHooks += () => { s_players.Clear(); s_pending.Clear(); s_release.Clear(); s_axes.Clear(); ControllerConnectedEvent = null; ControllerDisconnectedEvent = null; ControllerAssignmentChangedEvent = null; ControllerPreDisconnectEvent = null; };
+            Engine.ResetHooks += () => { s_players.Clear(); s_pending.Clear(); s_release.Clear(); s_axes.Clear(); s_mouse = null; ControllerConnectedEvent = null; ControllerDisconnectedEvent = null; ControllerAssignmentChangedEvent = null; ControllerPreDisconnectEvent = null; };
         }
 
         internal static Player Get(int id)
@@ -236,8 +237,10 @@ namespace Rewired
                 p.Fire(InputActionEventType.AxisActiveOrJustInactive, axis.Key.action);
             }
             // The keyboard and mouse belong to the system player: a key or mouse button pressed this
-            // frame is its input.
+            // frame is its input, and a mouse that moved since last frame moves its axes.
             if (Input.anyKeyDown) Get(SystemPlayerId).Fire(InputActionEventType.ButtonJustPressed, -1);
+            if (s_mouse.HasValue && s_mouse != Input.mousePosition) Get(SystemPlayerId).Fire(InputActionEventType.AxisActiveOrJustInactive, -1);
+            s_mouse = Input.mousePosition;
         }
 
         public sealed class PlayerHelper
