@@ -169,10 +169,9 @@ namespace Grammarian {
             //pastiin no duplicat keynya
             List<GDocument> res = new List<GDocument> ();
             //pick sekian documents
-            System.Random rnd = new System.Random();
             for(int i = 0; i < count; i++) {
                 if (list.Count <= 0) break;
-                GDocument doc = list [rnd.Next (0, list.Count)];
+                GDocument doc = list [UnityEngine.Random.Range (0, list.Count)];
                 res.Add (doc);
                 list.RemoveAll (x => x.documentType == doc.documentType &&
                         x.message == doc.message &&

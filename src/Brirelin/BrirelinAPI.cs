@@ -301,9 +301,9 @@ namespace Grammarian.Brirelin
                 GDocumentContainer lvContainer = DocumentReader.ConvertContainer(ftwContainer, ctContainer, ftwsContainer, ctsContainer, ftwcgContainer, ctcgContainer, m_versionHandler.CloudVersion);
                 if (lvContainer != null)
                 {
-                    m_infos.localVersion = m_versionHandler.CloudVersion;
                     string json = JsonUtility.ToJson(lvContainer, true);
                     File.WriteAllText(downloadPath, json);
+                    m_infos.localVersion = m_versionHandler.CloudVersion;
                     Debug.LogFormat("write document success: {0}", downloadPath);
                 }
                 else
@@ -311,10 +311,9 @@ namespace Grammarian.Brirelin
                     Debug.LogError("error on converting document");
                 }
 
-                // A null conversion is logged and still returns true, while an exception returns
-                // false.
+                // A null conversion is logged and returns false, as an exception does.
                 m_isProcessing = false;
-                return true;
+                return lvContainer != null;
             }
             catch (System.Exception e)
             {

@@ -244,10 +244,10 @@ namespace Grammarian.Brirelin
                 if (container != null)
                 {
                     // The written file carries the cloud version, so the local version in m_infos
-                    // is updated to match.
-                    m_infos.localVersion = m_versionHandler.CloudVersion;
+                    // is updated to match once the file is written.
                     string jsonString = JsonUtility.ToJson(container, true);
                     System.IO.File.WriteAllText(path, jsonString);
+                    m_infos.localVersion = m_versionHandler.CloudVersion;
                     Debug.LogFormat("write document success: {0}", path);
                 }
                 else

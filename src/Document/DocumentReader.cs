@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -74,9 +75,9 @@ namespace Grammarian.Document
                     Debug.LogError(errorMessage);
                 }
             }
-            catch
+            catch (Exception e)
             {
-
+                Debug.LogError(ConstructErrorMessage(e.ToString(), filePath));
             }
 
             return null;
@@ -149,9 +150,9 @@ namespace Grammarian.Document
 
                 return doc;
             }
-            catch
+            catch (Exception e)
             {
-
+                Debug.LogError(ConstructErrorMessage(e.ToString(), filePath));
             }
 
             return null;
@@ -371,7 +372,7 @@ namespace Grammarian.Document
         {
             try
             {
-                return (float)Convert.ToDouble(line.Substring(M_PASSING_GRADE_LENGTH, line.Length - M_PASSING_GRADE_LENGTH));
+                return (float)Convert.ToDouble(line.Substring(M_PASSING_GRADE_LENGTH, line.Length - M_PASSING_GRADE_LENGTH), CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -548,8 +549,9 @@ namespace Grammarian.Document
                     return null;
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Debug.LogError(ConstructErrorMessage(e.ToString(), aDocument.id.ToString()));
                 return null;
             }
         }
@@ -598,7 +600,8 @@ namespace Grammarian.Document
                     content = acDocument.failed_consequence_content
                 };
 
-                string errorMessage = ValidateConsequentialDocument(document, document.documentID);
+                string errorMessage = ValidateDocument(document, document.documentID);
+                if (string.IsNullOrEmpty(errorMessage)) errorMessage = ValidateConsequentialDocument(document, document.documentID);
 
                 if (string.IsNullOrEmpty(errorMessage))
                 {
@@ -610,8 +613,9 @@ namespace Grammarian.Document
                     return null;
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Debug.LogError(ConstructErrorMessage(e.ToString(), acDocument.id.ToString()));
                 return null;
             }
         }

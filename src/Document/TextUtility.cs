@@ -20,10 +20,10 @@ namespace Grammarian.Document
         public static List<string> GetWords(string source)
         {
             List<string> returnedStrings = new List<string>();
-            // A leading separator is returned as its own entry. For example, "\"Hi" gives ["\"",
-            // "Hi"]. Sources of one character or none never add it.
-            string firstString = source.Length <= 1 ? "" : source[0].ToString();
+            // A leading separator of the text without its tags is returned as its own entry. For
+            // example, "\"Hi" gives ["\"", "Hi"]. Texts of one character or none never add it.
             string cleanedString = ClearTags(source);
+            string firstString = cleanedString.Length <= 1 ? "" : cleanedString[0].ToString();
 
             if(SEPARATORS.Contains(firstString))
             {
@@ -59,8 +59,8 @@ namespace Grammarian.Document
             input = RemoveDynamicTags(input, "margin-right");
             input = RemoveDynamicTags(input, "mark");
             input = RemoveDynamicTags(input, "mspace");
-            input =  RemoveDynamicTags(input, "noparse");
-            input = RemoveDynamicTags(input, "nobr");
+            input = RemoveTags(input, "noparse");
+            input = RemoveTags(input, "nobr");
             input = RemoveDynamicTags(input, "page");
             input = RemoveDynamicTags(input, "pos");
             input = RemoveDynamicTags(input, "space");
@@ -102,6 +102,11 @@ namespace Grammarian.Document
                 if(endIndex > 0)
                 {
                     input = input.Remove(startIndex, endIndex + 1);
+                }
+                else
+                {
+                    // An unclosed tag stays as text; no later tag of this name is closed either.
+                    break;
                 }
             }
             input = RemoveTags(input, tag, false);

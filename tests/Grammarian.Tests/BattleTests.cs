@@ -68,6 +68,8 @@ namespace Grammarian.Tests
         public void APromotionDayLeadsToABattleThatAFastPlayerWinsAndMovesUp()
         {
             ToOffice("1.3");
+            // An after-battle board with no name plays no dialog and leaves the result screen as usual.
+            Resources.Load<AW.Project>("Arcweave/Project").boards.First(b => b.realName == "Battle 1.3 done").realName = "";
             PassTheDay();
             Run("wait 3");
             Assert.StartsWith("scene " + GameplaySettings.Instance.battleScene, Screen());
@@ -78,7 +80,7 @@ namespace Grammarian.Tests
             Assert.True(Battle.playerScore > Battle.enemyScore);
             Run("wait 4");
             Assert.Contains("lvComplete/m_winTitle/text: You win!", Screen());
-            Run("click m_continueButton", "wait 3");
+            Run("click m_continueButton", "click m_continueButton", "wait 3");
             Assert.Equal("2.1", SavedGame().currentStage);
             Assert.StartsWith("scene " + ApartmentSettings.Instance.GetCurrentApartmentData().sceneName, Screen());
         }
@@ -123,6 +125,20 @@ namespace Grammarian.Tests
             Assert.Contains("button CanvasMainMenu/uiMainMenu/continueButton (not interactable)", Screen());
             Run("click wishlistButton");
             Assert.Equal(Object.FindObjectOfType<ButtonWishlist>(true).demoURL, Assert.Single(Application.OpenedUrls));
+        }
+
+        [Fact]
+        public void TheRuleBookOpenedDuringTheIntroHoldsTheAiUntilItCloses()
+        {
+            ContinueAt("1.3");
+            SceneManager.LoadScene(GameplaySettings.Instance.battleScene);
+            Run("wait 0.5", "click briefingButton");
+            Assert.Equal(BattleManager.State.None, Battle.state);
+            Assert.DoesNotContain(Log, l => l.Contains("NullReferenceException"));
+            WaitForPlay();
+            Assert.False(Battle.AIManager.enabled);
+            Run("click briefingUI/closeButton");
+            Assert.True(Battle.AIManager.enabled);
         }
 
         [Fact]

@@ -118,6 +118,7 @@ namespace Grammarian.Battle.Gameplay
 
             documents = PopulateDocumentUIs();
             m_comboManager = this.GetComponent<ComboManager>();
+            m_AIManager = GetComponent<AIRuntime>();
             m_sIndex = 0;
             InitializeTime();
             InitializeBriefing();

@@ -44,8 +44,8 @@ namespace Grammarian.Battle.UI
                     // spawner.
                     ParticleSpawner particleSpawner = playerScore >= m_playerScore ? m_playerParticleSpawner : m_wrongParticleSpawner;
                     Vector3 clickWPosition = clickPosition.Value;
-                    // The z is set as the distance for ScreenToWorldPoint.
-                    clickWPosition.z = m_canvas.transform.position.z;
+                    // The z is set as the canvas' distance from the camera for ScreenToWorldPoint.
+                    clickWPosition.z = m_canvas.transform.position.z - m_canvas.worldCamera.transform.position.z;
                     clickWPosition = m_canvas.worldCamera.ScreenToWorldPoint(clickWPosition);
                     particleSpawner.Spawn(clickWPosition, GetParticleTargetPosition(PlayerType.Player, 0), () =>
                     {
@@ -110,9 +110,8 @@ namespace Grammarian.Battle.UI
             }
             else
             {
-                // Sum times fill matches the bar position only when the rect is centred on its
-                // pivot, where xMin equals -xMax.
-                pos.x = (pBarRect.xMax + pBarRect.xMin) * m_progressBar.fillAmount;
+                // The fill edge lies the filled share of the width from the left edge.
+                pos.x = pBarRect.xMin + (pBarRect.xMax - pBarRect.xMin) * m_progressBar.fillAmount;
             }
 
             pos.x += highlightType == PlayerType.Enemy ? particleWidth : -particleWidth;
@@ -140,7 +139,7 @@ namespace Grammarian.Battle.UI
                 {
                     UIBattleDocument document = m_battleManager.documents[pDocID];
                     Vector3 pos = document.Canvas.worldCamera.WorldToScreenPoint(document.enemyCursor.transform.position);
-                    pos.z = m_canvas.transform.position.z;
+                    pos.z = m_canvas.transform.position.z - m_canvas.worldCamera.transform.position.z;
                     return m_canvas.worldCamera.ScreenToWorldPoint(pos);
                 }
                 else

@@ -131,14 +131,14 @@ namespace Grammarian.Battle.UI
         /// </summary>
         public void Continue()
         {
+            m_continueButton.gameObject.SetActive(false);
             UpdateSaveGame();
 
             // check if dialogue needs to be played
             BattleManager bm = FindObjectOfType<BattleManager>();
             UIDialog.TriggerType trigger = UIDialog.TriggerType.AfterBattle;
             string nextScene = GetNextSceneName();
-            // A dialog can exist with an empty board name; in that case neither branch runs and no
-            // scene load is started.
+            // A dialog with an empty board name falls through to the plain fade and scene load.
             if (bm.UIDialog.HasDialog(m_stageID, trigger, true))
             {
                 string boardName = bm.UIDialog.GetBoardName(m_stageID, trigger);
@@ -165,15 +165,13 @@ namespace Grammarian.Battle.UI
                     return;
                 }
             }
-            else
+
+            // if no dialogue is played
+            bm.BGMSource.DOFade(0f, 1f).OnComplete(() =>
             {
-                // if no dialogue is found
-                bm.BGMSource.DOFade(0f, 1f).OnComplete(() =>
-                {
-                    // after fadeout then open next scene
-                    OpenNextScene(nextScene);
-                });
-            }
+                // after fadeout then open next scene
+                OpenNextScene(nextScene);
+            });
         }
 
         private void UpdateSaveGame()
