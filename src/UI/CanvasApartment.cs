@@ -396,17 +396,15 @@ namespace Grammarian.UI
                     else
                         dialogUI.Play(boardName, ShowTransportUI);
 
-                    // A dialog with an empty board name shows nothing more here.
                     return;
                 }
             }
+
+            // With no dialog, or one with an empty board name, the news or transport show at once.
+            if (SavegameManager.Instance.HasNews)
+                ShowNews();
             else
-            {
-                if (SavegameManager.Instance.HasNews)
-                    ShowNews();
-                else
-                    ShowTransportUI();
-            }
+                ShowTransportUI();
         }
 
         private void ShowNews()

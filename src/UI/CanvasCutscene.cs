@@ -54,7 +54,7 @@ namespace Grammarian.UI
                 StartCoroutine(IE_BGM());
             }
 
-            // The wait ends in onCompleted even after a skip, since nothing stops this coroutine.
+            // A skip stops this wait, so onCompleted comes from the skip alone.
             yield return new WaitForSeconds(Mathf.Max(1f, cutsceneDuration));
             onCompleted?.Invoke();
         }
@@ -82,6 +82,8 @@ namespace Grammarian.UI
 
             m_alreadySkip = true;
             skipButton.gameObject.SetActive(false);
+            // Ends the cutscene timer and the music's own fades.
+            StopAllCoroutines();
 
             if (bgm != null)
             {
@@ -115,11 +117,12 @@ namespace Grammarian.UI
 
         private void Update()
         {
-            // Any click or skip input first shows the skip button; the skip itself needs a second
-            // press.
-            if (skipAction.IsButtonDown() || Input.GetMouseButtonDown(0))
+            // Any click or skip input first shows the skip button; a second skip input while it
+            // is up skips. Nothing shows it again once skipped.
+            if (!m_alreadySkip && (skipAction.IsButtonDown() || Input.GetMouseButtonDown(0)))
             {
-                EnableSkipButton();
+                if (m_canSkip && skipAction.IsButtonDown()) Skip();
+                else EnableSkipButton();
             }
         }
 

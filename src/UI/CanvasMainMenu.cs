@@ -248,12 +248,14 @@ namespace Grammarian.UI
             var brirelinAPI = PersistentObject<RuntimeBrirelinAPI>.GetActiveObject();
             if (brirelinAPI == null)
             {
+                uiDownload.gameObject.SetActive(false);
                 yield return null;
                 yield break;
             }
             yield return StartCoroutine(brirelinAPI.IE_Login());
             if (!brirelinAPI.IsLoggedIn)
             {
+                uiDownload.gameObject.SetActive(false);
                 yield break;
             }
             yield return StartCoroutine(brirelinAPI.IE_DownloadDocuments());

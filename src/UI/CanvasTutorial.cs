@@ -70,6 +70,7 @@ namespace Grammarian.UI
 
         public void Play(Type tutorialType)
         {
+            bool wasOpened = IsOpened;
             IsOpened = true;
             m_currentType = tutorialType;
             // Must run before any steps are shown, so that the current enabled state of each
@@ -126,8 +127,8 @@ namespace Grammarian.UI
             // the overlay.
             SelectItem(m_index, m_currentItems);
             // Pauses the clock last, after the TimeManager's current enabled state has been saved
-            // in SetTime.
-            SetTime(false);
+            // in SetTime; a Play while already open keeps the state saved by the first.
+            if (!wasOpened) SetTime(false);
         }
 
         private List<Transform> GetItems(Transform itemParent)

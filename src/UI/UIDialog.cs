@@ -449,8 +449,8 @@ namespace Grammarian.UI
 
         private void RefreshText(Element element, List<string> messages)
         {
-            // Only Refresh if we have new messages
-            if (messages == null || messages.Count <= 0) return;
+            // An element with no messages clears the text and shows its options at once
+            if (messages == null || messages.Count <= 0) { dialogText.text = ""; RefreshButtons(element); return; }
             // Get Speed
             float textSpeed = Mathf.Max(1f, this.textSpeed);            // Clamp to a minimum of 1
             // Set Text in Empty
@@ -567,7 +567,7 @@ namespace Grammarian.UI
         private string ReplaceWithPlayer(string value)
         {
             // "[player]" is matched in any letter case and replaced with the saved player name.
-            return Regex.Replace(value, $@"\[player\]", SavegameManager.Instance.data.playerName, RegexOptions.IgnoreCase);
+            return Regex.Replace(value, $@"\[player\]", SavegameManager.Instance.data.playerName.Replace("$", "$$"), RegexOptions.IgnoreCase);
         }
 
         private bool IsNullName(string value)

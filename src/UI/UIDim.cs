@@ -130,13 +130,13 @@ namespace Grammarian.UI
             if (canvasPlayer == null) { return; }
 
             m_playerButtonStates = new Dictionary<GameObject, bool>();
-            m_playerButtonStates.Add(canvasPlayer.bagButton.gameObject, canvasPlayer.bagButton.gameObject.activeInHierarchy);
-            m_playerButtonStates.Add(canvasPlayer.exitButton.gameObject, canvasPlayer.exitButton.gameObject.activeInHierarchy);
-            m_playerButtonStates.Add(canvasPlayer.doneButton.gameObject, canvasPlayer.doneButton.gameObject.activeInHierarchy);
-            m_playerButtonStates.Add(canvasPlayer.musicButton.gameObject, canvasPlayer.musicButton.gameObject.activeInHierarchy);
-            m_playerButtonStates.Add(canvasPlayer.shopButton.gameObject, canvasPlayer.shopButton.gameObject.activeInHierarchy);
-            m_playerButtonStates.Add(canvasPlayer.sleepButton.gameObject, canvasPlayer.sleepButton.gameObject.activeInHierarchy);
-            m_playerButtonStates.Add(canvasPlayer.pauseButton.gameObject, canvasPlayer.pauseButton.gameObject.activeInHierarchy);
+            m_playerButtonStates.Add(canvasPlayer.bagButton.gameObject, canvasPlayer.bagButton.gameObject.activeSelf);
+            m_playerButtonStates.Add(canvasPlayer.exitButton.gameObject, canvasPlayer.exitButton.gameObject.activeSelf);
+            m_playerButtonStates.Add(canvasPlayer.doneButton.gameObject, canvasPlayer.doneButton.gameObject.activeSelf);
+            m_playerButtonStates.Add(canvasPlayer.musicButton.gameObject, canvasPlayer.musicButton.gameObject.activeSelf);
+            m_playerButtonStates.Add(canvasPlayer.shopButton.gameObject, canvasPlayer.shopButton.gameObject.activeSelf);
+            m_playerButtonStates.Add(canvasPlayer.sleepButton.gameObject, canvasPlayer.sleepButton.gameObject.activeSelf);
+            m_playerButtonStates.Add(canvasPlayer.pauseButton.gameObject, canvasPlayer.pauseButton.gameObject.activeSelf);
 
             canvasPlayer.bagButton.gameObject.SetActive(false);
             canvasPlayer.exitButton.gameObject.SetActive(false);

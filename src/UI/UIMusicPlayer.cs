@@ -61,7 +61,8 @@ namespace Grammarian.UI {
         trackTitle.text = $"{track.title} - {track.artist}";
         image.sprite = track.image;  
       }
-      catch {
+      catch (System.Exception e) {
+        Debug.LogError(e);
       }    
     }
 

@@ -28,13 +28,14 @@ namespace Grammarian.UI {
     }
 
     /// <summary>
-    /// The window is hidden before the callback runs, and the callback is cleared so a later Close
-    /// can't run it again.
+    /// The window is hidden before the callback runs, and the callback is cleared before it runs,
+    /// so a later Close can't run it again and a reminder it shows keeps its own.
     /// </summary>
     public void Close() {
       gameObject.SetActive(false);
-      m_onFinish?.Invoke();
+      var onFinish = m_onFinish;
       m_onFinish = null;
+      onFinish?.Invoke();
     }
 
     /// <summary>

@@ -76,7 +76,11 @@ namespace Grammarian.UI
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                m_leaderboardObj.gameObject.SetActive(false);
+                m_errorObj.gameObject.SetActive(true);
+            }
         }
 
         /// <summary>

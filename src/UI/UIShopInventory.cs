@@ -244,12 +244,12 @@ namespace Grammarian.UI
                 case UIShop.ItemType.Consumable:
 
                     Inventory inventory = inventoryAssets.inventories.Find(x => x.invName == discountItem.name);
+                    // A saved name that matches no asset shows no discount, as the regular stock drops it.
+                    if (inventory == null) { discountConsumable.gameObject.SetActive(false); break; }
                     // The discount is set before Initialize, in case Initialize or the price shown
                     // depends on it.
                     discountConsumable.discount = discountAmount;
                     discountConsumable.Initialize(inventory, discountItem.id);
-                    // If no asset matches the saved name, the lookup returns null and the next
-                    // line dereferences it.
                     SetDiscountDescription(discountConsumable.transform, discountAmount, inventory.invName, "Consumable", inventory.price);
                     discountConsumable.SetState(discountItem.state);
 
@@ -258,6 +258,7 @@ namespace Grammarian.UI
                 case UIShop.ItemType.Furniture:
 
                     Furniture furniture = furnitureAssets.furnitures.Find(x => x.displayName == discountItem.name);
+                    if (furniture == null) { discountFurniture.gameObject.SetActive(false); break; }
                     discountFurniture.discount = discountAmount;
                     discountFurniture.Initialize(furniture, discountItem.id);
                     SetDiscountDescription(discountFurniture.transform, discountAmount, furniture.displayName,
@@ -269,6 +270,7 @@ namespace Grammarian.UI
                 case UIShop.ItemType.Music:
 
                     MusicAssets.Source musicSource = musicAssets.sources.Find(x => x.title == discountItem.name);
+                    if (musicSource.title != discountItem.name) { discountMusic.gameObject.SetActive(false); break; }
                     discountMusic.discount = discountAmount;
                     discountMusic.Initialize(musicSource, discountItem.id);
                     SetDiscountDescription(discountMusic.transform, discountAmount, musicSource.title, "Music Track", musicSource.price);

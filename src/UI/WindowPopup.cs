@@ -111,8 +111,8 @@ namespace Grammarian.UI
                 m_onFinish.AddListener(onFinish);
             }
 
-            // Pausing here saves the clock's enabled flag. Showing again before Close overwrites
-            // that flag with false, so the later Close leaves time stopped.
+            // Pausing here saves the clock's enabled flag; showing again before Close keeps the
+            // flag saved by the first Show.
             SetTime(false);
 
             gameObject.SetActive(true);
@@ -167,7 +167,7 @@ namespace Grammarian.UI
             {
                 if (enable == false)
                 {
-                    m_timeState = time.enabled;
+                    if (!gameObject.activeSelf) m_timeState = time.enabled;
                     time.enabled = false;
                 }
                 else

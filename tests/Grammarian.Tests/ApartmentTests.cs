@@ -35,6 +35,23 @@ namespace Grammarian.Tests
         }
 
         [Fact]
+        public void AStepWithNoTextOffersItsChoicesAndAnUnnamedMorningBoardLeadsToTheCommute()
+        {
+            ContinueAt("1.2", keepDialogs: true, booted: () =>
+            {
+                AW.Board[] boards = Resources.Load<AW.Project>("Arcweave/Project").boards;
+                boards.Single(b => b.realName == "Evening 1.2").elements.Single(e => e.id == "evening-12-1").content = "";
+                boards.Single(b => b.realName == "Morning 1.2").realName = "";
+            });
+            Run("wait 2");
+            Assert.Contains("option2/label: I'm tired.", Screen());
+            Run("click I'm tired.", "wait 1", "click nextButton", "wait 3");
+            for (int i = 0; i < 5 && Active<UIUnlockInventory>() != null; i++) Run("click m_okButton", "wait 1.5");
+            Run("click sleepButton", "click yesButton", "wait 5");
+            Assert.Contains("Rental Bike", Screen());
+        }
+
+        [Fact]
         public void SleepAppliesFurnitureEffectsAndTheGiveawayOnceItsDaysAreReached()
         {
             ContinueAt("1.1", d =>

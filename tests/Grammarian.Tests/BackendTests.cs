@@ -50,7 +50,12 @@ namespace Grammarian.Tests
         [Fact]
         public void AWrongPasswordLeavesThePlayerLoggedOutWithNoOffer()
         {
+            // A login refused after Yes to the offer closes the download panel.
+            Run("wait 1");
             m_server.Settings.password = "another";
+            Run("click yesButton", "wait 7");
+            Assert.DoesNotContain("Downloading documents...", Screen());
+
             Start();
             Run("wait 1");
             Assert.False(Active<RuntimeBrirelinAPI>().IsLoggedIn);

@@ -37,8 +37,8 @@ namespace Grammarian.Tests
 
         protected SavegameData SavedGame() => JsonUtility.FromJson<SavegameData>(File.ReadAllText(Path.Combine(DataDir, "savegame.json")));
 
-        /// <summary>A save at the stage, with every reminder, tutorial and dialog (unless kept) already seen, then Continue.</summary>
-        protected void ContinueAt(string stage, Action<SavegameData> edit = null, bool keepDialogs = false)
+        /// <summary>A save at the stage, with every reminder, tutorial and dialog (unless kept) already seen, then Continue (after booted, if given).</summary>
+        protected void ContinueAt(string stage, Action<SavegameData> edit = null, bool keepDialogs = false, Action booted = null)
         {
             SavegameManager save = SavegameManager.Instance;
             save.CreateNewDataFromDefault();
@@ -51,6 +51,7 @@ namespace Grammarian.Tests
             edit?.Invoke(save.data);
             save.Save();
             Start();
+            booted?.Invoke();
             Run("click continueButton", "wait 2");
         }
 

@@ -30,7 +30,8 @@ namespace Grammarian.Tests
         {
             Run("click newGameButton", "click maleButton", "type maleNameField Budi", "click maleCreateButton");
             Assert.Contains("Do you want to play the tutorial?", Screen());
-            Run("click noButton", "wait 2");
+            Run("click noButton");
+            for (int i = 0; i < 30 && !Screen().StartsWith("scene Intro"); i++) Run("wait 0.1");
             Assert.StartsWith("scene Intro", Screen());
             SavegameData save = SavedGame();
             Assert.Equal("Budi", save.playerName);
@@ -38,8 +39,15 @@ namespace Grammarian.Tests
             Assert.Equal(SavegameManager.Instance.defaultData.money, save.money);
             Assert.All(save.tutorialData, t => Assert.True(t.isTriggered));
 
-            Run("wait 8");
+            // A second skip press while the button is up skips, late enough that the cutscene's own
+            // time runs out during the skip's fade; the cutscene completes once.
+            int completions = 0;
+            Active<CanvasCutscene>().onCompleted.AddListener(() => completions++);
+            Run("wait 4.5", "action Submit", "wait 0.3", "action Submit");
+            Assert.DoesNotContain("skipButton", Screen());
+            Run("wait 3");
             Assert.StartsWith("scene Apartment1", Screen());
+            Assert.Equal(1, completions);
         }
 
         [Fact]

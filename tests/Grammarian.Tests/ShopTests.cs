@@ -56,6 +56,16 @@ namespace Grammarian.Tests
         }
 
         [Fact]
+        public void ADiscountWhoseItemIsGoneShowsNoDiscountAndTheStockStillSells()
+        {
+            ShopEvening(300, d => d.shoppingData.discountItem = Item(UIShop.ItemType.Furniture, "Gone TV"));
+            Run("click shopButton", "click itemsButton", "click consumablePrefab(Clone)", "click purchaseButton", "click yesButton");
+            Assert.DoesNotContain(Log, l => l.Contains("NullReferenceException"));
+            Assert.DoesNotContain("discountFurniture", Screen());
+            Assert.Equal(new[] { "Coffee" }, SavedGame().inventories);
+        }
+
+        [Fact]
         public void MovingApartmentOpensTheNewOneAndTheDemoKeepsItsLimit()
         {
             ShopEvening(500);
