@@ -181,7 +181,8 @@ namespace Grammarian.UI
 
         /// <summary>
         /// Sweeps the collider from where it is now toward where the drag would put it. On a hit,
-        /// the contact centroid is used as the new position, which stops the item at the obstacle.
+        /// the contact centroid less the collider's offset is the new position, which stops the
+        /// item at the obstacle.
         /// </summary>
         private Vector2 GetClosestColliderPosition(Vector3 position)
         {
@@ -200,8 +201,8 @@ namespace Grammarian.UI
 
             if (collider.Cast(dir, m_contactFilter, hits, dist) > 0)
             {
-                resultPosition.x = hits[0].centroid.x;
-                resultPosition.y = hits[0].centroid.y;
+                resultPosition.x = hits[0].centroid.x - dif.x;
+                resultPosition.y = hits[0].centroid.y - dif.y;
             }
 
 

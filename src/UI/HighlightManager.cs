@@ -240,7 +240,7 @@ namespace Grammarian.UI
         {
             // The first inactive rectangle is reused; a new one is instantiated only when all are
             // in use.
-            RectTransform highlight = m_highlights.Find(x => !x.gameObject.activeInHierarchy);
+            RectTransform highlight = m_highlights.Find(x => !x.gameObject.activeSelf);
             if (highlight == null)
             {
                 highlight = Instantiate(highlightPrefab, transform);

@@ -19,7 +19,7 @@ namespace Grammarian.UI
         void Start()
         {
             targetText.onHover.AddListener(OnTextHover);
-            targetText.onExit.AddListener(x => ClearHighlight());
+            targetText.onExit.AddListener(OnTextExit);
         }
 
         void OnDestroy()
@@ -27,9 +27,7 @@ namespace Grammarian.UI
             try
             {
                 targetText.onHover.RemoveListener(OnTextHover);
-                // This lambda is a new delegate, so it does not match the one added in Start and
-                // that listener stays registered.
-                targetText.onExit.RemoveListener(x => ClearHighlight());
+                targetText.onExit.RemoveListener(OnTextExit);
             }
             catch { }
         }
@@ -43,6 +41,11 @@ namespace Grammarian.UI
                 hoverHighlight.HighlightWord(textInfo.wordIndex);
                 m_hoveredWord = textInfo.wordIndex;
             }
+        }
+
+        private void OnTextExit(TextInfo textInfo)
+        {
+            ClearHighlight();
         }
 
         private void ClearHighlight()

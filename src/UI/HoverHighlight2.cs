@@ -340,14 +340,15 @@ namespace Grammarian.UI
                 if (command == Command.Right)
                 {
                     // At a line end, Right moves to the first word of the next non-empty row, and
-                    // on the last row it stays on the last word.
+                    // on the last row, or with only empty rows after, it stays on the last word.
                     if (cell.c >= m_wordIndexes[cell.r].Length - 1)
                     {
                         if (cell.r >= m_wordIndexes.Length - 1)
                         {
                             return new Cell(m_wordIndexes.Length - 1, m_wordIndexes[m_wordIndexes.Length - 1].Length - 1);
                         }
-                        else return new Cell(GetNextRow(m_cell.r), 0);
+                        int nextRow = GetNextRow(m_cell.r);
+                        return nextRow == m_cell.r ? cell : new Cell(nextRow, 0);
                     }
                     else
                     {
@@ -356,7 +357,8 @@ namespace Grammarian.UI
                 }
                 else if (command == Command.Left)
                 {
-                    // At a line start, Left moves to the last word of the previous non-empty row.
+                    // At a line start, Left moves to the last word of the previous non-empty row; with
+                    // only empty rows before, it stays on the first word.
                     if (cell.c <= 0)
                     {
                         if (cell.r <= 0)
@@ -366,6 +368,7 @@ namespace Grammarian.UI
                         else
                         {
                             int prevRow = GetPreviousRow(m_cell.r);
+                            if (prevRow == m_cell.r) return cell;
                             return new Cell(prevRow, m_wordIndexes[prevRow].Length - 1);
                         }
                     }

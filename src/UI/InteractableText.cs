@@ -435,9 +435,9 @@ namespace Grammarian.UI {
 			Vector2 vec = transform.position;
 
 			try {
-				// The upper bound is wordCount, one past the last word; the catch below falls back
-				// to the object's position if the lookup fails.
-				int clamped = Mathf.Clamp(wordIndex, 0, m_textMeshPro.textInfo.wordCount);
+				// The index is kept to the last word; with no words the lookup fails and the catch
+				// below falls back to the object's position.
+				int clamped = Mathf.Clamp(wordIndex, 0, m_textMeshPro.textInfo.wordCount - 1);
 				var wordInfo = m_textMeshPro.textInfo.wordInfo[clamped];
 				var pos = (int) ((float) (wordInfo.firstCharacterIndex + wordInfo.lastCharacterIndex) * 0.5f);
 

@@ -204,9 +204,9 @@ namespace Grammarian.UI
                 string topicID = assets.GetTopicID(id);
                 if(!string.IsNullOrEmpty(topicID) && m_topicUIs.ContainsKey(topicID))
                 {
-                    // If the id is still absent after repopulating (e.g. locked), the dictionary
-                    // reads below will throw.
+                    // An id still absent after repopulating (e.g. locked) leaves the page as it is.
                     PopulateSubtopics(topicID);
+                    if(!m_subtopicUIs.ContainsKey(id)) return;
                 }
                 else return;
             }

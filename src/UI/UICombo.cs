@@ -81,6 +81,8 @@ namespace Grammarian.UI {
             foreach (var image in colorableImages) image.color = data.color;
             foreach (var text in colorableTexts) text.color = data.color;
 
+            // A rise ends a pending break, which would otherwise hide the panel again.
+            if (m_breakCoroutine != null) StopCoroutine(m_breakCoroutine);
             panel.gameObject.SetActive(true);
             panel.Play("combo up", 0, 0f);
             panel.SetBool(m_shakingKey, data.isShaking);
@@ -113,7 +115,7 @@ namespace Grammarian.UI {
         /// waits about 2.5 seconds more, then hides both.
         /// </summary>
         private IEnumerator ie_bonus(int bonusMoney, float bonusMood) {
-            new WaitForEndOfFrame();
+            yield return new WaitForEndOfFrame();
 
             var moneyText = moneyAnimator.GetComponentInChildren<TMP_Text>(true);
             var moodTxt = moodAnimator.GetComponentInChildren<TMP_Text>(true);

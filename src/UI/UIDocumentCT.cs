@@ -421,7 +421,7 @@ namespace Grammarian.UI
             // Returns nothing once as many questions are highlighted as the level requires.
             if (m_questionInfo.FindAll(x => x.isHighlighted).Count < m_questionCount)
             {
-                int foundID = m_questionInfo.FindIndex(x => x.isHighlighted == false);
+                int foundID = m_questionInfo.FindIndex(x => x.isQuestion && x.isHighlighted == false);
                 if (foundID >= 0)
                 {
                     return new MinMax() { min = m_questionInfo[foundID].minWordID, max = m_questionInfo[foundID].maxWordID };

@@ -156,7 +156,7 @@ namespace Grammarian.UI
             {
                 totalQuestion = m_questionCount,
                 correct = Mathf.Min(m_questionCount, m_questionInfo.FindAll(x => x.isAnswered).Count),
-                missed = m_questionInfo.FindAll(x => !x.isAnswered).Count,
+                missed = m_questionCount - Mathf.Min(m_questionCount, m_questionInfo.FindAll(x => x.isAnswered).Count),
                 wrong = 0
             };
         }

@@ -142,6 +142,30 @@ namespace Grammarian.Tests
         }
 
         [Fact]
+        public void AComboRisingRightAfterABreakStaysOnScreen()
+        {
+            ToBattle("1.3", 1000f, 0);
+            // The first level shows at a combo of one, so one answer raises the panel.
+            var levels = GameplaySettings.Instance.combo.data;
+            GameplaySettings.ComboSettings.Data first = levels[0];
+            first.minComboLv = 1;
+            levels[0] = first;
+            void AnswerOne()
+            {
+                while (Battle.documents[Battle.CurrentDocumentIndex].GetUnansweredQuestions().Count == 0) Run("click nextDocumentButton");
+                UIBattleDocument doc = Battle.documents[Battle.CurrentDocumentIndex];
+                IQuestionInfo q = doc.GetUnansweredQuestions()[0];
+                Run("word " + Word(doc.tmpText, q.MinWordID), q is CTQuestionInfo ct ? "pick " + ct.answerIndex : "wait 0");
+            }
+            AnswerOne();
+            Run("word " + Word(Battle.documents[Battle.CurrentDocumentIndex].tmpText, 0));
+            Assert.Equal(0, Battle.ComboManager.combo);
+            AnswerOne();
+            Run("wait 1.9");
+            Assert.Contains("comboUI/panel/", Screen());
+        }
+
+        [Fact]
         public void TheBattleEndsWhenItsTimerRunsOut()
         {
             ToBattle("1.3", 1000f, 0);

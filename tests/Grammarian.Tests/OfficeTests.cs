@@ -197,5 +197,18 @@ namespace Grammarian.Tests
             Run("click noButton");
             Assert.Contains("button CanvasPlayer/doneButton", Screen());
         }
+
+        [Fact]
+        public void ADocumentWhoseColliderSitsOffItsPivotStopsAtTheRuleBook()
+        {
+            ToOffice("1.1");
+            UIDocument doc = Gameplay.documents[0];
+            var collider = doc.GetComponent<BoxCollider2D>();
+            collider.offset = new Vector2(0, 40);
+            Bounds book = GameObject.Find("BriefingObject").GetComponent<BoxCollider2D>().bounds;
+            Vector3 delta = book.center - collider.bounds.center;
+            Run(System.FormattableString.Invariant($"drag {doc.name} {delta.x} {delta.y}"));
+            Assert.True(collider.bounds.max.y <= book.min.y, collider.bounds.max.y + " above " + book.min.y);
+        }
     }
 }
