@@ -44,7 +44,8 @@ namespace Grammarian
 		    // The referer's delay is used only when overrideDelay is on and a referer is assigned.
 		    float delay = (overrideDelay && audio ? audio.Delay : this.delay);
 
-		    if (pauseOnDisable && audioSource.isPlaying)
+		    // A paused source keeps its position, which tells it apart from a stopped one.
+		    if (pauseOnDisable && audioSource.time > 0f)
 		    {
 		        AudioVolume = 0f;
 		        yield return new WaitForSeconds(delay);
@@ -77,9 +78,9 @@ namespace Grammarian
 
 		private System.Collections.IEnumerator IE_FadeOut()
 		{
-			// The speed comes from the full target volume. Starting from 0.4 with a target of 0.8
-			// and fadeOut 2, the fade ends after about 1 s.
-			float speed = m_initVolume / fadeOut;
+			// The speed comes from the full target volume, or the current one before any Play.
+			// Starting from 0.4 with a target of 0.8 and fadeOut 2, the fade ends after about 1 s.
+			float speed = Mathf.Max(m_initVolume, AudioVolume) / fadeOut;
 			float volume = AudioVolume;
 			while (volume > 0f)
 			{
@@ -109,12 +110,13 @@ namespace Grammarian
 				// playback.
 				StopOrPause();
 
+				// A running fade ends first, so a fade-out cannot stop the new playback.
+				if (m_fadeCo != null)
+				{
+					StopCoroutine(m_fadeCo);
+				}
 				if (fadeIn > 0f)
 				{
-					if (m_fadeCo != null)
-					{
-						StopCoroutine(m_fadeCo);
-					}
 					m_fadeCo = StartCoroutine(IE_FadeIn());
 				}
 				else
@@ -174,7 +176,7 @@ namespace Grammarian
 
 		private void PlayOrUnpause()
 		{
-			if (pauseOnDisable && audioSource.isPlaying)
+			if (pauseOnDisable && audioSource.time > 0f)
 			{
 				audioSource.UnPause();
 				return;

@@ -12,7 +12,7 @@ namespace Grammarian {
 		public void Generate() {
 			// Refresh the layout so textInfo is current before widths are read.
 			if (m_text==null) m_text = GetComponent<TMP_Text>();
-			m_text.GraphicUpdateComplete();
+			m_text.ForceMeshUpdate();
 			assets.UpdateItems(m_text);
 		}
 

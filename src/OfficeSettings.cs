@@ -290,7 +290,9 @@ namespace Grammarian
             {
                 try
                 {
-                    list.Add(data.minStageID);
+                    // The office that starts at the first stage has no office below it.
+                    if (StageInfo.Instance.GetIndex(data.minStageID) > 0)
+                        list.Add(data.minStageID);
                 }
                 catch (Exception ex)
                 {

@@ -41,13 +41,14 @@ namespace Grammarian
             }
             while (movingCreditRect.verticalNormalizedPosition >= 0.001f);
 
+            m_isClicked = true;
             OnDone();
         }
 		
 		public void Back()
 		{
-            // Prevents repeated presses from starting several fades and unloads. The natural end
-            // of the scroll does not set this flag.
+            // Prevents repeated presses, or a press after the scroll's natural end, from starting
+            // several fades and unloads.
             if (!m_isClicked)
             {
                 m_isClicked = true;

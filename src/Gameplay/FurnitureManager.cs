@@ -88,10 +88,9 @@ namespace Grammarian.Gameplay
             foreach(var furniture in furnitureInCategory)
             {
                 furniture.gameObject.SetActive(furniture.level == targetLevel);
-                if (spawnParticle)
+                if (spawnParticle && furniture.level == targetLevel)
                 {
-                    // Effects and sound play for every object in the category, including those
-                    // just hidden.
+                    // Effects and sound play for the object shown.
                     furniture.PlaySpawn();
                     appearSound?.Play();
                 }
@@ -153,12 +152,13 @@ namespace Grammarian.Gameplay
             {
                 yield return frameWaiter;
             }
-            foreach(var furniture in m_boughtFurnitures)
+            // Walked by index, so a purchase made during a wait is equipped in its turn.
+            for (int i = 0; i < m_boughtFurnitures.Count; i++)
             {
                 // The wait comes before each equip, so even one purchase waits a tenth of a
                 // second.
                 yield return popWaiter;
-                EquipFurniture(furniture.category, furniture.level, true);
+                EquipFurniture(m_boughtFurnitures[i].category, m_boughtFurnitures[i].level, true);
             }
             //clear list after
             m_boughtFurnitures = new List<Furniture>();

@@ -18,6 +18,7 @@ public class SlowdownEntity : MonoBehaviour {
     private float m_t;
     private TimeManager m_timeManager;
     private Transform m_fx;
+    private Tween m_fxTween;
 
 
     protected void Awake() {
@@ -40,7 +41,7 @@ public class SlowdownEntity : MonoBehaviour {
 
         // The effect grows over the last 5 seconds; a duration under 5 gives a negative delay, so
         // it starts at once. Extending duration later does not move this start.
-        m_fx.DOScale(M_ENDSCALE, 5f).SetDelay(duration - 5f);
+        m_fxTween = m_fx.DOScale(M_ENDSCALE, 5f).SetDelay(duration - 5f);
     }
 
 
@@ -49,6 +50,8 @@ public class SlowdownEntity : MonoBehaviour {
             // Restoring the saved settings undoes the slowdown even if the object is destroyed
             // early.
             m_fx.gameObject.SetActive(false);
+            // The effect is shared, so its pending tween must not outlive this slowdown.
+            m_fxTween?.Kill();
 
             m_timeManager.SetTickSettings(new GameplaySettings.TimeSettings() {
                 tickInSecond = m_tickInSecond, minutePerTick = m_minutePerTick

@@ -56,6 +56,15 @@ namespace Grammarian.Tests
         }
 
         [Fact]
+        public void AFurnitureBoughtWhileTheLastOnePopsInAlsoPopsIn()
+        {
+            ShopEvening(300, d => d.shoppingData.items.Add(Item(UIShop.ItemType.Furniture, "Cactus")));
+            Run("click shopButton", "click itemsButton", "click furniturePrefab(Clone)#1", "click purchaseButton", "click yesButton", "click backButton", "click backButton",
+                "click shopButton", "click itemsButton", "click furniturePrefab(Clone)#2", "click purchaseButton", "click yesButton", "click backButton", "click backButton", "wait 1");
+            Assert.Equal("CoffeMaker1,TV1,Plants1", ActiveFurniture());
+        }
+
+        [Fact]
         public void ADiscountWhoseItemIsGoneShowsNoDiscountAndTheStockStillSells()
         {
             ShopEvening(300, d => d.shoppingData.discountItem = Item(UIShop.ItemType.Furniture, "Gone TV"));

@@ -205,7 +205,6 @@ namespace TMPro
         /// <summary>The mesh colours were written by the caller; nothing else to redo.</summary>
         public virtual void UpdateVertexData() { }
         public virtual void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { }
-        public void GraphicUpdateComplete() { }
         public override void SetAllDirty() { m_dirty = true; }
         public override void SetVerticesDirty() { m_dirty = true; }
 
