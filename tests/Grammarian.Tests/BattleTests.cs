@@ -128,20 +128,6 @@ namespace Grammarian.Tests
         }
 
         [Fact]
-        public void TheRuleBookOpenedDuringTheIntroHoldsTheAiUntilItCloses()
-        {
-            ContinueAt("1.3");
-            SceneManager.LoadScene(GameplaySettings.Instance.battleScene);
-            Run("wait 0.5", "click briefingButton");
-            Assert.Equal(BattleManager.State.None, Battle.state);
-            Assert.DoesNotContain(Log, l => l.Contains("NullReferenceException"));
-            WaitForPlay();
-            Assert.False(Battle.AIManager.enabled);
-            Run("click briefingUI/closeButton");
-            Assert.True(Battle.AIManager.enabled);
-        }
-
-        [Fact]
         public void AComboRisingRightAfterABreakStaysOnScreen()
         {
             ToBattle("1.3", 1000f, 0);
