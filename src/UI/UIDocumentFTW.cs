@@ -152,11 +152,12 @@ namespace Grammarian.UI
 
         public override ReportInfo GenerateReport()
         {
+            int correct = Mathf.Min(m_questionCount, m_questionInfo.FindAll(x => x.isAnswered).Count);
             return new ReportInfo()
             {
                 totalQuestion = m_questionCount,
-                correct = Mathf.Min(m_questionCount, m_questionInfo.FindAll(x => x.isAnswered).Count),
-                missed = m_questionCount - Mathf.Min(m_questionCount, m_questionInfo.FindAll(x => x.isAnswered).Count),
+                correct = correct,
+                missed = m_questionCount - correct,
                 wrong = 0
             };
         }

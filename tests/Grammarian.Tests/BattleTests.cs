@@ -52,14 +52,17 @@ namespace Grammarian.Tests
             Assert.Equal(BattleManager.State.Playing, Battle.state);
         }
 
+        /// <summary>Answers one open slot of the document rightly.</summary>
+        void Answer(UIBattleDocument doc, IQuestionInfo q) =>
+            Run("word " + Word(doc.tmpText, q.MinWordID), q is CTQuestionInfo ct ? "pick " + ct.answerIndex : "wait 0", "wait 0.2");
+
         /// <summary>Views each document in turn and answers its open slots rightly.</summary>
         void AnswerEveryDocument()
         {
             for (int d = 0; d < Battle.documents.Count; d++)
             {
                 UIBattleDocument doc = Battle.documents[Battle.CurrentDocumentIndex];
-                foreach (IQuestionInfo q in doc.GetUnansweredQuestions())
-                    Run("word " + Word(doc.tmpText, q.MinWordID), q is CTQuestionInfo ct ? "pick " + ct.answerIndex : "wait 0", "wait 0.2");
+                foreach (IQuestionInfo q in doc.GetUnansweredQuestions()) Answer(doc, q);
                 Run("click nextDocumentButton");
             }
         }
@@ -140,8 +143,7 @@ namespace Grammarian.Tests
             {
                 while (Battle.documents[Battle.CurrentDocumentIndex].GetUnansweredQuestions().Count == 0) Run("click nextDocumentButton");
                 UIBattleDocument doc = Battle.documents[Battle.CurrentDocumentIndex];
-                IQuestionInfo q = doc.GetUnansweredQuestions()[0];
-                Run("word " + Word(doc.tmpText, q.MinWordID), q is CTQuestionInfo ct ? "pick " + ct.answerIndex : "wait 0");
+                Answer(doc, doc.GetUnansweredQuestions()[0]);
             }
             AnswerOne();
             Run("word " + Word(Battle.documents[Battle.CurrentDocumentIndex].tmpText, 0));
