@@ -694,7 +694,7 @@ namespace Grammarian.UI
         {
             int actualDiscount = Mathf.Clamp(discount, 0, 100);
             // The cast truncates the discounted amount, so any fraction stays on the price.
-            int itemDiscount   = (int)((float)Inventory.price * (float)actualDiscount / 100.0f);
+            int itemDiscount   = (int)((float)Inventory.price * actualDiscount / 100.0f);
             return Inventory.price - itemDiscount;
         }
     }
@@ -716,7 +716,7 @@ namespace Grammarian.UI
         {
             // Same percentage rule as ConsumableItem: clamp to 0..100, truncate the reduction.
             int actualDiscount = Mathf.Clamp(discount, 0, 100);
-            int itemDiscount   = (int)((float)Furniture.price * (float)actualDiscount / 100.0f);
+            int itemDiscount   = (int)((float)Furniture.price * actualDiscount / 100.0f);
             return Furniture.price - itemDiscount;
         }
     }
@@ -788,7 +788,7 @@ namespace Grammarian.UI
         {
             // Same percentage rule as the other item types.
             int actualDiscount = Mathf.Clamp(discount, 0, 100);
-            int itemDiscount   = (int)((float)MusicSource.price * (float)actualDiscount / 100.0f);
+            int itemDiscount   = (int)((float)MusicSource.price * actualDiscount / 100.0f);
             return MusicSource.price - itemDiscount;
         }
     }

@@ -26,7 +26,7 @@ namespace Grammarian.UI {
     public void Repaint() {
       // The text is truncated, so 57.9 shows "57%" while the bar fills to 0.579.
       energyText.text = $"{(int)m_manager.stamina}%";
-      energyBar.fillAmount = (float)m_manager.stamina / 100f;
+      energyBar.fillAmount = m_manager.stamina / 100f;
     }
   }
 }
