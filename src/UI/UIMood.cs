@@ -22,7 +22,7 @@ namespace Grammarian.UI {
 
     public void Repaint() {
       // For example, mood 3 gives a fill of 0.6.
-      moodBar.fillAmount = m_manager.mood / 5f;
+      moodBar.fillAmount = m_manager.mood / GameplaySettings.MoodSettings.MAX;
     }
   }
 }
