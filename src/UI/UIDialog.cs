@@ -303,11 +303,9 @@ namespace Grammarian.UI
         {
             // Setup
             int nameOrder = (nameObject == rightNameObject) ? 1 : 0;
-            Image portrait = (nameOrder > 0) ? rightPortrait : leftPortrait;
             string nameValue = GetName(element, nameOrder);
             string newValue = ReplaceWithPlayer(element.titleNoStyle);
             // Get States
-            PortraitState currState = GetCurrentPortraitState(portrait);
             PortraitState targetState = GetTargetPortraitState(nameValue);
             // Update Name
             nameTxt.text = newValue;

@@ -245,7 +245,7 @@ namespace Grammarian.UI
           SavegameManager.Instance.data.reminderTriggers.useHint = true;
         }
       }
-      catch (Exception e)
+      catch (Exception)
       {
         
       }

@@ -124,7 +124,7 @@ namespace Grammarian.UI
           JsonUtility.FromJson<SavegameData.RatingData>(jStr);
         return ratingData;
       }
-      catch (Exception e)
+      catch (Exception)
       {
         return SavegameData.RatingData.GetDefault();
       }
