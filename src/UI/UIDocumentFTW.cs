@@ -63,8 +63,7 @@ namespace Grammarian.UI
                 // so they match the final text.
                 List<string> words = TextUtility.GetWords(message);
                 var currOption = m_doc.options[i];
-                string newString = "";
-                newString = currOption.texts[0];
+                string newString = currOption.texts[0];
 
                 if (allowedOptions.Contains(currOption))
                 {

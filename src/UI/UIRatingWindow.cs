@@ -120,9 +120,7 @@ namespace Grammarian.UI
       var jStr = PlayerPrefs.GetString(RATING_DATA_KEY);
       try
       {
-        var ratingData =
-          JsonUtility.FromJson<SavegameData.RatingData>(jStr);
-        return ratingData;
+        return JsonUtility.FromJson<SavegameData.RatingData>(jStr);
       }
       catch (Exception)
       {
