@@ -68,8 +68,8 @@ namespace Grammarian.UI
                     var docFTW = doc.GetComponent<UIDocumentFTW>();
                     // The prefab follows document type and UI style. Every copy gets the normal
                     // FTW prefab's world scale, so all variants end up the same size.
-                    var ftwPrefab = Instantiate(GetDocumentPrefab(doc.Document.documentType, doc.uiType));
-                    var ftw = ftwPrefab.GetComponent<UIReviewDocumentFTW>();
+                    var ftwCopy = Instantiate(GetDocumentPrefab(doc.Document.documentType, doc.uiType));
+                    var ftw = ftwCopy.GetComponent<UIReviewDocumentFTW>();
                     ftw.Initialize(docFTW, this, normalFTWPrefab.transform.lossyScale);
                     // Parented after Initialize. Position and rotation are reset so each page sits
                     // exactly on the pivot.
@@ -92,9 +92,9 @@ namespace Grammarian.UI
                 }
                 else if (doc is UIDocumentCT)
                 {
-                    var ctPrefab = Instantiate(GetDocumentPrefab(doc.Document.documentType, doc.uiType));
+                    var ctCopy = Instantiate(GetDocumentPrefab(doc.Document.documentType, doc.uiType));
                     var docCT = doc.GetComponent<UIDocumentCT>();
-                    var ct = ctPrefab.GetComponent<UIReviewDocumentCT>();
+                    var ct = ctCopy.GetComponent<UIReviewDocumentCT>();
                     ct.Initialize(docCT, this, normalCTPrefab.transform.lossyScale);
                     ct.transform.SetParent(contentParent);
                     ct.transform.localPosition = Vector3.zero;
