@@ -262,12 +262,12 @@ namespace Grammarian.UI
             try
             {
                 var topMost = indexParent.GetChild(0);
-                var aboveMost = indexParent.GetChild(indexParent.childCount - 1);
+                var bottomMost = indexParent.GetChild(indexParent.childCount - 1);
                 var target = m_subtopicUIs[id].transform;
                 // Maps the target between the last child (0) and the first child (1); e.g. first
                 // at y 0, last at -400, target at -100 gives 0.75.
-                float ratio = (aboveMost.localPosition.y - target.localPosition.y) / 
-                                (aboveMost.localPosition.y - topMost.localPosition.y);
+                float ratio = (bottomMost.localPosition.y - target.localPosition.y) / 
+                                (bottomMost.localPosition.y - topMost.localPosition.y);
                 indexScroll.verticalScrollbar.value = ratio;
             }
             catch {}
