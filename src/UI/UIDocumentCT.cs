@@ -339,19 +339,19 @@ namespace Grammarian.UI
 
             for (int i = 0; i < m_doc.options.Count; i++)
             {
-                string regex = string.Format("[{0}]", i);
+                string marker = string.Format("[{0}]", i);
 
                 // Words are re-read each pass because earlier replacements shift later word
                 // indices; e.g. a two-word choice for "[0]" moves "[1]" one word later.
                 List<string> words = TextUtility.GetWords(message);
                 var info = m_questionInfo[i];
                 string newString = info.options[info.selectedOpt];
-                info.minWordID = words.FindIndex(x => (x == regex));
+                info.minWordID = words.FindIndex(x => (x == marker));
                 // A choice of 3 words starting at word 5 gives the range 5 to 7.
                 info.maxWordID = info.minWordID + TextUtility.GetWords(newString).Count - 1;
                 m_questionInfo[i] = info;
 
-                message = message.Replace(regex, newString);
+                message = message.Replace(marker, newString);
             }
 
             m_hintManager.Info.Clear();

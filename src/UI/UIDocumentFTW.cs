@@ -57,7 +57,7 @@ namespace Grammarian.UI
             for (int i = 0; i < m_doc.options.Count; i++)
             {
                 // The "[i]" marker in the cleaned message is a literal match, not a pattern.
-                string regex = string.Format("[{0}]", i);
+                string marker = string.Format("[{0}]", i);
 
                 // Word indices are taken before this marker is replaced, after all earlier ones,
                 // so they match the final text.
@@ -67,7 +67,7 @@ namespace Grammarian.UI
 
                 if (allowedOptions.Contains(currOption))
                 {
-                    int minID = words.FindIndex(x => (x == regex));
+                    int minID = words.FindIndex(x => (x == marker));
                     int maxID = minID + TextUtility.GetWords(newString).Count - 1;
 
                     m_questionInfo.Add(new QuestionInfo()
@@ -78,7 +78,7 @@ namespace Grammarian.UI
                     });
                 }
 
-                message = message.Replace(regex, newString);
+                message = message.Replace(marker, newString);
             }
 
             tmpText.text = message;
