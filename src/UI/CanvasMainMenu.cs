@@ -32,9 +32,6 @@ namespace Grammarian.UI
         
         public UIRatingWindow uiRating;
 
-
-        private Coroutine m_downloadCoroutine;
-
         private IEnumerator Start()
         {
             // The save loads first so the player data and text settings read the current save.

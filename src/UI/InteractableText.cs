@@ -36,10 +36,7 @@ namespace Grammarian.UI {
 		private bool m_isHovering;
 		private bool m_isClicking;
 
-		private Matrix4x4 m_matrix;
-
 		private TMP_MeshInfo[] m_cachedMeshInfoVertexData;
-		private Color32[] m_colorCache;
 
 		private RenderMode m_renderMode;
 
