@@ -403,7 +403,7 @@ namespace Grammarian.UI {
 					indexes[line][word] = wordIndex;
 					// The middle character of each word, e.g. characters 4 to 9 give (4 + 9) * 0.5
 					// = 6.5, truncated to 6.
-					charIndexes[line][word] = (int) ((float)(wordInfo.firstCharacterIndex + wordInfo.lastCharacterIndex) * 0.5f);
+					charIndexes[line][word] = (int) ((wordInfo.firstCharacterIndex + wordInfo.lastCharacterIndex) * 0.5f);
 
 					if (m_camera != null) {
 						Vector3 charPos = GetCharacterPosition(m_textMeshPro.textInfo.characterInfo[charIndexes[line][word]]);
@@ -436,7 +436,7 @@ namespace Grammarian.UI {
 				// below falls back to the object's position.
 				int clamped = Mathf.Clamp(wordIndex, 0, m_textMeshPro.textInfo.wordCount - 1);
 				var wordInfo = m_textMeshPro.textInfo.wordInfo[clamped];
-				var pos = (int) ((float) (wordInfo.firstCharacterIndex + wordInfo.lastCharacterIndex) * 0.5f);
+				var pos = (int) ((wordInfo.firstCharacterIndex + wordInfo.lastCharacterIndex) * 0.5f);
 
 				// With no camera (overlay canvas) the object's own position is returned.
 				if (m_camera != null) {

@@ -52,7 +52,7 @@ namespace Grammarian.UI
 
         private string GetStaminaMessage(float stamina)
         {
-            float val = (float)Math.Round((double)stamina, 2);
+            float val = (float)Math.Round(stamina, 2);
             // Rounded to two decimals; a plus sign is added only for strictly positive values,
             // negatives carry their own minus and zero shows as 0.
             return val > 0 ? $"+{val}% Stamina" : $"{val}% Stamina";
@@ -60,7 +60,7 @@ namespace Grammarian.UI
 
         private string GetMoodMessage(float mood)
         {
-            float val = (float)Math.Round((double)mood, 2);
+            float val = (float)Math.Round(mood, 2);
             return val > 0 ? $"+{val} Mood" : $"{val} Mood";
         }
 
