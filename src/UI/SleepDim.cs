@@ -204,7 +204,7 @@ namespace Grammarian.UI
         private void SetMoodUI(float val)
         {
             // Mood is on a 0-5 scale.
-            moodBar.fillAmount = val / 5f;
+            moodBar.fillAmount = val / GameplaySettings.MoodSettings.MAX;
         }
 
         private void SetTimeUI(DateTime time)

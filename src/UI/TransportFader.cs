@@ -76,13 +76,13 @@ namespace Grammarian.UI
             // Targets are clamped to the displayed ranges: stamina 0 to 100, mood 0 to 5. For
             // example, stamina 90 plus 20 shows 100.
             float targetStamina = Mathf.Clamp(player.stamina + data.stamina, 0, 100);
-            float targetMood = Mathf.Clamp(player.mood + data.mood, 0, 5);
+            float targetMood = Mathf.Clamp(player.mood + data.mood, 0, GameplaySettings.MoodSettings.MAX);
 
             SetIcon(data.name);
             // Bars take a 0 to 1 fill, so stamina is divided by 100 and mood by 5.
             staminabar.fillAmount = player.stamina / 100;
             staminaTxt.text = $"{(int)player.stamina}%";
-            moodbar.fillAmount = player.mood / 5;
+            moodbar.fillAmount = player.mood / GameplaySettings.MoodSettings.MAX;
             timeTxt.text = TimeManager.GetDisplayTime(PersistentObject<TimeManager>.GetActiveObject().Time);
 
             loadingInSound?.PersistentPlay();
@@ -104,7 +104,7 @@ namespace Grammarian.UI
             // them.
             staminabar.fillAmount = targetStamina / 100;
             staminaTxt.text = $"{(int)targetStamina}%";
-            moodbar.fillAmount = targetMood / 5;
+            moodbar.fillAmount = targetMood / GameplaySettings.MoodSettings.MAX;
             timeTxt.text = TimeManager.GetDisplayTime(TimeManager.ParseTime(data.arrivalTime));
 
             StopSoundLoop(data.name);
@@ -274,7 +274,7 @@ namespace Grammarian.UI
 
         private void SetMoodUI(float value)
         {
-            moodbar.fillAmount = value / 5;
+            moodbar.fillAmount = value / GameplaySettings.MoodSettings.MAX;
         }
 
         private void SetTimeUI(System.DateTime value)

@@ -182,7 +182,7 @@ namespace Grammarian.UI.Cheat
             try
             {
                 // Mood is clamped to the range 0-5.
-                return Mathf.Clamp(m_moodSlider.value, 0, 5);
+                return Mathf.Clamp(m_moodSlider.value, 0, GameplaySettings.MoodSettings.MAX);
             }
             catch { }
             return 0;
