@@ -217,9 +217,9 @@ namespace Grammarian.UI {
 					SceneManager.LoadScene(sceneName);
 				});
 			} else {
-				var options = new CanvasFader.FaderEvent();
-				options.AddListener(() => SceneManager.LoadScene(sceneName));
-				CanvasFader.Instance.Show(options);
+				var onCovered = new CanvasFader.FaderEvent();
+				onCovered.AddListener(() => SceneManager.LoadScene(sceneName));
+				CanvasFader.Instance.Show(onCovered);
 			}
 		}
 

@@ -166,9 +166,9 @@ namespace Grammarian.UI
             {
                 yield return tickWaiter;
                 // The remaining count caps each step so the clock never passes the end time.
-                int num = Mathf.Min(incMinute, remainder);
-                cTime = cTime.AddMinutes(num);
-                remainder -= num;
+                int addVal = Mathf.Min(incMinute, remainder);
+                cTime = cTime.AddMinutes(addVal);
+                remainder -= addVal;
                 SetTimeUI(cTime);
                 t++;
             }

@@ -145,10 +145,10 @@ namespace Grammarian.UI.Cheat
         {
             try
             {
-                int result = StageInfo.Instance.GetIndex(m_stageField.text);
+                int stageIndex = StageInfo.Instance.GetIndex(m_stageField.text);
                 // A stage ID the StageInfo does not know falls back to the first entry; any
                 // exception falls back to "1.1".
-                return result >= 0 ? m_stageField.text : StageInfo.Instance.data[0].stringID;
+                return stageIndex >= 0 ? m_stageField.text : StageInfo.Instance.data[0].stringID;
             }
             catch { }
             return "1.1";
