@@ -347,7 +347,7 @@ namespace Grammarian.Battle.Gameplay
             if (state != State.Playing) return;
             // Feedback code -99, and answers with no caller, are ignored and neither scored nor
             // shown.
-            if (answer.feedbackCode == -99 || answer.caller == PlayerType.None) return;
+            if (answer.feedbackCode == AnswerFeedback.UNKNOWN_CODE || answer.caller == PlayerType.None) return;
             if (answer.score > 0f && answer.caller == PlayerType.Player && m_comboManager.combo >= BattleSettings.Instance.minCombo)
             {
                 // The combo bonus grows linearly from the threshold, e.g. with minCombo 3, combo 5

@@ -370,7 +370,7 @@ namespace Grammarian.Battle.UI
                     return new AnswerFeedback()
                     {
                         caller = aInfo.PlayerType,
-                        feedbackCode = 2,
+                        feedbackCode = AnswerFeedback.MISSING_CODE,
                         score = BattleSettings.Instance.missedPenalty
                     };
                 }
@@ -411,12 +411,12 @@ namespace Grammarian.Battle.UI
                 feedback = isAnswerCorrect ? new AnswerFeedback()
                 {
                     caller = aInfo.PlayerType,
-                    feedbackCode = 0,
+                    feedbackCode = AnswerFeedback.CORRECT_CODE,
                     score = BattleSettings.Instance.correctScore
                 } : new AnswerFeedback()
                 {
                     caller = aInfo.PlayerType,
-                    feedbackCode = 1,
+                    feedbackCode = AnswerFeedback.WRONG_CODE,
                     score = -BattleSettings.Instance.correctScore,
                 };
 

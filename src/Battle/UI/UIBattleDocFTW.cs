@@ -114,7 +114,7 @@ namespace Grammarian.Battle.UI
                     return new AnswerFeedback()
                     {
                         caller = aInfo.PlayerType,
-                        feedbackCode = 0,
+                        feedbackCode = AnswerFeedback.CORRECT_CODE,
                         score = BattleSettings.Instance.correctScore
                     };
                 }
@@ -129,7 +129,7 @@ namespace Grammarian.Battle.UI
                     return new AnswerFeedback()
                     {
                         caller = aInfo.PlayerType,
-                        feedbackCode = 2,
+                        feedbackCode = AnswerFeedback.MISSING_CODE,
                         score = BattleSettings.Instance.missedPenalty
                     };
                 }
