@@ -50,13 +50,13 @@ namespace Grammarian.Battle
             try
             {
                 int currentIndex = StageInfo.Instance.GetIndex(currentStage);
-                int demoteMaxIndex = GetDemoteMinIndex(currentStage);
+                int demoteMinIndex = GetDemoteMinIndex(currentStage);
                 int levelCount = StageInfo.Instance.GetMaxStageIndex();
 
-                // The variable named demoteMaxIndex holds the topic's lowest index and acts as the
+                // The variable named demoteMinIndex holds the topic's lowest index and acts as the
                 // lower clamp bound.
-                int index = Mathf.Clamp(currentIndex + demotePenalty, demoteMaxIndex, levelCount);
-                Debug.Log("min demote index:" + demoteMaxIndex);
+                int index = Mathf.Clamp(currentIndex + demotePenalty, demoteMinIndex, levelCount);
+                Debug.Log("min demote index:" + demoteMinIndex);
 
                 return StageInfo.Instance.GetBriefingID(index);
             }

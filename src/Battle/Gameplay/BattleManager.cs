@@ -152,10 +152,10 @@ namespace Grammarian.Battle.Gameplay
 
             for (int i = 0; i < documents.Count; ++i)documents[i].WordHighlight?.Disable();
             
-            FaderBeginBattle m_UILvBegin = FindObjectOfType<FaderBeginBattle>();
+            FaderBeginBattle beginFader = FindObjectOfType<FaderBeginBattle>();
             // Blocks until the begin-battle fader finishes; if no fader exists in the scene this
             // skips straight on.
-            while (m_UILvBegin != null && m_UILvBegin.gameObject.activeInHierarchy)
+            while (beginFader != null && beginFader.gameObject.activeInHierarchy)
             {
                 yield return fWaiter;
             }

@@ -43,13 +43,13 @@ namespace Grammarian.Battle.UI
 				};
 			}
 
-			// Despite the name, m_tweenSpeed acts as a speed: 200 units at speed 100 take 2
+			// m_tweenSpeed acts as a speed: 200 units at speed 100 take 2
 			// seconds. It is floored to one fixed step so zero never divides.
-			var duration = Mathf.Max(m_tweenSpeed, Time.fixedDeltaTime);
+			var speed = Mathf.Max(m_tweenSpeed, Time.fixedDeltaTime);
 			var distance = Vector3.Distance(endPosition, startPosition);
 
 			return tParticle
-				.DOMove(endPosition, distance / duration)
+				.DOMove(endPosition, distance / speed)
 				.SetEase(Ease.InOutBack)
 				.OnComplete(onComplete);
 		}
