@@ -240,9 +240,9 @@ namespace Grammarian.Battle.Gameplay
 
             int documentCount = GameplaySettings.Instance.document.GetDocumentCount(GetLevelIndex());
 
-            List<GDocument> documents = new List<GDocument>();
-            List<GDocument> storyDocuments = new List<GDocument>();
-            List<CGDocument> cgDocuments = new List<CGDocument>();
+            List<GDocument> documents;
+            List<GDocument> storyDocuments;
+            List<CGDocument> cgDocuments;
             m_docAssets.GetDocuments(GetLevelIntID(), documentCount, out documents, out storyDocuments, out cgDocuments, false, false);
 
             int uiDocIndex = 0;

@@ -148,7 +148,7 @@ namespace Grammarian.Battle.UI
 				m_rectTransform = GetComponent<RectTransform>();
 
 			var boundaries = m_targetText.rectTransform.rect;
-			var endPosition = m_rectTransform.localPosition;
+			Vector3 endPosition;
 
 			#region Find a point to stay
 			try

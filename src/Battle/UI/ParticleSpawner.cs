@@ -23,9 +23,6 @@ namespace Grammarian.Battle.UI
 			tParticle.position = startPosition;
 			tParticle.gameObject.SetActive(true);
 
-			var xMax = tParticle.rect.xMax;
-			var xMin = tParticle.rect.xMin;
-
 			if (onComplete == null)
 			{
 				onComplete = delegate
@@ -58,9 +55,8 @@ namespace Grammarian.Battle.UI
 			if (m_particles == null)
 				m_particles = new List<RectTransform>();
 
-			RectTransform retVal = null;
 			// Reuses an inactive particle and only creates a new one when all are busy.
-			retVal = m_particles.Find(x => x.gameObject.activeInHierarchy == false);
+			RectTransform retVal = m_particles.Find(x => x.gameObject.activeInHierarchy == false);
 			if (retVal == null)
 			{
 				retVal = Instantiate(m_particlePrefab, this.transform);

@@ -73,7 +73,6 @@ namespace Grammarian.Battle.UI
         /// </summary>
         void InitializeQuestions()
         {
-            string msg = m_doc.cleanedMessage;
             List<GOption> options = m_doc.options;
 
             options = options.Shuffle();
@@ -354,7 +353,6 @@ namespace Grammarian.Battle.UI
         {
             try
             {
-                AnswerFeedback feedback = AnswerFeedback.Unknown;
                 CTAnswerInfo aInfo = (CTAnswerInfo)answerInfo;
                 int questionID = m_questionInfo.FindIndex(x => aInfo.WordIndex >= x.MinWordID && aInfo.WordIndex <= x.MaxWordID);
                 // Clicks outside any question slot count as misses with a penalty; combo and sound
@@ -381,7 +379,6 @@ namespace Grammarian.Battle.UI
                 if (qInfo.PlayerType != PlayerType.None)
                     return AnswerFeedback.Unknown;
 
-                qInfo = m_questionInfo[questionID];
                 // Correctness is decided on the raw OptionIndex, before the clamp below.
                 bool isAnswerCorrect = qInfo.answerIndex == aInfo.OptionIndex;
                 Vector3 FXPosition = GetWordPositionOfPlayerCanvas(tmpText, aInfo.WordIndex);
@@ -408,7 +405,7 @@ namespace Grammarian.Battle.UI
                 // Deferred to let TMP rebuild word geometry for the new text before highlighting.
                 Invoke("RefreshHighlights", Time.fixedDeltaTime);
 
-                feedback = isAnswerCorrect ? new AnswerFeedback()
+                return isAnswerCorrect ? new AnswerFeedback()
                 {
                     caller = aInfo.PlayerType,
                     feedbackCode = AnswerFeedback.CORRECT_CODE,
@@ -419,8 +416,6 @@ namespace Grammarian.Battle.UI
                     feedbackCode = AnswerFeedback.WRONG_CODE,
                     score = -BattleSettings.Instance.correctScore,
                 };
-
-                return feedback;
             }
             catch { }
 

@@ -51,8 +51,7 @@ namespace Grammarian.Battle.UI
                 List<string> list = TextUtility.GetWords(msg);
 
                 GOption temp = m_doc.options[i];
-                string value = "";
-                value = temp.texts[0];
+                string value = temp.texts[0];
 
                 // Always true, since options is the same list as m_doc.options.
                 if (options.Contains(temp))

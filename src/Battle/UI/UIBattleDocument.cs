@@ -131,8 +131,7 @@ namespace Grammarian.Battle.UI
                 TMP_CharacterInfo cInfo1 = tmpText.textInfo.characterInfo[wInfo.firstCharacterIndex];
                 TMP_CharacterInfo cInfo2 = tmpText.textInfo.characterInfo[wInfo.lastCharacterIndex];
                 Vector3 pos = (cInfo1.bottomLeft + cInfo2.topRight) * 0.5f;
-                Vector3 pos2 = tmpText.rectTransform.TransformPoint(pos);
-                return pos2;
+                return tmpText.rectTransform.TransformPoint(pos);
             }
             catch { }
 
