@@ -88,7 +88,7 @@ namespace Grammarian.Battle.UI
             m_questionInfo = new List<CTQuestionInfo>();
             for (int i = 0; i < m_doc.options.Count; i++)
             {
-                GOption temp = m_doc.options[i];
+                GOption option = m_doc.options[i];
                 CTQuestionInfo qInfo = new CTQuestionInfo()
                 {
                     MinWordID = -1,
@@ -97,16 +97,16 @@ namespace Grammarian.Battle.UI
                     selectedOpt = 0
                 };
 
-                if (options.Contains(temp))
+                if (options.Contains(option))
                 {
                     // The correct text sits at texts[0]. It is inserted at a random index from 1
                     // up to Count - 1, so index 0 always holds a distractor. With 3 texts the
                     // answer lands at 1 or 2.
-                    qInfo.answerIndex = UnityEngine.Random.Range(1, temp.texts.Count);
+                    qInfo.answerIndex = UnityEngine.Random.Range(1, option.texts.Count);
                     qInfo.isQuestion = true;
-                    qInfo.options = temp.texts.GetRange(1, temp.texts.Count - 1);
+                    qInfo.options = option.texts.GetRange(1, option.texts.Count - 1);
                     qInfo.options = qInfo.options.Shuffle();
-                    qInfo.options.Insert(qInfo.answerIndex, temp.texts[0]);
+                    qInfo.options.Insert(qInfo.answerIndex, option.texts[0]);
                 }
                 else
                 {
@@ -114,9 +114,9 @@ namespace Grammarian.Battle.UI
                     // also their answer.
                     qInfo.answerIndex = 0;
                     qInfo.isQuestion = false;
-                    List<string> temp_ = new List<string>();
-                    temp_.Add(temp.texts[0]);
-                    qInfo.options = temp_;
+                    List<string> originalOnly = new List<string>();
+                    originalOnly.Add(option.texts[0]);
+                    qInfo.options = originalOnly;
                 }
                 m_questionInfo.Add(qInfo);
             }
@@ -321,25 +321,25 @@ namespace Grammarian.Battle.UI
         /// </summary>
         public override List<IQuestionInfo> GetUnansweredQuestions()
         {
-            List<IQuestionInfo> qInfo = new List<IQuestionInfo>();
-            foreach (CTQuestionInfo qInfo_ in m_questionInfo)
+            List<IQuestionInfo> questions = new List<IQuestionInfo>();
+            foreach (CTQuestionInfo qInfo in m_questionInfo)
             {
                 //check if player hover on the question
-                bool isSelected = m_playerAnswer.WordIndex >= qInfo_.MinWordID && m_playerAnswer.WordIndex <= qInfo_.MaxWordID;
+                bool isSelected = m_playerAnswer.WordIndex >= qInfo.MinWordID && m_playerAnswer.WordIndex <= qInfo.MaxWordID;
                 // If unanswered and not hover
-                if (qInfo_.PlayerType == PlayerType.None && !isSelected)
-                    qInfo.Add(qInfo_);
+                if (qInfo.PlayerType == PlayerType.None && !isSelected)
+                    questions.Add(qInfo);
             }
-            return qInfo;
+            return questions;
         }
         public override List<IQuestionInfo> GetAllQuestions()
         {
-            List<IQuestionInfo> qInfo = new List<IQuestionInfo>();
-            foreach (CTQuestionInfo qInfo_ in m_questionInfo)
+            List<IQuestionInfo> questions = new List<IQuestionInfo>();
+            foreach (CTQuestionInfo qInfo in m_questionInfo)
             {
-                qInfo.Add(qInfo_);
+                questions.Add(qInfo);
             }
-            return qInfo;
+            return questions;
         }
 
         public override void SetFontSize(float fontSize)

@@ -50,11 +50,11 @@ namespace Grammarian.Battle.UI
                 string key = String.Format("[{0}]", i);
                 List<string> list = TextUtility.GetWords(msg);
 
-                GOption temp = m_doc.options[i];
-                string value = temp.texts[0];
+                GOption option = m_doc.options[i];
+                string value = option.texts[0];
 
                 // Always true, since options is the same list as m_doc.options.
-                if (options.Contains(temp))
+                if (options.Contains(option))
                 {
                     // The word list is re-split after each earlier replacement so the indices
                     // match the final text.
@@ -141,24 +141,24 @@ namespace Grammarian.Battle.UI
         //for enemy
         public override List<IQuestionInfo> GetUnansweredQuestions()
         {
-            List<IQuestionInfo> qInfo = new List<IQuestionInfo>();
-            foreach (FTWQuestionInfo qInfo_ in m_questionInfo)
+            List<IQuestionInfo> questions = new List<IQuestionInfo>();
+            foreach (FTWQuestionInfo qInfo in m_questionInfo)
             {
-                if (qInfo_.PlayerType == PlayerType.None)
-                    qInfo.Add(qInfo_);
+                if (qInfo.PlayerType == PlayerType.None)
+                    questions.Add(qInfo);
             }
-            return qInfo;
+            return questions;
         }
 
         //for enemy
         public override List<IQuestionInfo> GetAllQuestions()
         {
-            List<IQuestionInfo> qInfo = new List<IQuestionInfo>();
-            foreach (FTWQuestionInfo qInfo_ in m_questionInfo)
+            List<IQuestionInfo> questions = new List<IQuestionInfo>();
+            foreach (FTWQuestionInfo qInfo in m_questionInfo)
             {
-                qInfo.Add(qInfo_);
+                questions.Add(qInfo);
             }
-            return qInfo;
+            return questions;
         }
     }
 }

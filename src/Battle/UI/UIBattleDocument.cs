@@ -115,9 +115,9 @@ namespace Grammarian.Battle.UI
                 TMP_CharacterInfo cInfo1 = text.textInfo.characterInfo[wInfo.firstCharacterIndex];
                 TMP_CharacterInfo cInfo2 = text.textInfo.characterInfo[wInfo.lastCharacterIndex];
                 Vector3 pos = (cInfo1.bottomLeft + cInfo2.topRight) * 0.5f;
-                Vector3 pos2 = tmpText.rectTransform.TransformPoint(pos);
-                Vector3 pos3 = m_playerCanvas.Canvas.worldCamera.WorldToScreenPoint(pos2);
-                return m_playerCanvas.GetWorldPosition(pos3);
+                Vector3 worldPos = tmpText.rectTransform.TransformPoint(pos);
+                Vector3 screenPos = m_playerCanvas.Canvas.worldCamera.WorldToScreenPoint(worldPos);
+                return m_playerCanvas.GetWorldPosition(screenPos);
             }
             catch { }
             return Vector3.one * -999f;
