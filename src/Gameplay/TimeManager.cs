@@ -21,7 +21,7 @@ public class TimeManager : PersistentObject<TimeManager> {
 
 
     protected void Start() {
-        int hour = 0, minute = 0;
+        int hour, minute;
         ParseTime(time, out hour, out minute);
 
         SetTime(hour, minute);
@@ -104,7 +104,7 @@ public class TimeManager : PersistentObject<TimeManager> {
 
 
     public static DateTime ParseTime(string timeInString) {
-        int hour = 0, minute = 0;
+        int hour, minute;
         ParseTime(timeInString, out hour, out minute);
 
         DateTime time = new DateTime();
