@@ -9,7 +9,7 @@ public static class ScoreUtility {
     }
     public static int CalculatePenalty(int correct, int totalQuestion, int baseSalary) {
         // The missing share of the base salary, e.g. 3 wrong of 10 on 1000 gives 300.
-        return (int)(((float)(totalQuestion - correct) / (float)totalQuestion) * baseSalary);
+        return (int)(((float)(totalQuestion - correct) / totalQuestion) * baseSalary);
     }
     public static int CalculateTimeBonus(double totalHours, int money) {
         // timeBonus is a percent per hour of the money earned; the result is truncated.
