@@ -52,7 +52,7 @@ public class PlayerManager : PersistentObject<PlayerManager> {
 
     public void AddMood(float value) {
         // Mood stays within 0 to 5.
-        mood = Mathf.Clamp(mood + value, 0, 5);
+        mood = Mathf.Clamp(mood + value, 0, GameplaySettings.MoodSettings.MAX);
     }
 
 

@@ -41,7 +41,7 @@ public class SlowdownEntity : MonoBehaviour {
 
         // The effect grows over the last 5 seconds; a duration under 5 gives a negative delay, so
         // it starts at once. Extending duration later does not move this start.
-        m_fxTween = m_fx.DOScale(M_ENDSCALE, 5f).SetDelay(duration - 5f);
+        m_fxTween = m_fx.DOScale(M_ENDSCALE, M_FADEDURATION).SetDelay(duration - M_FADEDURATION);
     }
 
 
