@@ -23,7 +23,6 @@ namespace Grammarian.Gameplay
         private const float M_POPDURATION = 0.1f;
         //bought furnitures
         private List<Furniture> m_boughtFurnitures;
-        private Coroutine m_buyFurnitureCoroutine;
 
         private void Awake()
         {
@@ -135,7 +134,7 @@ namespace Grammarian.Gameplay
             if (m_boughtFurnitures == null || m_boughtFurnitures.Count <= 0)
             {
                 m_boughtFurnitures = new List<Furniture> { furniture };
-                m_buyFurnitureCoroutine = StartCoroutine(IE_BuyFurniture());
+                StartCoroutine(IE_BuyFurniture());
             }
             else
             {
