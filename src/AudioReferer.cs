@@ -141,7 +141,7 @@ namespace Grammarian {
         /// <summary>
         /// Clearing the cache makes the next play fetch a new control from the pool.
         /// </summary>
-        void Audio_OnDone(AudioControl obj){
+        void Audio_OnDone(AudioControl control){
 	        m_audioControl = null;
         }
     }

@@ -16,11 +16,11 @@ namespace Grammarian
 
             // Falls back to a scene search when no instance has registered yet; a missing instance
             // returns null and is not cached.
-            T obj = FindObjectOfType<T>();
-            if (obj != null)
-                m_currentObject = obj;
+            T found = FindObjectOfType<T>();
+            if (found != null)
+                m_currentObject = found;
             
-            return obj;
+            return found;
         }
 
         protected virtual void OnEnable()

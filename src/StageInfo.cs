@@ -44,10 +44,10 @@ namespace Grammarian
             try
             {
                 int id = 0;
-                string[] temp = briefingID.Split('.');
-                id += System.Convert.ToInt32(temp[0]) * 100;
-                if (temp.Length > 1)
-                    id += System.Convert.ToInt32(temp[1]);
+                string[] parts = briefingID.Split('.');
+                id += System.Convert.ToInt32(parts[0]) * 100;
+                if (parts.Length > 1)
+                    id += System.Convert.ToInt32(parts[1]);
 
                 return id;
             }
@@ -120,8 +120,8 @@ namespace Grammarian
         {
             try
             {
-                string[] temp = stageID.Split('.');
-                return temp[0];
+                string[] parts = stageID.Split('.');
+                return parts[0];
             }
             catch
             {

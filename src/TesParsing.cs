@@ -11,7 +11,7 @@ public class TesParsing : MonoBehaviour
     /// </summary>
     public void Parse()
     {
-        var list = JsonUtility.FromJson<CTConsequentialContainer>(source);
-        Debug.Log(list.cloze_consequential_export.Length);
+        var container = JsonUtility.FromJson<CTConsequentialContainer>(source);
+        Debug.Log(container.cloze_consequential_export.Length);
     }
 }

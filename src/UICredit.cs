@@ -60,9 +60,9 @@ namespace Grammarian
 
         void OnDone()
         {
-            CanvasFader.FaderEvent e1 = new CanvasFader.FaderEvent();
-            e1.AddListener(() => SceneManager.UnloadSceneAsync(GameplaySettings.Instance.creditsScene));
-            CanvasFader.Instance.Show(e1, null);
+            CanvasFader.FaderEvent onCovered = new CanvasFader.FaderEvent();
+            onCovered.AddListener(() => SceneManager.UnloadSceneAsync(GameplaySettings.Instance.creditsScene));
+            CanvasFader.Instance.Show(onCovered, null);
         }
 
         void OnEnable()
