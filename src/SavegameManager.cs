@@ -616,12 +616,11 @@ namespace Grammarian
             /// </summary>
             public TriviaData Clone()
             {
-                int newInt = currentTriviaIndex;
                 List<int> newList = listOfTriviaIndex != null ? new List<int>(listOfTriviaIndex) : new List<int>();
 
                 return new TriviaData
                 {
-                    currentTriviaIndex = newInt,
+                    currentTriviaIndex = currentTriviaIndex,
                     listOfTriviaIndex = newList
                 };
             }
