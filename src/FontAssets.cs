@@ -45,11 +45,9 @@ namespace Grammarian {
 
 		public void UpdateItems(TMP_Text text) {
 			items = new List<Item> ();
-			float maxWidth = 0f;
 			for (int i = 0; i < text.textInfo.characterCount; i++){
 				TMP_CharacterInfo info = text.textInfo.characterInfo[i];
 				float width = info.topRight.x - info.bottomLeft.x;
-				maxWidth = Mathf.Max (maxWidth, width);
 				items.Add(new Item() {
 					character = info.character,
 					width = width

@@ -16,7 +16,6 @@ namespace Grammarian
         public UnityEvent onClick;
 
         private Selectable m_selectable;
-        private bool m_useClick;
 
         private void Press()
         {
@@ -31,7 +30,6 @@ namespace Grammarian
         private void Awake()
         {
             m_selectable = GetComponent<Selectable>();
-            m_useClick = m_selectable is IPointerClickHandler || m_selectable is ISubmitHandler;
         }
 
         void IPointerDownHandler.OnPointerDown(PointerEventData eventData)
