@@ -40,7 +40,7 @@ namespace Grammarian.Brirelin
 
                     ResponseCode = www.responseCode;
 
-                    if (ResponseCode == 200)
+                    if (ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
                     {
                         LoginUtils.LoginResponse response = JsonUtility.FromJson<LoginUtils.LoginResponse>(www.downloadHandler.text);
                         // The token is null if the 200 body has no JWT field.

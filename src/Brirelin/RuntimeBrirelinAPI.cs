@@ -54,7 +54,7 @@ namespace Grammarian.Brirelin
             m_loginCoroutine = StartCoroutine(m_loginHandler.IE_Login(m_parameters.username, m_parameters.password, m_parameters.loginURI));
             yield return m_loginCoroutine;
 
-            if (m_loginHandler.ResponseCode == 200)
+            if (m_loginHandler.ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
             {
                 m_infos.xAuthToken = m_loginHandler.XAuthToken;
             }
@@ -99,7 +99,7 @@ namespace Grammarian.Brirelin
             m_versionCoroutine = StartCoroutine(m_versionHandler.IE_FetchCloudVersion(m_loginHandler.XAuthToken, m_parameters.versionURI));
             yield return m_versionCoroutine;
 
-            if (m_versionHandler.ResponseCode == 200)
+            if (m_versionHandler.ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
             {
                 m_infos.cloudVersion = m_versionHandler.CloudVersion;
             }
@@ -149,7 +149,7 @@ namespace Grammarian.Brirelin
             if (m_downloadCoroutine != null) { StopCoroutine(m_downloadCoroutine); }
             m_downloadCoroutine = StartCoroutine(downloadHandler.IE_DownloadDocument(m_loginHandler.XAuthToken, m_parameters.ftwURI));
             yield return m_downloadCoroutine;
-            if (downloadHandler.ResponseCode == 200)
+            if (downloadHandler.ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
             {
                 ftwTxt = downloadHandler.DownloadedText;
             }
@@ -162,7 +162,7 @@ namespace Grammarian.Brirelin
 
             m_downloadCoroutine = StartCoroutine(downloadHandler.IE_DownloadDocument(m_loginHandler.XAuthToken, m_parameters.ctURI));
             yield return m_downloadCoroutine;
-            if (downloadHandler.ResponseCode == 200)
+            if (downloadHandler.ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
             {
                 ctTxt = downloadHandler.DownloadedText;
             }
@@ -175,7 +175,7 @@ namespace Grammarian.Brirelin
 
             m_downloadCoroutine = StartCoroutine(downloadHandler.IE_DownloadDocument(m_loginHandler.XAuthToken, m_parameters.ftwStoryURI));
             yield return m_downloadCoroutine;
-            if (downloadHandler.ResponseCode == 200)
+            if (downloadHandler.ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
             {
                 ftwStoryTxt = downloadHandler.DownloadedText;
             }
@@ -188,7 +188,7 @@ namespace Grammarian.Brirelin
 
             m_downloadCoroutine = StartCoroutine(downloadHandler.IE_DownloadDocument(m_loginHandler.XAuthToken, m_parameters.ctStoryURI));
             yield return m_downloadCoroutine;
-            if (downloadHandler.ResponseCode == 200)
+            if (downloadHandler.ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
             {
                 ctStoryTxt = downloadHandler.DownloadedText;
             }
@@ -201,7 +201,7 @@ namespace Grammarian.Brirelin
 
             m_downloadCoroutine = StartCoroutine(downloadHandler.IE_DownloadDocument(m_loginHandler.XAuthToken, m_parameters.ftwConsequentialURI));
             yield return m_downloadCoroutine;
-            if (downloadHandler.ResponseCode == 200)
+            if (downloadHandler.ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
             {
                 ftwConsTxt = downloadHandler.DownloadedText;
             }
@@ -214,7 +214,7 @@ namespace Grammarian.Brirelin
 
             m_downloadCoroutine = StartCoroutine(downloadHandler.IE_DownloadDocument(m_loginHandler.XAuthToken, m_parameters.ctConsequentialURI));
             yield return m_downloadCoroutine;
-            if (downloadHandler.ResponseCode == 200)
+            if (downloadHandler.ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
             {
                 ctConsTxt = downloadHandler.DownloadedText;
             }

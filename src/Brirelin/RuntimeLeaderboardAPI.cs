@@ -21,7 +21,7 @@ namespace Grammarian.Brirelin
         /// <summary>
         /// True until a post returns 200, and so also before any post has been made.
         /// </summary>
-        public bool IsError { get { return m_handler == null || m_handler.ResponseCode != 200; } }
+        public bool IsError { get { return m_handler == null || m_handler.ResponseCode != BrirelinAPI.OK_RESPONSE_CODE; } }
 
         public void PostLeaderboard(List<UIDocument> uiDocuments)
         {

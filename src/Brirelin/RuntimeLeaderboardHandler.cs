@@ -51,7 +51,7 @@ namespace Grammarian.Brirelin
                 ResponseCode = www.responseCode;
 
                 // Result is parsed only on 200. Other codes leave the empty list set above.
-                if (ResponseCode == 200)
+                if (ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
                 {
                     RawResult = www.downloadHandler.text;
                     Result = LeaderboardUtils.GetLeaderboardData(RawResult, uiDocuments);

@@ -42,7 +42,7 @@ namespace Grammarian.Brirelin
                 yield return www.SendWebRequest();
                 
                 ResponseCode = www.responseCode;
-                if (ResponseCode == 200)
+                if (ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
                 {
                     LoginUtils.LoginResponse response = JsonUtility.FromJson<LoginUtils.LoginResponse>(www.downloadHandler.text);
                     XAuthToken = response.JWT;

@@ -38,7 +38,7 @@ namespace Grammarian.Brirelin
 
                 ResponseCode = www.responseCode;
 
-                if (ResponseCode == 200)
+                if (ResponseCode == BrirelinAPI.OK_RESPONSE_CODE)
                 {
                     VersionUtils.VersionResponse response = JsonUtility.FromJson<VersionUtils.VersionResponse>(www.downloadHandler.text);
                     CloudVersion = VersionUtils.GetVersion(response);
