@@ -24,7 +24,7 @@ namespace Grammarian.Brirelin
             CloudVersion = 0;
 
             DownloadHandlerBuffer downloadHandler = new DownloadHandlerBuffer();
-            UploadHandler uploadHandler = uploadHandler = new UploadHandlerRaw(null);
+            UploadHandler uploadHandler = new UploadHandlerRaw(null);
             uploadHandler.contentType = "application/json";
 
             Debug.Log("--- Runtime Version Handler Begin ---");
