@@ -235,7 +235,7 @@ namespace Grammarian.Document
                 // An unclosed '[' gives -1 here, so Remove throws before ValidateBrackets runs.
                 int optionEnd = returnedMessage.IndexOf("]", optionStart);
                 returnedMessage = returnedMessage.Remove(optionStart, optionEnd - optionStart);
-                returnedMessage = returnedMessage.Insert(optionStart, id.ToString() ?? "");
+                returnedMessage = returnedMessage.Insert(optionStart, id.ToString());
                 optionStart = returnedMessage.IndexOf("[", optionStart + 1) + 1;
                 id++;
             }
@@ -545,7 +545,7 @@ namespace Grammarian.Document
                 }
                 else
                 {
-                    Debug.LogError(errorMessage.ToString());
+                    Debug.LogError(errorMessage);
                     return null;
                 }
             }
