@@ -53,8 +53,7 @@ namespace Grammarian.Battle
                 int demoteMinIndex = GetDemoteMinIndex(currentStage);
                 int levelCount = StageInfo.Instance.GetMaxStageIndex();
 
-                // The variable named demoteMinIndex holds the topic's lowest index and acts as the
-                // lower clamp bound.
+                // The topic's lowest index is the lower clamp bound.
                 int index = Mathf.Clamp(currentIndex + demotePenalty, demoteMinIndex, levelCount);
                 Debug.Log("min demote index:" + demoteMinIndex);
 
