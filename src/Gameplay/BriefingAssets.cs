@@ -87,7 +87,7 @@ namespace Grammarian.Gameplay
             public int passingGrade;
             public Transform pageView;
 
-            public int GetIndID()
+            public int GetIntID()
             {
                 try
                 {

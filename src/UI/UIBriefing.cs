@@ -141,7 +141,7 @@ namespace Grammarian.UI
             {
                 // As with topics, the first locked subtopic ends the list, so subtopics must be
                 // ordered by id.
-                if(subtopic.GetIndID() > intId) return;
+                if(subtopic.GetIntID() > intId) return;
                 InstantiateSubtopic(subtopic.id, subtopic.title);
                 m_subtopicUIs[subtopic.id].transform.SetSiblingIndex(offset);
                 offset++;
