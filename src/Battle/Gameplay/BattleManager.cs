@@ -345,7 +345,7 @@ namespace Grammarian.Battle.Gameplay
         public void RegisterScore(AnswerFeedback answer, Vector3? clickPosition = null)
         {
             if (state != State.Playing) return;
-            // Feedback code -99, and answers with no caller, are ignored and neither scored nor
+            // Unknown feedback, and answers with no caller, are ignored and neither scored nor
             // shown.
             if (answer.feedbackCode == AnswerFeedback.UNKNOWN_CODE || answer.caller == PlayerType.None) return;
             if (answer.score > 0f && answer.caller == PlayerType.Player && m_comboManager.combo >= BattleSettings.Instance.minCombo)
